@@ -1,0 +1,180 @@
+using System;
+using System.Text;
+using System.Windows.Media.Imaging;
+
+namespace OMInterfaces
+{
+    public class AdjustValuesEventArgs : EventArgs
+    {
+        const char delim = ',';
+
+        public bool Reset;
+        public bool Hold;
+
+        public byte Increment;
+        public sbyte Density;
+        public sbyte Red;
+        public sbyte Green;
+        public sbyte Blue;
+        public sbyte Contrast;
+        public Rotation Rotation;
+
+        public AdjustValuesEventArgs(byte increment)
+        {
+            this.Increment = increment;
+        }
+
+        /// <summary>
+        /// Only the five correction values count; Rotation, Increment, Hold and Reset do not count
+        /// as set.
+        /// </summary>
+        public bool IsSet
+        {
+            get { return this.Density != 0 || this.Red != 0 || this.Green != 0 || this.Blue != 0 || this.Contrast != 0; }
+        }
+
+  
+        /// <summary>
+        /// Parses the AdjustData format, for example "3I,6Y,-3C". The last character is the field
+        /// code and the rest is the signed number. Tokens that are empty or that do not parse are
+        /// skipped.
+        /// </summary>
+        private void SetValues(string adjustValuesString)
+        {
+            string[] values = adjustValuesString.Split(delim);
+            foreach (string value in values)
+            {
+                this.GetValue(value);
+            }
+        }
+
+        private void GetValue(string value)
+        {
+            // An empty token would make Substring throw here, so input such as "3I,,6Y" fails.
+            string n = value.Substring(value.Length - 1, 1);
+            sbyte num;
+            if (!sbyte.TryParse(value.Substring(0, value.Length - 1), out num))
+                return;
+
+            switch (n)
+            {
+                case "I":
+                    // A negative increment wraps when cast to byte, for example -3 becomes 253.
+                    this.Increment = (byte)num;
+                    break;
+                case "Y":
+                    this.Blue = num;
+                    break;
+                case "M":
+                    this.Green = num;
+                    break;
+                case "C":
+                    this.Red = num;
+                    break;
+                case "D":
+                    this.Density = num;
+                    break;
+                case "T":
+                    this.Contrast = num;
+                    break;
+            }
+        }
+
+        public void SetValues(AdjustValuesEventArgs adjustValues)
+        {
+            this.Red = adjustValues.Red;
+            this.Green = adjustValues.Green;
+            this.Blue = adjustValues.Blue;
+            this.Density = adjustValues.Density;
+            this.Contrast = adjustValues.Contrast;
+            this.Rotation = adjustValues.Rotation;
+            this.Hold = adjustValues.Hold;
+            this.Increment = adjustValues.Increment;
+        }
+
+        /// <summary>
+        /// Gives steps rather than raw values, using integer division that truncates toward zero.
+        /// With Increment 3, Blue 7 gives "2Y" and Red -4 gives "-1C". A zero Increment throws
+        /// DivideByZeroException when any value is non-zero.
+        /// </summary>
+        public override string ToString()
+        {
+            StringBuilder adjustment = new StringBuilder();
+            if (Blue != 0)
+            {
+                // The codes are Y for blue, M for green and C for red, matching the codes used in
+                // GetValue.
+                adjustment.Append((Blue / Increment).ToString() + "Y");
+            }
+            if (Green != 0)
+                adjustment.Append((Green / Increment).ToString() + "M");
+
+            if (Red != 0)
+                adjustment.Append((Red / Increment).ToString() + "C");
+
+            if (Density != 0)
+                adjustment.Append((Density / Increment).ToString() + "D");
+
+            if (Contrast != 0)
+                adjustment.Append((Contrast / Increment).ToString() + "T");
+
+            return adjustment.ToString();
+        }
+
+
+
+        /// <summary>
+        /// Raw values with the increment always first, for example "3I,6Y,-3C". This is the format
+        /// that SetValues(string) reads back.
+        /// </summary>
+        public string AdjustData()
+        {
+            StringBuilder builder = new StringBuilder();
+            builder.Append(string.Format("{0}I", Increment));
+
+            if (Blue != 0)
+            {
+                builder.Append(delim);
+                builder.Append(string.Format("{0}Y", Blue));
+            }
+            if (Green != 0)
+            {
+                builder.Append(delim);
+                builder.Append(string.Format("{0}M", Green));
+            }
+            if (Red != 0)
+            {
+                builder.Append(delim);
+                builder.Append(string.Format("{0}C", Red));
+            }
+            if (Density != 0)
+            {
+                builder.Append(delim);
+                builder.Append(string.Format("{0}D", Density));
+            }
+            if (Contrast != 0)
+            {
+                builder.Append(delim);
+                builder.Append(string.Format("{0}T", Contrast));
+            }
+            return builder.ToString();
+        }
+
+        /// <summary>
+        /// Rotation is not copied, so the copy always has the default rotation.
+        /// </summary>
+        public AdjustValuesEventArgs Copy()
+        {
+            return new AdjustValuesEventArgs(this.Increment)
+                       {
+                           Blue = this.Blue,
+                           Density = this.Density,
+                           Green = this.Green,
+                           Hold = this.Hold,
+                           Red = this.Red,
+                           Contrast = this.Contrast,
+                           Reset = this.Reset
+                       }; 
+        }
+    }
+}

@@ -1,0 +1,21 @@
+namespace ColorConvert
+{
+    /// <summary>
+    /// Whether print sizes are fixed or variable.
+    /// </summary>
+    public enum PrintMode
+    {
+        Fixed,
+        Variable
+    }
+
+    /// <summary>
+    /// Kind of printer output is sent to.
+    /// </summary>
+    public enum PrinterType
+    {
+        Minilab,
+        D700,
+        D800
+    }
+}

@@ -1,0 +1,14 @@
+namespace OMInterfaces.Enums
+	{
+	public enum FileFormat
+		{
+		/// <summary>
+		/// Missing is 0, so an unset FileFormat reads as Missing.
+		/// </summary>
+		Missing = 0,
+		Invalid = 1,
+		Image = 2,
+		Pdf = 3,
+		Ai = 4,
+		}
+	}

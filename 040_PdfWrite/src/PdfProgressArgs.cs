@@ -1,0 +1,15 @@
+using System;
+using OMInterfaces;
+
+namespace PdfWrite
+{
+    /// <summary>
+    /// CurrentPage is meant to be read against TotalPages when reporting progress.
+    /// </summary>
+    public class PdfProgressArgs : EventArgs
+    {
+        public int TotalPages;
+        public int CurrentPage;
+        public string Message;
+    }
+}

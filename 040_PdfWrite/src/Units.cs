@@ -1,0 +1,12 @@
+namespace PdfWrite
+{
+    /// <summary>
+    /// Measurement unit for sizes: millimetres, inches or points.
+    /// </summary>
+    public enum Units
+    {
+        Mm,
+        In,
+        Pt
+    }
+}
