@@ -6,6 +6,7 @@ namespace RUser
 {
 	public static class User
 	{
+#if USER_KEY_GENERATION // key generation: kept out of the build
 		/// <summary>
 		/// Convert a username to a 14 character activation key.
 		/// </summary>
@@ -22,6 +23,7 @@ namespace RUser
 
 			return sb.ToString();
 		}
+#endif
 
 
 		public static bool VerifyUser(string username, string key)
