@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
 
-namespace OMInterfaces
+namespace OMInterfaces.MinilabInterfaces
 {
-    public class MinilabInterfaces
-    {
+    using OMInterfaces.BackPrint;
+    using OMInterfaces.Channels;
+    using OMInterfaces.Enums;
+    using OMInterfaces.IndexPrint;
+    using OMInterfaces.Wallet;
+
         /// <summary>
         /// Interface for minilab setup general
         /// </summary>
@@ -118,15 +122,21 @@ namespace OMInterfaces
             /// </summary>
             bool SetFolder(string name, string folder);
 
+            bool SetFolder(Guid id, string folder);
+
             /// <summary>
             /// Save IpAddress
             /// </summary>
             bool SetIpAddress(string name, string ipaddress);
 
+            bool SetIpAddress(Guid id, string ipaddress);
+
             /// <summary>
             /// save max file size
             /// </summary>
             bool SetMaxFileSize(string name, double? size);
+
+            bool SetMaxFileSize(Guid id, double? size);
 
             /// <summary>
             /// Get a list of minilabs
@@ -223,6 +233,8 @@ namespace OMInterfaces
             public string OutputFolder;
         }
 
+    public static class MinilabInterfaces
+    {
         /// <summary>
         /// class for all minilab output characters
         /// </summary>
@@ -319,6 +331,8 @@ namespace OMInterfaces
             return new[] { 89, 95, 102, 120, 127, 152, 165, 178, 203, 254, 305 };
         }
 
+    }
+
         /// <summary>
         /// The stored numbers matter: Yes is 0, not 1. Notset has its own value so it is not
         /// confused with either choice.
@@ -329,6 +343,27 @@ namespace OMInterfaces
             No = 1,
             Notset = 2
         }
+
+        #region DARKROOM
+
+        public class DarkroomSetting
+        {
+            public string Folder { get; set; }
+            public string Media { get; set; }
+            public Guid MinilabId { get; set; }
+            public string IccProfileUrl { get; set; }
+            public ImageInterfaces.IccProfiles.ProfileOption ProfileOption { get; set; }
+            public bool AddProfile { get; set; }
+        }
+
+        public interface IDarkroomData
+        {
+            System.Threading.Tasks.Task<DarkroomSetting> GetDarkroomSettings(Guid minilabId);
+
+            System.Threading.Tasks.Task<bool> SaveMedia(Guid id, string media);
+        }
+
+        #endregion
 
         #region DATABASE INTERFACE
 
@@ -408,7 +443,21 @@ namespace OMInterfaces
             None = 0x0,
             ForceQty = 0x1,
             Invert = 0x2,
-            UseRalrenoPage = 0x4
+            UseRalrenoPage = 0x4,
+            // The bits below equal the MinilabOption bits of the same meaning.
+            none = None,
+            forceqty = ForceQty,
+            invert = Invert,
+            dakispage = UseRalrenoPage,
+            UseQuantityOne = ForceQty,
+            InvertOnEveryOther = Invert,
+            UsePageSize = UseRalrenoPage,
+            collate = 0x10000000,
+            EliminateQuantityOnId = collate,
+            PDFaddRef = 0x40000,
+            PDFbarcode = 0x80000,
+            PDFbarText = 0x100000,
+            PDFshowNumPages = 0x200000
         }
 
         #endregion
@@ -464,7 +513,7 @@ namespace OMInterfaces
 
             AgfaSettings AgfaAllSettings(string minilabname);
 
-            bool SetBackprintId(string minilabname, Guid? id);
+            bool SetBackprintId(Guid minilabId, Guid? id);
 
             bool SetDtfs(string minilabname, bool dtfs);
 
@@ -601,12 +650,16 @@ namespace OMInterfaces
         {
             NoritsuHfSettings NoritsuHFAllSettings(string minilabname);
 
+            System.Threading.Tasks.Task<NoritsuHfSettings> NoritsuHFAllSettingsAsync(string minilabname);
+
+            System.Threading.Tasks.Task<NoritsuHfSettings> NoritsuHFAllSettingsAsync(Guid minilabId);
+
             NoritsuHfPaperList[] GetNoritsuPaperLists(string minilabname, int surface);
 
             /// <param name="surfaceName">int value of dropdown</param>
             bool SetNhfPaperLists(string minilabname, byte surface, int surfaceName, List<int> nhfPaperLists);
 
-            bool SetBackprint(string minilabname, Guid? guid);
+            bool SetBackprint(Guid minilabId, Guid? guid);
 
             bool SetFitting(string minilabname, NoritsuPageFitting noritsuPageFitting);
 
@@ -656,7 +709,7 @@ namespace OMInterfaces
         {
             System.Threading.Tasks.Task<NoritsuNetSettings> NoritsuNetAllSettings(Guid minilabId);
 
-            bool SetBackprint(string minilabname, Guid? guid);
+            bool SetBackprint(Guid minilabId, Guid? guid);
 
             bool SetExtendedOrder(string minilabname, bool? extendedOrder);
 
@@ -686,24 +739,32 @@ namespace OMInterfaces
             bool SetAutocorrect(Guid minilabId, bool? autocorrect);
         }
 
+        public class FujiPicProSettings
+        {
+            public string Minilabname;
+            public string FormatLocation;
+            public Guid? Backprintid;
+            public string Imagefolder;
+            public string Mergefolder;
+            public string Orderfolder;
+            public string TempFolder;
+            public string Version;
+            public bool Release;
+            public MinilabOption? option;
+        }
+
         public interface IFujiPicPro
         {
-            /// <summary>
-            /// Every out value is assigned whether or not the method returns true. The bool return
-            /// is the only sign that the values are valid.
-            /// </summary>
-            bool FujiPicProAllSettings(string minilabname, out string orderfolder, out string formatLocation, out Guid? backprintid,
-                out string imagefolder, out string mergefolder, out string tempFolder, out string version, out bool release);
+            System.Threading.Tasks.Task<FujiPicProSettings> FujiPicProAllSettingsAsync(Guid minilabId);
 
-            bool SetFormatLocation(string minilabname, string formatLocation);
+            bool SetFormatLocation(Guid minilabId, string formatLocation);
 
-            bool SetBackprint(string minilabname, Guid? guid);
-            bool SetOrderFolder(string minilabname, string orderfolder);
-            bool SetImageFolder(string minilabname, string imagefolder);
-            bool SetMergeFolder(string minilabname, string mergefolder);
-            bool SetTempFolder(string minilabname, string tempFolder);
-            bool SetVersion(string minilabname, string version);
-            bool SetRelease(string minilabname, bool release);
+            bool SetBackprint(Guid minilabId, Guid? guid);
+            bool SetOrderFolder(Guid minilabId, string orderfolder);
+            bool SetImageFolder(Guid minilabId, string imagefolder);
+            bool SetMergeFolder(Guid minilabId, string mergefolder);
+            bool SetTempFolder(Guid minilabId, string tempFolder);
+            bool SetVersion(Guid minilabId, string version);
         }
 
         #endregion
@@ -714,7 +775,7 @@ namespace OMInterfaces
             bool FrontlineAllSettings(string minilabname, out Guid? backprintid, out bool? remove, out string device, out decimal? maxImageSize);
 
             bool SetRemoveOrder(string minilabname, bool? remove);
-            bool SetBackprintId(string minilabname, Guid? id);
+            bool SetBackprintId(Guid minilabId, Guid? id);
         }
 
         #endregion
@@ -728,6 +789,9 @@ namespace OMInterfaces
             None = 0,
             Fit = 1,
             Fill = 2,
+            CropFill = 3,
+            UseRatio = 4,
+            FitAndEven = 5
         }
 
         /// <summary>
@@ -738,7 +802,9 @@ namespace OMInterfaces
         {
             FREE = 0,
             FILE = 1,
-            NONE = 2
+            NONE = 2,
+            Calendar = 3,
+            Ignore = 4
         }
 
         public interface IFujiC8
@@ -761,7 +827,7 @@ namespace OMInterfaces
 
             string[] GetDevices(string minilabname);
 
-            bool SetBackprint(string minilabname, Guid? guid);
+            bool SetBackprint(Guid minilabId, Guid? guid);
             string GetDevice(string minilabname);
 
             bool SetDevice(string minilabname, string device);
@@ -779,18 +845,16 @@ namespace OMInterfaces
         /// </summary>
         public interface IFujiJobData
         {
-            System.Threading.Tasks.Task<FujiJobSettings> FujiJobAllSettings(string minilabname);
-
             System.Threading.Tasks.Task<FujiJobSettings> FujiJobAllSettings(Guid minilabID);
 
-            bool SetBackprint(string minilabname, Guid? guid);
-            bool SetSurface(string minilabname, string surface);
-            bool SetPrinter(string minilabname, string printer);
-            bool SetAutocorrect(string minilabname, bool? autocorrect);
-            bool SetFormatLocation(string minilabname, string formatLocation);
-            bool SetImageFolder(string minilabname, string imageFolder);
-            bool SetCD(string minilabname, bool? cd);
-            bool SetCdStagingFolder(string minilabname, string cDStagingFolder);
+            bool SetBackprint(Guid minilabId, Guid? guid);
+            bool SetSurface(Guid minilabId, string surface);
+            bool SetPrinter(Guid minilabId, string printer);
+            bool SetAutocorrect(Guid minilabId, bool? autocorrect);
+            bool SetFormatLocation(Guid minilabId, string formatLocation);
+            bool SetImageFolder(Guid minilabId, string imageFolder);
+            bool SetCD(Guid minilabId, bool? cd);
+            bool SetCdStagingFolder(Guid minilabId, string cDStagingFolder);
         }
 
         /// <summary>
@@ -830,7 +894,8 @@ namespace OMInterfaces
         public enum PrintOptions
         {
             Default = 0,
-            Hold = 1
+            Hold = 1,
+            Permissive = 2
         }
 
         /// <summary>
@@ -854,7 +919,14 @@ namespace OMInterfaces
             Invert = 0x1,
             Fill = 0x2,
             CropMarks = 0x4,
-            Split = 0x8
+            Split = 0x8,
+            Center = 0x10,
+            Collate = 0x20,
+            PageNumbers = 0x40,
+            Reverse = 0x80,
+            // The names the printing code reads the setup screen's bits by.
+            Crop = Fill,
+            AutoCentre = Center
         }
 
         public interface IWinPrinter
@@ -882,7 +954,7 @@ namespace OMInterfaces
             /// </summary>
             byte[] GetDevMode(Guid minilabId, string printerName, string name, out int schema, out WinPrinterMode winPrinterMode);
 
-            System.Threading.Tasks.Task<string[]> GetPages(Guid minilabId);
+            System.Threading.Tasks.Task<IList<string>> GetPages(Guid minilabId);
         }
 
         #endregion
@@ -893,15 +965,20 @@ namespace OMInterfaces
         /// </summary>
         public interface IWorkStreamData
         {
-            bool WorkstreamAllSettings(string minilabname, out string folder, out WsFolderData[] wsFolderDatas);
+            WorkStreamSettings WorkstreamAllSettings(string minilabname);
 
-            bool WorkstreamAllSettings(string minilabname, string shortName, out string path);
-
-            System.Threading.Tasks.Task<WsFolderData[]> FolderDatas(string minilabname);
+            System.Threading.Tasks.Task<IList<WsFolderData>> FolderDatas(string minilabname);
 
             bool AddFolder(string minilabname, string path, string shortname);
 
             bool DeleteFolder(string minilabname, string shortname);
+        }
+
+        public class WorkStreamSettings
+        {
+            public string Folder;
+            public bool WriteTiff;
+            public List<WsFolderData> folderDatas;
         }
 
         public class WsFolderData
@@ -1090,10 +1167,10 @@ namespace OMInterfaces
             WalletMinilab GetAttachedMinilab(string walletname);
 
             /// <summary>
-            /// Returns the previous and the new attached minilab ids, so callers can update both.
+            /// Returns the new and the previous attached minilab ids, so callers can update both.
             /// Either id may be null.
             /// </summary>
-            System.Threading.Tasks.Task<(Guid? oldMinilabId, Guid? newMinilabId)> SetAttachedMinilabAsync(string walletname, string minilabName);
+            System.Threading.Tasks.Task<(Guid? newId, Guid? oldid)> SetAttachedMinilabAsync(string walletname, string minilabName);
 
             List<WalletViewData> GetWalletPages(string walletname);
 
@@ -1109,10 +1186,9 @@ namespace OMInterfaces
             Guid? IsWalletPageDefined(string walletName, string walletPageName);
 
             /// <summary>
-            /// Reports whether the page already existed, and separately whether duplicate wallets
-            /// were found.
+            /// Reports whether the page was saved, and separately whether its name changed.
             /// </summary>
-            System.Threading.Tasks.Task<(bool exists, bool errorDuplicateWallets)> SetWalletPageAsync(Guid minilabId, WalletViewData walletViewData);
+            System.Threading.Tasks.Task<(bool success, bool isNameChanged)> SetWalletPageAsync(Guid minilabId, WalletViewData walletViewData);
         }
 
         #endregion
@@ -1140,6 +1216,8 @@ namespace OMInterfaces
         public interface IHotFolder
         {
             HotFolderOptions HotFolderAllSettings(Guid minilabId);
+
+            System.Threading.Tasks.Task<HotFolderOptions> HotFolderAllSettingsAsync(Guid minilabId);
 
             Dictionary<Guid, string> HotFolderDictionary();
 
@@ -1172,7 +1250,9 @@ namespace OMInterfaces
             {
                 None = 0,
                 Folder = 1,
-                File = 2
+                File = 2,
+                FileName = File,
+                Filename = File
             }
             public enum FolderFileQty
             {
@@ -1182,7 +1262,12 @@ namespace OMInterfaces
                 /// <summary>
                 /// Multiple is only available for quantity.
                 /// </summary>
-                Multiple = 3
+                Multiple = 3,
+                Single = 4,
+                FileName = File,
+                Qty = Folder,
+                Dupe = Multiple,
+                RepeatQuantity = Multiple
             }
         }
 
@@ -1300,6 +1385,8 @@ namespace OMInterfaces
         {
             PdfPressStoredData PdfPressAllSettings(string minilabname);
 
+            System.Threading.Tasks.Task<PdfPressStoredData> PdfPressAllSettingsAsync(string minilabname);
+
             /// <summary>
             /// Keys options by name with an untyped value, in the same way as
             /// IHotFolder.SaveOption.
@@ -1316,7 +1403,7 @@ namespace OMInterfaces
 
             bool SetLabId(string minilabname, string labId);
 
-            bool SetBackprintId(string minilabname, Guid? id);
+            bool SetBackprintId(Guid minilabId, Guid? id);
 
             bool SetIsTest(string minilabname, bool isTest);
 
@@ -1342,5 +1429,4 @@ namespace OMInterfaces
         #endregion
 
         #endregion
-    }
 }

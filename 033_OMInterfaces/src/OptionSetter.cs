@@ -1,3 +1,5 @@
+using OMInterfaces.Enums;
+
 namespace OMInterfaces
 {
     public static class OptionSetter

@@ -4,6 +4,9 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using OMInterfaces.Channels;
+using OMInterfaces.Enums;
+using OMInterfaces.IndexPrint;
 
 namespace OMInterfaces
 {

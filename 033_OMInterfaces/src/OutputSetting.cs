@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
+using OMInterfaces.Channels;
+using OMInterfaces.Enums;
+using OMInterfaces.IndexPrint;
 
 namespace OMInterfaces
 {
+#if GEN_A_COPY // older data-class form of OutputSetting (OutputSetting.2.cs), left out of the build
     /// <summary>
     /// Equality compares the base fields plus the output text, names, folder, type, minilab id and
     /// index print fields. IccProfileUri, AdobeRGBUri and both job id sets are not compared.
@@ -82,6 +86,7 @@ namespace OMInterfaces
         {
         }
     }
+#endif
 
     /// <summary>
     /// Equals(object) here accepts only OutputSetting instances. Two plain OutputSettingBase

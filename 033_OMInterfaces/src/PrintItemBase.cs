@@ -1,4 +1,6 @@
 using System;
+using ImageInterfaces.IccProfiles;
+using OMInterfaces.Enums;
 
 namespace OMInterfaces
 {

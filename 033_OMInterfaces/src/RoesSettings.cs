@@ -67,9 +67,11 @@ namespace OMInterfaces
         public double? widthIn, lengthIn;
     }
 
+#if GEN_A_COPY // older copy of OMInterfaces.BackPrint.BackprintList, left out of the build
     public class BackprintList
     {
         public Guid? Id { get; set; }
         public string Name { get; set; }
     }
+#endif
 }

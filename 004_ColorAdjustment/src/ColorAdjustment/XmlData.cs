@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Windows.Media.Imaging;
 using System.Xml;
+using ImageInterfaces;
 
 namespace ColorAdjustment
 {
@@ -43,7 +44,7 @@ namespace ColorAdjustment
                 }
             }
 
-            public OMInterfaces.AdjustValuesEventArgs AdjustValues = new OMInterfaces.AdjustValuesEventArgs(3);
+            public AdjustValuesEventArgs AdjustValues = new AdjustValuesEventArgs(3);
         }
 
         /// <summary>

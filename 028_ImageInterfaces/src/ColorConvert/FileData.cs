@@ -11,6 +11,8 @@ namespace ImageInterfaces.ColorConvert {
 		public string Filename;
 		public int PixelWidth;
 		public int PixelHeight;
+		public FileData() {
+		}
 		public FileData(string filename) {
 			Filename = filename;
 		}

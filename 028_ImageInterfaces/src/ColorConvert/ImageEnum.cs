@@ -1,8 +1,8 @@
 namespace ImageInterfaces.ColorConvert {
 	/// <summary>
-	/// Result codes for image loading, with OK meaning success.
+	/// Result codes for image loading, with Good meaning success.
 	/// </summary>
 	public enum ImageEnum {
-		OK, NonImage, PdfImage, Instant, CorruptProfile, Error, Missing, IoError, Ignore, Cancelled
+		Good, NoImage, PdfImage, Instant, ImageColorError, Error, NotFound, Locked, Ignore, Cancelled
 	}
 }

@@ -62,6 +62,6 @@ namespace ImageInterfaces.IccProfiles {
 		}
 	}
 	public enum ProfileOption {
-		None, sRgb, AdobeRgb, File
+		None, sRgb, AdobeRgb, File, Printer
 	}
 }

@@ -14,6 +14,9 @@ namespace OMInterfaces.Enums
 		None = 0,
 		Duplex = 0x1,
 		Border = 0x2,
-		Index = 0x4
+		Index = 0x4,
+		Optimize = 0x8,
+		IndexPrints = Index,
+		LenticularIndexPrint = Index
 		}
 	}

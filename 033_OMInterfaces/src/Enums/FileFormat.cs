@@ -10,5 +10,12 @@ namespace OMInterfaces.Enums
 		Image = 2,
 		Pdf = 3,
 		Ai = 4,
+		Other = 5,
+		Broken = 6,
+		// The names the outputs read the formats by: Image is a JPEG, Other any other image file.
+		Normal = Image,
+		Jpg = Image,
+		Jpeg = Image,
+		Tiff = Other,
 		}
 	}

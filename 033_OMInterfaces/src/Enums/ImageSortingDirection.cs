@@ -6,6 +6,9 @@ namespace OMInterfaces.Enums
 	public enum ImageSortingDirection
 		{
 		SortAscending = 0,
-		SortReverse = 0x20
+		SortReverse = 0x20,
+		Ascending = SortAscending,
+		NormalOrder = SortAscending,
+		ReverseOrder = SortReverse
 		}
 	}

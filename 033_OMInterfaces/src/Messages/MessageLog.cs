@@ -13,6 +13,6 @@ namespace OMInterfaces.Messages
 	/// </summary>
 	public enum MessageStatus
 		{
-		Ok, Error
+		Ok, Error, Information, Warning
 		}
 	}

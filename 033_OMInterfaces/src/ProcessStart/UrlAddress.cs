@@ -18,6 +18,10 @@ namespace OMInterfaces.ProcessStart
 		Wallet,
 		Darkroom,
 		Hotfolder,
-		SldConnector
+		SldConnector,
+		// Other names for the pages above.
+		OrderManagerHelp = OrderManager,
+		UserGuide = OrderManager,
+		WebHotfolder = Hotfolder
 		}
 	}

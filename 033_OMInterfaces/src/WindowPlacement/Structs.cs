@@ -1,6 +1,6 @@
 using System;
 
-namespace OMSettings
+namespace OMInterfaces.WindowPlacement
 {
     [Serializable]
     public struct RECT
