@@ -1,4 +1,3 @@
-using OMInterfaces.Utility;
 using OMSqlite2016a;
 using OMSqlite2017a;
 using OMSqlite2020a;

@@ -10,7 +10,6 @@ using OMInterfaces;
 using OMInterfaces.Enums;
 using OMInterfaces.MinilabInterfaces;
 using OMPrintInterfaces;
-using OMPrintInterfaces.PaperProgram;
 using OMSqlite2020a;
 using OMPrintInterfaces.Order;
 

@@ -10,7 +10,6 @@ using NoritsuHFOutput.NoritsuHf;
 using MeldaNia;
 using ImageInterfaces.IccProfiles;
 using OMInterfaces;
-using OMInterfaces.Order;
 using OMPrintInterfaces;
 using OMPrintInterfaces.Order;
 using OMSqlite2020a;

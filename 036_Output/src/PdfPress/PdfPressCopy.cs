@@ -11,7 +11,6 @@ using OMInterfaces.MinilabInterfaces;
 using OMInterfaces.Enums;
 using OMPrintInterfaces;
 using OMPrintInterfaces.Order;
-using OMPrintInterfaces.PaperProgram;
 using OMSqlite2020a;
 using PdfWrite;
 

@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using OMInterfaces;
 
-namespace OMInterfaces {
+namespace OMPrintInterfaces {
     public static class FileHelper {
         const string Tempfolder = "IPSTEMP";
 
@@ -27,6 +28,92 @@ namespace OMInterfaces {
                 await Task.Delay(500);
                 return await DirectoryExistsAsync(folder, --retry);
             }
+        }
+
+        /// <summary>
+        /// Creates the folder (and its parents) if it is missing. An IO error is retried after a
+        /// 500 ms pause until retry drops below zero, then thrown.
+        /// </summary>
+        public static DirectoryInfo DirectoryCreate(string folder, int retry = 0) {
+            try {
+                return Directory.CreateDirectory(folder);
+            }
+            catch(IOException) {
+                if(retry <= 0) {
+                    throw;
+                }
+                Thread.Sleep(500);
+                return DirectoryCreate(folder, --retry);
+            }
+        }
+
+        /// <summary>
+        /// Creates the folder off the calling thread and returns its full path; errors are thrown.
+        /// </summary>
+        public async static Task<string> DirectoryCreateAsync(string folder) {
+            var directoryInfo = await Task.Run(() => DirectoryCreate(folder, 3));
+            return directoryInfo.FullName;
+        }
+
+        /// <summary>
+        /// Deletes the subfolders of folder (with their contents) that match the pattern.
+        /// </summary>
+        public static void ClearFolders(string folder, OrderStatusEnum orderStatus = OrderStatusEnum.Removed, string pattern = "*") {
+            if(!Directory.Exists(folder)) {
+                return;
+            }
+            foreach(var directory in Directory.GetDirectories(folder, pattern)) {
+                Directory.Delete(directory, true);
+            }
+        }
+
+        /// <summary>
+        /// Deletes the files of folder that match the pattern.
+        /// </summary>
+        public static void ClearFiles(string folder, OrderStatusEnum orderStatus, string pattern) {
+            if(!Directory.Exists(folder)) {
+                return;
+            }
+            foreach(var file in Directory.GetFiles(folder, pattern)) {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// The file name with the first free number added, e.g. "a.pdf" gives "a(1).pdf" when
+        /// "a.pdf" exists.
+        /// </summary>
+        public static string GetUniqueFile(string file) {
+            var folder = Path.GetDirectoryName(file) ?? "";
+            var name = Path.GetFileNameWithoutExtension(file);
+            var extension = Path.GetExtension(file);
+            var unique = file;
+            for(var i = 1; File.Exists(unique); i++) {
+                unique = Path.Combine(folder, $"{name}({i}){extension}");
+            }
+            return unique;
+        }
+
+        /// <summary>
+        /// Frees the space taken by the work folders that earlier runs left in IPSTEMP; a folder
+        /// still in use is left.
+        /// </summary>
+        public async static Task CheckFreeSpace() {
+            await Task.Run(() => {
+                var tempPath = Path.Combine(Path.GetTempPath(), Tempfolder);
+                if(!Directory.Exists(tempPath)) {
+                    return;
+                }
+                foreach(var directory in Directory.GetDirectories(tempPath)) {
+                    try {
+                        Directory.Delete(directory, true);
+                    }
+                    catch(IOException) {
+                    }
+                    catch(UnauthorizedAccessException) {
+                    }
+                }
+            });
         }
 
         /// <summary>
