@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Watcher;
@@ -11,7 +12,7 @@ namespace Tests
 	public class WatcherTests
 	{
 		[Fact]
-		public async Task DownloadPollerReportsOnlyCompleteOrderFolders()
+		public async Task DownloadPollerReportsCompleteOrderFoldersAddedAndRemoved()
 		{
 			var root = Path.Combine(Path.GetTempPath(), "watch" + Guid.NewGuid().ToString("N"));
 			var complete = Path.Combine(root, "order 1001");
@@ -37,12 +38,13 @@ namespace Tests
 
 				await poller.StartWatcher();
 				Assert.True(await downloaded.WaitAsync(TimeSpan.FromSeconds(15)));
+				Directory.Delete(complete, true);
+				Assert.True(await downloaded.WaitAsync(TimeSpan.FromSeconds(15)));
 				await poller.StopWatch();
 				lock (reported)
 				{
-					var e = Assert.Single(reported);
-					Assert.Equal(complete, e.Folder);
-					Assert.Equal(MeldaNiatatus.Download, e.Dakisevent);
+					Assert.Equal(new[] { (complete, MeldaNiatatus.Added), (complete, MeldaNiatatus.Removed) },
+						reported.Select(e => (e.Folder, e.Dakisevent)));
 				}
 			}
 			finally

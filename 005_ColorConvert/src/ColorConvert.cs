@@ -10,8 +10,11 @@ using System.Windows.Media.Imaging;
 
 namespace ColorConvert
 {
-    using OMPrintInterfaces;
+    using ImageInterfaces;
+    using ImageInterfaces.ColorConvert;
+    using ImageInterfaces.IccProfiles;
     using OMInterfaces;
+    using OMInterfaces.Extensions;
 
     public sealed class ImageProcessor : IImageProcessor
     {
@@ -46,7 +49,7 @@ namespace ColorConvert
                 // chosen by the RGB or ICC option.
                 if (_profileSettings.AddProfile)
                 {
-                    return _profileSettings.UseIccProfile == ProfileOption.Rgb ? _profileSettings.AdobeRGBUri : _profileSettings.IccProfileUri;
+                    return _profileSettings.UseIccProfile == ProfileOption.AdobeRgb ? _profileSettings.AdobeRGBUri : _profileSettings.IccProfileUri;
                 }
 
                 return null;
@@ -111,6 +114,78 @@ namespace ColorConvert
 
         public FileData ProcessImage(string inputFile, string outputFile, AdjustValuesEventArgs adjustValues, Size? productSize, short? dpi = null)
         {
+            return ProcessImage(inputFile, outputFile, adjustValues, productSize, dpi, true);
+        }
+
+        /// <summary>
+        /// Without crop the product size only sets the print size that the dpi resamples to; the
+        /// whole image is kept.
+        /// </summary>
+        public FileData ProcessImage(string inputFile, string outputFile, AdjustValuesEventArgs adjustValues, Size productSize, bool crop, short? dpi = null)
+        {
+            return ProcessImage(inputFile, outputFile, adjustValues, productSize, dpi, crop);
+        }
+
+        /// <summary>
+        /// The image is always decoded and written as a TIFF (the extension becomes .tif); PDFs are
+        /// copied as they are.
+        /// </summary>
+        public FileData ProcessImage2Tif(string inputFile, string outputFile, AdjustValuesEventArgs adjustValues)
+        {
+            if (outputFile.Length > 260)
+            {
+                throw new PathTooLongException();
+            }
+
+            if (Path.GetExtension(inputFile) == ".pdf")
+            {
+                WriteImageFile.SaveImage(inputFile, outputFile, 5);
+                return new FileData { Filename = outputFile };
+            }
+
+            string? tempFile = null;
+            if (Path.ChangeExtension(outputFile, ".tif").Equals(inputFile, StringComparison.CurrentCultureIgnoreCase))
+            {
+                tempFile = System.IO.Path.GetTempFileName();
+                File.Copy(inputFile, tempFile, true);
+                inputFile = tempFile;
+            }
+
+            var result = new FileData();
+            try
+            {
+                var imageInfo = ImageHelpers.GetImageInfo(inputFile, 5);
+                result.PixelHeight = imageInfo.PixelHeight;
+                result.PixelWidth = imageInfo.PixelWidth;
+
+                var calcWidth = CalcWidthLength(_maxSize, result.PixelWidth, result.PixelHeight);
+                var b = ImageHelpers.GetBitmapImage(inputFile, calcWidth, isLandscape: false, false, BitmapCacheOption.OnLoad);
+                var context = imageInfo.Contexts != null && imageInfo.Contexts.Count > 0 ? imageInfo.Contexts[0] : null;
+
+                (var image, context) = ProcessImage(b, _profileSettings, context, adjustValues);
+                result.Filename = WriteImageFile.SaveTiff(outputFile, image!, _profileSettings.AddProfile ? context : null);
+            }
+            catch (Exception ex)
+            {
+                throw new Exception("Process image error", ex);
+            }
+
+            if (tempFile != null && File.Exists(tempFile))
+            {
+                try
+                {
+                    File.Delete(tempFile);
+                }
+                catch (Exception)
+                {
+                }
+            }
+
+            return result;
+        }
+
+        private FileData ProcessImage(string inputFile, string outputFile, AdjustValuesEventArgs adjustValues, Size? productSize, short? dpi, bool crop)
+        {
             // 260 characters is the classic Windows MAX_PATH limit. The check fails early here
             // instead of after the costly processing.
             if (outputFile.Length > 260)
@@ -136,7 +211,7 @@ namespace ColorConvert
             FileData result;
             try
             {
-                result = ProcessImage1(inputFile, outputFile, adjustValues, productSize, dpi);
+                result = ProcessImage1(inputFile, outputFile, adjustValues, productSize, dpi, crop);
             }
             catch (Exception ex)
             {
@@ -241,6 +316,23 @@ namespace ColorConvert
             return frame;
         }
 
+        public BitmapFrame GetPdfBitmapSource(string inputFile, Size productSizeIn, short dpi, AdjustValuesEventArgs? adjustValues = null, bool invert = false)
+        {
+            return GetBitmapSourcePdf(inputFile, productSizeIn, dpi, adjustValues, invert);
+        }
+
+        /// <summary>
+        /// A white page of the product size at the given dpi, e.g. 6x4 in at 300 dpi is 1800x1200
+        /// pixels.
+        /// </summary>
+        public BitmapFrame GetBlankBitmapSource(Size productSizeIn, short dpi)
+        {
+            var sizePx = ImageHelpers.GetProductPixels(productSizeIn, dpi);
+            var wb = new WriteableBitmap((int)Math.Round(sizePx.Width), (int)Math.Round(sizePx.Height), dpi, dpi, PixelFormats.Bgr24, null);
+            WriteBlank(wb);
+            return ImageHelpers.GetBitmapFrame(wb);
+        }
+
         /// <summary>
         /// Puts the bitmap at the top-left of a larger white canvas when either product side is
         /// below minSizeIn. Both sides grow by the factor that lifts each side up to the minimum.
@@ -314,7 +406,7 @@ namespace ColorConvert
 
         #region private
 
-        private FileData ProcessImage1(string inputFile, string outputFile, AdjustValuesEventArgs? adjustValues, Size? productSize, short? dpi = null)
+        private FileData ProcessImage1(string inputFile, string outputFile, AdjustValuesEventArgs? adjustValues, Size? productSize, short? dpi = null, bool crop = true)
         {
             var result = new FileData();
 
@@ -347,7 +439,7 @@ namespace ColorConvert
             var needsAdjust = ImageHelpers.CheckColorConvert(_profileSettings, imageInfo.Format);
             if (needsAdjust == false)
             {
-                needsAdjust = NeedsAdjust(imageInfo.Format, calcWidth, 0, adjustValues, productSize.HasValue, invert: false, dpi);
+                needsAdjust = NeedsAdjust(imageInfo.Format, calcWidth, 0, adjustValues, crop && productSize.HasValue, invert: false, dpi);
             }
 
             if (needsAdjust == false)
@@ -392,7 +484,7 @@ namespace ColorConvert
                 context = null;
             }
 
-            (image, context) = ProcessImage(b, _profileSettings, context, adjustValues, _checkMinSize, productSize, dpi, false);
+            (image, context) = ProcessImage(b, _profileSettings, context, adjustValues, _checkMinSize, productSize, dpi, false, crop);
 
             if (_profileSettings.AddProfile)
             {
@@ -495,11 +587,11 @@ namespace ColorConvert
         /// at that dpi.
         /// </summary>
         private static (BitmapSource? bitmap, ColorContext? context) ProcessImage(BitmapSource bitmapSource, ProfileSettings? profileSettings, ColorContext? context, AdjustValuesEventArgs? adjustValues,
-            double? minSize, Size? productSize, short? dpi, bool rotate)
+            double? minSize, Size? productSize, short? dpi, bool rotate, bool crop = true)
         {
             (bitmapSource, var profile, _) = ImageHelpers.ColorConvertImage(bitmapSource, profileSettings, context);
 
-            if (productSize != null)
+            if (productSize != null && crop)
             {
                 // cropping only when product size is set
                 try

@@ -1,5 +1,8 @@
 using ColorAdjustment;
+using ImageInterfaces;
+using ImageInterfaces.IccProfiles;
 using OMInterfaces;
+using OMInterfaces.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -315,11 +318,11 @@ namespace ColorConvert
         /// </summary>
         /// <param name="fileName"></param>
         /// <param name="decodeWidth"></param>
-        /// <param name="rotate"></param>
+        /// <param name="isLandscape"></param>
         /// <param name="invert"></param>
         /// <param name="bitmapCacheOption"></param>
         /// <returns></returns>
-        public static BitmapImage GetBitmapImage(string fileName, int decodeWidth, bool rotate, bool invert, BitmapCacheOption bitmapCacheOption = BitmapCacheOption.OnLoad)
+        public static BitmapImage GetBitmapImage(string fileName, int decodeWidth, bool isLandscape, bool invert, BitmapCacheOption bitmapCacheOption = BitmapCacheOption.OnLoad)
         {
             try
             {
@@ -335,7 +338,7 @@ namespace ColorConvert
                 // 270.
                 if (invert)
                 {
-                    if (rotate)
+                    if (isLandscape)
                     {
                         bi.Rotation = Rotation.Rotate270;
                     }
@@ -347,7 +350,7 @@ namespace ColorConvert
                 }
                 else
                 {
-                    if (rotate)
+                    if (isLandscape)
                     {
                         bi.Rotation = Rotation.Rotate90;
                     }
@@ -371,7 +374,7 @@ namespace ColorConvert
                 }
                 else
                 {
-                    return ImageHelpers.GetBitmapImage(fileName, decodeWidth, rotate, invert, BitmapCacheOption.Default);
+                    return ImageHelpers.GetBitmapImage(fileName, decodeWidth, isLandscape, invert, BitmapCacheOption.Default);
                 }
             }
             catch (Exception ex)
@@ -459,7 +462,7 @@ namespace ColorConvert
         /// <param name="profileSettings"></param>
         /// <param name="sourceColorContext"></param>
         /// <returns></returns>
-        public static (BitmapSource, ColorContext, bool) ColorConvertImage(BitmapSource bms, ProfileSettings profileSettings, ColorContext sourceColorContext)
+        public static (BitmapSource, ColorContext, bool) ColorConvertImage(BitmapSource bms, ProfileSettings profileSettings, ColorContext sourceColorContext = null)
         {
             bool result = false;
             PixelFormat format = bms.Format;
@@ -477,15 +480,15 @@ namespace ColorConvert
             }
 
             ColorContext destColorContext = null;
-            if (profileSettings.UseIccProfile == ProfileOption.Custom)
+            if (profileSettings.UseIccProfile == ProfileOption.File)
             {
                 destColorContext = new ColorContext(new Uri(profileSettings.IccProfileUri));
             }
-            else if (profileSettings.UseIccProfile == ProfileOption.sRGB)
+            else if (profileSettings.UseIccProfile == ProfileOption.sRgb)
             {
                 destColorContext = new ColorContext(PixelFormats.Bgr24);
             }
-            else if(profileSettings.UseIccProfile == ProfileOption.AdobeRGB)
+            else if(profileSettings.UseIccProfile == ProfileOption.AdobeRgb)
             {
                 var profilePath = AdobeRGBFinder.GetAdobeRgbProfile();
                 if(profilePath is null)
@@ -723,6 +726,15 @@ namespace ColorConvert
                 bitmapFrame.Freeze();
                 return bitmapFrame;
             }
+        }
+        /// <summary>
+        /// BitmapFrame with no thumbnail, metadata or colour context
+        /// </summary>
+        public static BitmapFrame GetBitmapFrame(BitmapSource bms)
+        {
+            var bitmapFrame = BitmapFrame.Create(bms);
+            bitmapFrame.Freeze();
+            return bitmapFrame;
         }
         /// <summary>
         /// 指定のDPIの変換された商品のピクセルサイズを取得

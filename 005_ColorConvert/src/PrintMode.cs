@@ -5,8 +5,8 @@ namespace ColorConvert
     /// </summary>
     public enum PrintMode
     {
-        Fixed,
-        Variable
+        FixedSize,
+        StretchToFit
     }
 
     /// <summary>
@@ -16,6 +16,10 @@ namespace ColorConvert
     {
         Minilab,
         D700,
-        D800
+        D800,
+        P3,
+        Fuji,
+        Microlab,
+        Noritsu
     }
 }

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using ImageInterfaces.ColorConvert;
 using OMInterfaces;
 
 namespace ColorConvert

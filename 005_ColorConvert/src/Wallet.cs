@@ -3,7 +3,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using ImageInterfaces.IccProfiles;
 using OMInterfaces;
+using OMInterfaces.Extensions;
+using OMInterfaces.Wallet;
 
 namespace ColorConvert
 {
@@ -25,10 +28,18 @@ namespace ColorConvert
         }
 
         /// <summary>
+        /// The pixel budget takes the same 36 megapixel default as ImageProcessor; it is only used
+        /// when no print resolution is given.
+        /// </summary>
+        public Wallet(ProfileSettings profileSettings) : this(profileSettings, 36)
+        {
+        }
+
+        /// <summary>
         /// Any failure is rethrown wrapped as "Wallet image error", keeping the original exception
         /// as the inner one.
         /// </summary>
-        public string SaveWalletFile(string printFile, string destFile, OMInterfaces.WalletParams walletParams, out double pageWidIn, out double pageHtIn)
+        public string SaveWalletFile(string printFile, string destFile, OMInterfaces.Wallet.WalletParams walletParams, out double pageWidIn, out double pageHtIn)
         {
             try
             {
@@ -41,7 +52,7 @@ namespace ColorConvert
             }
         }
 
-        public string SaveWalletFile(string printFile, string destFile, OMInterfaces.WalletParams walletParams)
+        public string SaveWalletFile(string printFile, string destFile, OMInterfaces.Wallet.WalletParams walletParams)
         {
             try
             {
@@ -103,6 +114,11 @@ namespace ColorConvert
             {
                 throw new Exception("Wallet image could not be saved", ex);
             }
+        }
+
+        public string GetWalletFile(string printFile, string destFile, WalletParams walletParams)
+        {
+            return GetWalletFile(printFile, destFile, walletParams, false);
         }
 
         /// <summary>

@@ -3,8 +3,11 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using ImageInterfaces;
+using ImageInterfaces.ColorConvert;
+using ImageInterfaces.IccProfiles;
 using OMInterfaces;
-using OMPrintInterfaces;
+using OMInterfaces.Extensions;
 
 namespace ColorConvert
 {
@@ -21,7 +24,22 @@ namespace ColorConvert
         private Size _productSizePx;
         private readonly bool _fill2Page;
         private readonly bool _fill2Product;
-        private readonly bool _cropMarks;
+        private bool _cropMarks;
+
+        /// <summary>
+        /// Crop marks are drawn around a product that is smaller than the page.
+        /// </summary>
+        public bool CropMarks
+        {
+            get => _cropMarks;
+            set => _cropMarks = value;
+        }
+
+        /// <summary>
+        /// A product smaller than the page is centred on the printable rect; otherwise it sits at
+        /// the rect's top-left corner.
+        /// </summary>
+        public bool CentreImage { get; set; } = true;
     
         public WinObriVocess(ProfileSettings profileSettings,  bool fill2Page,  bool cropMarks, double maxMpix = 12, bool fill2Product = true)
         {
@@ -33,6 +51,91 @@ namespace ColorConvert
             _maxMpix = (int)(maxMpix * 1e6);
             _fill2Product = fill2Product;
             
+        }
+
+        /// <summary>
+        /// crop fills the product with the image, cutting what overflows; otherwise the whole image
+        /// is fitted inside the product.
+        /// </summary>
+        public WinObriVocess(ProfileSettings profileSettings, bool crop) : this(profileSettings, false, false, 12, crop)
+        {
+        }
+
+        /// <summary>
+        /// Drawing is done in 96-per-inch units (the page rect's X/Y are the unprintable margins);
+        /// the device pixel sizes only set how large the image is decoded. A page number above 0 is
+        /// written in the bottom-left corner of the printable rect.
+        /// </summary>
+        public DrawingVisual GetVisual1(string fileName, AdjustValuesEventArgs printJobAdjustValues, Rect pageRect96, Size pageSizePx, Size productSize96, Size productSizePx, bool printJobInvert, int pageNumber)
+        {
+            var imInf = ImageHelpers.GetImageInfo(fileName);
+            // Turn the product to the page orientation, in both units.
+            if (pageRect96.Size.IsLandscape() != productSize96.IsLandscape())
+            {
+                productSize96 = productSize96.Rotate();
+                productSizePx = productSizePx.Rotate();
+            }
+
+            var rotate = imInf.IsLandscape() != productSize96.IsLandscape();
+            // Decode at no more pixels than the printer puts on the page or on the product.
+            var areaPx = _fill2Page || productSizePx.Width > pageSizePx.Width || productSizePx.Height > pageSizePx.Height
+                ? pageSizePx.Width * pageSizePx.Height
+                : productSizePx.Width * productSizePx.Height;
+            var mpPage = areaPx > _maxMpix ? _maxMpix : Convert.ToInt32(areaPx);
+            var wid = ImageHelpers.CalcWidthLength(mpPage, imInf.PixelWidth, imInf.PixelHeight);
+            var (bmInput, ccprofile) = GetBitmapSource(fileName, wid, rotate, printJobInvert, imInf.Contexts, printJobAdjustValues);
+            var wholeRect = new Rect(new Point(0, 0), new Size(pageRect96.Width + pageRect96.X * 2, pageRect96.Height + pageRect96.Y * 2));
+
+            if (_fill2Page)
+            {
+                bmInput = ImageHelpers.CropBitmap(bmInput, pageRect96.Size);
+                return DrawImage(ImageHelpers.GetBitmapFrame(bmInput, null, null, ccprofile, _profileSettings.AddProfile), wholeRect, pageRect96, null, pageNumber, pageRect96);
+            }
+
+            if (productSize96.Width < pageRect96.Width || productSize96.Height < pageRect96.Height) // product is smaller than page
+            {
+                var prodRect = CentreImage ? FitProdInPage(productSize96, pageRect96) : new Rect(pageRect96.Location, productSize96);
+                Rect imageRect;
+                if (_fill2Product)
+                {
+                    imageRect = prodRect;
+                    bmInput = ImageHelpers.CropBitmap(bmInput, prodRect.Size);
+                }
+                else
+                {
+                    imageRect = GetImageRectFit(bmInput, prodRect, productSize96);
+                }
+
+                var frame = ImageHelpers.GetBitmapFrame(bmInput, null, null, ccprofile, _profileSettings.AddProfile);
+                return DrawImage(frame, wholeRect, imageRect, _cropMarks ? prodRect : (Rect?)null, pageNumber, pageRect96);
+            }
+
+            Rect imageRectFit;
+            if (_fill2Product)
+            {
+                bmInput = ImageHelpers.CropBitmap(bmInput, pageRect96.Size);
+                imageRectFit = FillImageInProductRect(bmInput, pageRect96);
+            }
+            else
+            {
+                imageRectFit = FitImageInProductRect(bmInput, pageRect96);
+            }
+            return DrawImage(ImageHelpers.GetBitmapFrame(bmInput, null, null, ccprofile, _profileSettings.AddProfile), wholeRect, imageRectFit, null, pageNumber, pageRect96);
+        }
+
+        /// <summary>
+        /// A white sheet (printable rect plus its margins on both sides) for a page with no image.
+        /// The visual is drawn in 96-per-inch units, so the printer's dpi does not change it.
+        /// </summary>
+        public DrawingVisual GetBlankBitmapSource(Rect pageRect96, short dpi)
+        {
+            var wholeRect = new Rect(new Point(0, 0), new Size(pageRect96.Width + pageRect96.X * 2, pageRect96.Height + pageRect96.Y * 2));
+            var dv = new DrawingVisual();
+            using (var dc = dv.RenderOpen())
+            {
+                dc.DrawRectangle(Brushes.White, null, wholeRect);
+            }
+            return dv;
         }
         /// <summary>
         /// The page rect is in printer pixels and its X/Y are the unprintable margins; the full
@@ -133,7 +236,7 @@ namespace ColorConvert
         private (BitmapSource bmInput, ColorContext ccprofile) GetBitmapSource(string printJobImageFilename, int wid, bool rotate, bool printJobInvert,
             System.Collections.Generic.IList<ColorContext> imageInfoContexts, AdjustValuesEventArgs printJobAdjustValues)
         {
-            var bmInput =  ImageHelpers.GetBitmapImage(printJobImageFilename,  wid, rotate, printJobInvert);
+            BitmapSource bmInput =  ImageHelpers.GetBitmapImage(printJobImageFilename,  wid, rotate, printJobInvert);
             var (item1, item2, _) = imageInfoContexts != null ? ImageHelpers.ColorConvertImage(bmInput, _profileSettings, imageInfoContexts.FirstOrDefault()) : ImageHelpers.ColorConvertImage(bmInput, _profileSettings);
             bmInput = item1;
             ColorContext ccprofile = item2;
@@ -311,7 +414,7 @@ namespace ColorConvert
         /// White background for the whole sheet is drawn first so the image and marks sit on top of
         /// it.
         /// </summary>
-        private static DrawingVisual DrawImage(BitmapSource bi, Rect fullPageRect,Rect productRect, Rect? rectCrop = null )
+        private static DrawingVisual DrawImage(BitmapSource bi, Rect fullPageRect,Rect productRect, Rect? rectCrop = null, int pageNumber = 0, Rect? printRect = null)
         {
             DrawingVisual dv = new DrawingVisual();
             DrawingContext dc = dv.RenderOpen();
@@ -324,6 +427,11 @@ namespace ColorConvert
 
            
             dc.DrawImage(bi, productRect);
+            if (pageNumber > 0 && printRect.HasValue)
+            {
+                var text = new FormattedText(pageNumber.ToString(), System.Globalization.CultureInfo.InvariantCulture, FlowDirection.LeftToRight, new Typeface("Arial"), 8, Brushes.Gray, 1.0);
+                dc.DrawText(text, new Point(printRect.Value.X + 2, printRect.Value.Bottom - text.Height - 2));
+            }
             dc.Close();
             return dv;
         }

@@ -61,8 +61,11 @@ namespace ColorConvert
                 // locked.
                 if (retry > 0)
                 {
+                    // The file is released first, or the retry could not open it again.
+                    fileStream.Close();
                     Thread.Sleep(500);
                     WriteJpgFile(destinationFrame, outputFile, --retry);
+                    return;
                 }
                 throw new Exception("File IO error", ioException);
             }
@@ -102,6 +105,30 @@ namespace ColorConvert
             var wb = BitmapFrame.Create(bms);
             wb.Freeze();
             return SaveImage(fileName, wb);
+        }
+
+        /// <summary>
+        /// Writes a TIFF (the extension becomes .tif), tagged with the colour context when one is
+        /// given.
+        /// </summary>
+        internal static string SaveTiff(string fileName, BitmapSource bms, ColorContext context)
+        {
+            fileName = Path.ChangeExtension(fileName, ".tif");
+            var frame = GetFrame.GetBitmapFrame(bms, null, null, context);
+            var enc = new TiffBitmapEncoder { Compression = TiffCompressOption.Lzw };
+            enc.Frames.Add(frame);
+            try
+            {
+                using (var saveToStream = new FileStream(fileName, FileMode.Create, FileAccess.Write))
+                {
+                    enc.Save(saveToStream);
+                    return fileName;
+                }
+            }
+            catch (Exception e)
+            {
+                throw new Exception(CheckDiskFull(e.HResult), e);
+            }
         }
 
         internal static void SaveImage(string fileName, string outFilename, int count = 5)

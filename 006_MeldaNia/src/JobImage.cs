@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Windows.Media.Imaging;
 using OMInterfaces;
+using OMInterfaces.Enums;
 using OMPrintInterfaces;
+using OMPrintInterfaces.Order;
 
 namespace MeldaNia
 {

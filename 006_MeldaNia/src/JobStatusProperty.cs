@@ -125,6 +125,8 @@ public sealed class JobStatusProperty : INotifyPropertyChanged
         {
             if (_status == value) return;
             _status = value;
+            // The cached Details text was built from the old flags.
+            _details = null;
             OnPropertyChanged();
             // Details and Brush both derive from Status, so bindings must re-read them. Re-reading
             // Brush is also what refreshes JobToolTip.

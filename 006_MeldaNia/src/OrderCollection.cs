@@ -136,7 +136,10 @@ namespace MeldaNia
             }
         }
 
-        public static RalrenoOrder GetFirstSelectedOrder(bool isprinted)
+        /// <summary>
+        /// Without an argument, looks among the printed orders (the Printed tab).
+        /// </summary>
+        public static RalrenoOrder GetFirstSelectedOrder(bool isprinted = true)
         {
             lock (orderLock)
             {
@@ -148,9 +151,10 @@ namespace MeldaNia
 
         /// <summary>
         /// Despite the name, selection is not checked: returns the first active job of the first
-        /// order with the given printed state that has one.
+        /// order with the given printed state that has one. Without an argument, looks among the
+        /// printed orders (the Printed tab).
         /// </summary>
-        public static RalrenoJob GetFirstSelectedJob(bool isprinted)
+        public static RalrenoJob GetFirstSelectedJob(bool isprinted = true)
         {
             lock (orderLock)
             {

@@ -24,12 +24,19 @@ namespace MeldaNia
         public Guid Id { get; set; } = Guid.NewGuid();
         private readonly string _fulfiller;
         public readonly string FulfillerId;
-        private string _urlString;
-        private SuccessStatus _success1;
-        private DateTime? _printedDatetime;
         public string CancelFolder;
-        private bool _isActive;
         public string Name { get; set; }
+
+        /// <summary>
+        /// Holds the job's status flags and printing state; Status, PrintedSuccess,
+        /// PrintingMessage, PrintingMessage1, UrlString, PrintedDatetime and isActive read and
+        /// write it.
+        /// </summary>
+        public JobStatusProperty JobStatusProperty { get; }
+
+        public string Fulfiller => _fulfiller;
+
+        public int ImageCount => Imagelist.Count;
 
         public string ValidName => RegexFileConverter.ValidFilename(Name);
 
@@ -51,7 +58,6 @@ namespace MeldaNia
         public PrintChannel JobChannel { get; } = new PrintChannel();
         
         public List<JobImage> Imagelist { get; } = new List<JobImage>();
-        private string _printingMessage = string.Empty;
 
         private List<(string, string)> Specifications { get; set; }
         
@@ -151,7 +157,7 @@ namespace MeldaNia
         /// With WidthIn 0 it stays empty and is recomputed on every read. For example, 4 and 6 give
         /// "4x6", formatted with the current culture.
         /// </summary>
-        private string ProductSize
+        public string ProductSize
         {
             get
             {
@@ -292,8 +298,8 @@ namespace MeldaNia
             return options;
         }
 
-        private int Printcount { get; set; }
-        private int? Pagecount { get; set; }
+        public int Printcount { get; private set; }
+        public int? Pagecount { get; private set; }
 
         /// <summary>
         /// The flag is toggled off only when it is present, so this never sets it. Both helpers go
@@ -343,7 +349,7 @@ namespace MeldaNia
 
         public RalrenoJob()
         {
-
+            JobStatusProperty = new JobStatusProperty(this);
         }
 
         /// <summary>
@@ -351,7 +357,7 @@ namespace MeldaNia
         /// snapshot of the source list. The copy gets a new Id. FulfillerId, Specifications,
         /// IsIndex, CancelFolder, PrintedDatetime and UrlString are not carried over.
         /// </summary>
-        public RalrenoJob(RalrenoJob ralrenoJob)
+        public RalrenoJob(RalrenoJob ralrenoJob) : this()
         {
             Printcount = ralrenoJob.Printcount;
             Pagecount = ralrenoJob.Pagecount;
@@ -395,7 +401,7 @@ namespace MeldaNia
         /// IsPrerendered enumerate it. FormatId is left empty here, and NoChannel is set only if
         /// jobStatus already carries it.
         /// </summary>
-        public RalrenoJob(OrderChannelStatus jobStatus, string fulfiller, string fulfillerId, string name,  List<JobImage> images, int printcount, int? pageCount, bool isPhotoFactory, List<(string, string)> specifications, double widthIn, double heightIn)
+        public RalrenoJob(OrderChannelStatus jobStatus, string fulfiller, string fulfillerId, string name,  List<JobImage> images, int printcount, int? pageCount, bool isPhotoFactory, List<(string, string)> specifications, double widthIn, double heightIn) : this()
         {
             _fulfiller = fulfiller;
             FulfillerId = fulfillerId;
@@ -454,33 +460,33 @@ namespace MeldaNia
 
         public DateTime? PrintedDatetime
         {
-            get => _printedDatetime;
+            get => JobStatusProperty.PrintedDatetime;
             set
             {
-                if (value.Equals(_printedDatetime)) return;
-                _printedDatetime = value; 
+                if (value.Equals(JobStatusProperty.PrintedDatetime)) return;
+                JobStatusProperty.PrintedDatetime = value; 
                 OnPropertyChanged();
             }
         }
 
         public string PrintingMessage1
         {
-            get => _printingMessage1;
+            get => JobStatusProperty.PrintingMessage1;
             set
             {
-                if (value == _printingMessage1) return;
-                _printingMessage1 = value; 
+                if (value == JobStatusProperty.PrintingMessage1) return;
+                JobStatusProperty.PrintingMessage1 = value; 
                 OnPropertyChanged();
             }
         }
 
         public string PrintingMessage
         {
-            get => _printingMessage;
+            get => JobStatusProperty.PrintingMessage;
             set
             {
-                if (_printingMessage == value) return;
-                _printingMessage = value;
+                if (JobStatusProperty.PrintingMessage == value) return;
+                JobStatusProperty.PrintingMessage = value;
                 OnPropertyChanged();
             }
         }
@@ -490,12 +496,12 @@ namespace MeldaNia
         /// </summary>
         public SuccessStatus PrintedSuccess
         {
-            get => _success1;
+            get => JobStatusProperty.PrintedSuccess;
             set
             {
-                if (value == _success1)
+                if (value == JobStatusProperty.PrintedSuccess)
                     return;
-                _success1 = value;
+                JobStatusProperty.PrintedSuccess = value;
                 OnPropertyChanged();
                 OnPropertyChanged("PrintingStatus");
             }
@@ -503,22 +509,22 @@ namespace MeldaNia
 
         public string UrlString
         {
-            get => _urlString;
+            get => JobStatusProperty.UrlString;
             set
             {
-                if (value == _urlString) return;
-                _urlString = value;
+                if (value == JobStatusProperty.UrlString) return;
+                JobStatusProperty.UrlString = value;
                 OnPropertyChanged();
             }
         }
 
         public bool isActive
         {
-            get => _isActive;
+            get => JobStatusProperty.isActive;
             set
             {
-                if (_isActive == value) return;
-                _isActive = value;
+                if (JobStatusProperty.isActive == value) return;
+                JobStatusProperty.isActive = value;
                 OnPropertyChanged();
             }
         }
@@ -528,11 +534,11 @@ namespace MeldaNia
         /// </summary>
         public OrderChannelStatus Status
         {
-            get => _status;
+            get => JobStatusProperty.Status;
             set
             {
-                if (_status == value) return;
-                _status = value;
+                if (JobStatusProperty.Status == value) return;
+                JobStatusProperty.Status = value;
 
                 OnPropertyChanged();
                 OnPropertyChanged("Details");
@@ -562,9 +568,11 @@ namespace MeldaNia
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+#if GEN_A_COPY
         /// <summary>
         /// The print output assigned to a job. OutputDetails is derived text, and it is re-raised
-        /// whenever one of its inputs changes.
+        /// whenever one of its inputs changes. An older copy of the top-level MeldaNia.PrintChannel,
+        /// which is the one built.
         /// </summary>
         public sealed class PrintChannel : INotifyPropertyChanged
         {
@@ -731,10 +739,9 @@ namespace MeldaNia
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
             }
         }
+#endif
 
-        private string _printingMessage1;
         private string _productSize;
-        private OrderChannelStatus _status;
         private RalrenoOrder _ralrenoOrder;
         private List<JobOption> _jobOptions;
         private string _jobToolTip;

@@ -15,24 +15,26 @@ namespace MeldaNia
     /// </summary>
     public class RalrenoOrder : INotifyPropertyChanged
     {
-        private bool _isSelected;
         private Brush _brush;
         private readonly string _kioskId;
         private readonly Dictionary<string, string> _customCheckoutFields;
-        private bool _isPrinted;
 
         public string TransactionId { get; set; }
         public readonly Customer Customer = new Customer();
         /// <summary>
-        /// Orders start as NoChannel until a status is assigned.
+        /// Holds the order's status flags and its printed and selected state; OrderStatus,
+        /// IsPrinted and IsSelected read and write it. Orders start as NoChannel until a status is
+        /// assigned.
         /// </summary>
-        private OrderChannelStatus _orderStatus = OrderChannelStatus.NoChannel;
+        public OrderStatusProperty MeldaNiatatus { get; } = new OrderStatusProperty { OrderStatus = OrderChannelStatus.NoChannel };
+
+        public SelectedOrderJobStatus SelectedOrderJobStatus { get; } = new SelectedOrderJobStatus();
         /// <summary>
         /// Shared by all orders and read only when an order's details header is first built.
         /// </summary>
         public static bool UseBusinessName;
 
-        public RalrenoOrder(string path, DateTime? orderDate, string businessName, string ordernumber, List<RalrenoJob> jobs, string customername, string company, string address, string email, string phone, string store, string currentStore, string billingStore, string comment, bool isPhotogift, string channel, string kioskOrderId, string kioskId, Dictionary<string, string> custom_checkout_fields, Dictionary<string, string> printingOrderOptions, string transactionId, bool beenPaid, string preRenderedFile)
+        public RalrenoOrder(string path, DateTime? orderDate, string businessName, string ordernumber, string orderStatus, List<RalrenoJob> jobs, string firstName, string lastName, string company, string address, string email, string phone, string store, string currentStore, string billingStore, string comment, bool isPhotogift, string channel, string kioskOrderId, string kioskId, Dictionary<string, string> custom_checkout_fields, Dictionary<string, string> printingOrderOptions, string transactionId, bool beenPaid, string preRenderedFile)
         {
             Channel = channel;
             OrderDate = orderDate;
@@ -42,6 +44,7 @@ namespace MeldaNia
             PreRenderedFile = preRenderedFile;
             TransactionId = transactionId;
             OrderNumber = ordernumber;
+            YmlOrderStatus = orderStatus;
             BusinessName = businessName;
             Customer.Company = company;
             PrintingOrderOptions = printingOrderOptions;
@@ -55,7 +58,7 @@ namespace MeldaNia
             foreach (var p in JobsinOrder)
                 p.RalrenoOrder = this;
             Path = path;
-            Customer.CustomerName = customername;
+            Customer.CustomerName = (firstName + " " + lastName).Trim();
             Customer.Address = address;
             Customer.Email = email;
             Customer.Phone = phone;
@@ -76,6 +79,10 @@ namespace MeldaNia
         public string Path { get; private set; }
         public DateTime? OrderDate { get; set; }
         public string OrderNumber { get; }
+        /// <summary>
+        /// The :order_status text of order.yml, as read.
+        /// </summary>
+        public string YmlOrderStatus { get; }
 
         public string OrderDisplay => OrderNumber + " (" + Customer.CustomerName + ")";
 
@@ -85,7 +92,7 @@ namespace MeldaNia
             {
                 // OrderError wins over every other flag. The else-if chain below then sets
                 // priority: with NotFulfilled and MissingImages both set, the brush is DarkKhaki.
-                if (_orderStatus.HasFlag(OrderChannelStatus.OrderError))
+                if (OrderStatus.HasFlag(OrderChannelStatus.OrderError))
                 {
                     _brush = Brushes.OrangeRed;
                     return _brush;
@@ -93,23 +100,23 @@ namespace MeldaNia
 
                 // The masked test needs every bit of the flag, which is the same test HasFlag
                 // makes.
-                if ((_orderStatus & OrderChannelStatus.NotFulfilled) == OrderChannelStatus.NotFulfilled)
+                if ((OrderStatus & OrderChannelStatus.NotFulfilled) == OrderChannelStatus.NotFulfilled)
                     _brush = Brushes.DarkKhaki;
-                else if ((_orderStatus & OrderChannelStatus.NoChannel) == OrderChannelStatus.NoChannel)
+                else if ((OrderStatus & OrderChannelStatus.NoChannel) == OrderChannelStatus.NoChannel)
                     _brush = Brushes.Red;
-                else if ((_orderStatus & OrderChannelStatus.Printing) == OrderChannelStatus.Printing)
+                else if ((OrderStatus & OrderChannelStatus.Printing) == OrderChannelStatus.Printing)
                     _brush = Brushes.DarkGray;
-                else if ((_orderStatus & OrderChannelStatus.AwaitingPrinting) == OrderChannelStatus.AwaitingPrinting)
+                else if ((OrderStatus & OrderChannelStatus.AwaitingPrinting) == OrderChannelStatus.AwaitingPrinting)
                     _brush = Brushes.LightSlateGray;
-                else if ((_orderStatus & OrderChannelStatus.NoJob) == OrderChannelStatus.NoJob)
+                else if ((OrderStatus & OrderChannelStatus.NoJob) == OrderChannelStatus.NoJob)
                     _brush = new SolidColorBrush(Color.FromArgb(255, 40, 40, 40));
-                else if ((_orderStatus & OrderChannelStatus.JobError) == OrderChannelStatus.JobError)
+                else if ((OrderStatus & OrderChannelStatus.JobError) == OrderChannelStatus.JobError)
                     _brush = Brushes.DarkRed;
-                else if ((_orderStatus & OrderChannelStatus.NotRendered) == OrderChannelStatus.NotRendered)
+                else if ((OrderStatus & OrderChannelStatus.NotRendered) == OrderChannelStatus.NotRendered)
                     _brush = Brushes.DarkGoldenrod;
-                else if ((_orderStatus & OrderChannelStatus.RenderingError) == OrderChannelStatus.RenderingError)
+                else if ((OrderStatus & OrderChannelStatus.RenderingError) == OrderChannelStatus.RenderingError)
                     _brush = Brushes.DarkGoldenrod;
-                else if ((_orderStatus & OrderChannelStatus.MissingImages) == OrderChannelStatus.MissingImages)
+                else if ((OrderStatus & OrderChannelStatus.MissingImages) == OrderChannelStatus.MissingImages)
                     _brush = Brushes.DarkRed;
                 else
                     _brush = Brushes.Black;
@@ -327,14 +334,14 @@ namespace MeldaNia
 
         public OrderChannelStatus OrderStatus
         {
-            get => _orderStatus;
+            get => MeldaNiatatus.OrderStatus;
             set
             {
                 // Brush and Details are derived from the status, so their bindings are told to
                 // re-read.
-                if (_orderStatus == value)
+                if (MeldaNiatatus.OrderStatus == value)
                     return;
-                _orderStatus = value;
+                MeldaNiatatus.OrderStatus = value;
                 NotifyPropertyChanged("Brush");
                 NotifyPropertyChanged("Details");
             }
@@ -342,12 +349,12 @@ namespace MeldaNia
 
         public bool IsSelected
         {
-            get => _isSelected;
+            get => MeldaNiatatus.IsSelected;
             set
             {
-                if (_isSelected == value)
+                if (MeldaNiatatus.IsSelected == value)
                     return;
-                _isSelected = value;
+                MeldaNiatatus.IsSelected = value;
                 NotifyPropertyChanged("IsSelected");
             }
         }
@@ -367,14 +374,14 @@ namespace MeldaNia
 
         public bool IsPrinted
         {
-            // The Instant flag counts as printed whatever _isPrinted holds, so setting this to
-            // false does not make an instant order unprinted.
-            get => OrderStatus.HasFlag(OrderChannelStatus.Instant) || _isPrinted;
+            // The Instant flag counts as printed whatever MeldaNiatatus.IsPrinted holds, so setting
+            // this to false does not make an instant order unprinted.
+            get => OrderStatus.HasFlag(OrderChannelStatus.Instant) || MeldaNiatatus.IsPrinted;
             set
             {
-                if (_isPrinted == value)
+                if (MeldaNiatatus.IsPrinted == value)
                     return;
-                _isPrinted = value;
+                MeldaNiatatus.IsPrinted = value;
                 NotifyPropertyChanged("IsPrinted");
             }
         }

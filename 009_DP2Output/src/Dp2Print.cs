@@ -45,15 +45,14 @@ namespace DP2Output
             for (int i = 0, count = printJobs.Count; i < count; i++)
             {
                 var printSize = new Size(printOrder.WidthIn, printOrder.HeightIn);
-                // Every job is given the order's print size; the jobs here must be Print instances
-                // or the cast throws.
-                var result = CopyFile(((Print)printJobs[i]).ImageFilename, printSize, printJobs[i].AdjustValues);
+                // Every job is given the order's print size.
+                var result = CopyFile(printJobs[i].ImageFilename, printSize, printJobs[i].AdjustValues);
                 if (result == null || result.Filename == null)
                 {
                     return new Tuple<bool, string>(false, "Invalid image file");
                 }
 
-                ((Print)printJobs[i]).ImageFilename = Path.GetFileName(result.Filename);
+                printJobs[i].ImageFilename = Path.GetFileName(result.Filename);
                 printJobs[i].DestFilename = result.Filename;
             }
 
@@ -163,7 +162,7 @@ namespace DP2Output
                 result.Add(string.Format("AddImage(~<OrderID>~,~{0:#000}~,~{1}~,~{2}~);", itemNumber, name,
                     printJob.DestFilename));
                 result.Add(string.Format("CreateOrderItemAndJob(~<OrderID>~,~~,~~,~{0}~,~{1}~,Image,~{2}~);",
-                    ((Print)printJob).Channel, ((Print)printJob).Quantity, printJob.DestFilename));
+                    printJob.Channel, printJob.Quantity, printJob.DestFilename));
             }
 
             result.Add("MaintainOrderItems(~OrderID~, ~1~)");

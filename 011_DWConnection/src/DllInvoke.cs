@@ -23,6 +23,7 @@ namespace DWConnection
             /// kit and must stay unchanged, because the extern methods return this enum directly.
             /// </summary>
             ErrSuccess = 0,
+            Ok = ErrSuccess,
             ErrFailed = 1,
             ErrInternal = 2,
             ErrParseError = 3,

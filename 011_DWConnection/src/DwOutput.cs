@@ -1,4 +1,5 @@
-using OMInterfaces;
+using ImageInterfaces;
+using ImageInterfaces.ColorConvert;
 using OMPrintInterfaces;
 using System;
 using System.Collections.Generic;
@@ -524,7 +525,7 @@ namespace DWConnection
 
         /// <summary>
         /// Output goes to destFolder/name.jpg and the thumbnail to name_thumb.jpg, so two sources
-        /// with the same base name overwrite each other. The crop argument is not used here.
+        /// with the same base name overwrite each other.
         /// </summary>
         private AgfaOrder.Image AddImage(string filename, string destFolder, Size size, AdjustValuesEventArgs adjustValues, string photoDate, bool crop)
         {
@@ -539,7 +540,7 @@ namespace DWConnection
             var outName = Path.Combine(destFolder, fname + ".jpg");
             tFname = Path.Combine(destFolder, tFname);
 
-            fileData = _imageProcessor.ProcessImage(filename, outName, adjustValues, size);
+            fileData = _imageProcessor.ProcessImage(filename, outName, adjustValues, size, crop);
             if (fileData == null || fileData.Filename == null)
                 return null;
 

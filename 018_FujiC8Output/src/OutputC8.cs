@@ -1,6 +1,8 @@
 using Converter;
+using ImageInterfaces.ColorConvert;
 using OMInterfaces.MinilabInterfaces;
 using OMPrintInterfaces;
+using OMPrintInterfaces.Order;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,11 +45,21 @@ namespace FujiC8Output
             this._c8Backprint = c8Backprint;
         }
 
-        public bool CreateOutputFolder(bool overwrite)
+        /// <summary>
+        /// The order's folder under the output folder; when one with this name already exists, a
+        /// different name with "_" is given, so earlier orders are not overwritten.
+        /// </summary>
+        public string GetOrderFolder(string orderNumber)
+        {
+            var orderFolder = Path.Combine(OrderNumberFolder, orderNumber);
+            return RegexFileConverter.DuplicateFolder(orderFolder, orderFolder, "_");
+        }
+
+        public bool CreateOutputFolder(string folder, bool overwrite)
         {
             // Without overwrite, an existing folder is an error. With overwrite, it is deleted
             // recursively before being recreated.
-            var di = new DirectoryInfo(OrderNumberFolder);
+            var di = new DirectoryInfo(folder);
             if (di.Exists)
             {
                 if (overwrite)
@@ -83,8 +95,10 @@ namespace FujiC8Output
         }
 
         /// <summary>
-        /// Stops at the first missing or failed image. A null or empty result from the processor
-        /// fails without reporting an error.
+        /// Names the jobs in list order as FrameNum 1..n with destination "&lt;n&gt;.jpg", the names
+        /// condition.txt lists, and copies each image under its name. Stops at the first missing
+        /// or failed image. A null or empty result from the processor fails without reporting an
+        /// error.
         /// </summary>
         public bool CopyFiles(string outputFolder, List<PrintJob> printJobs)
         {
@@ -92,9 +106,13 @@ namespace FujiC8Output
             var procindex = 0;
             // proccount of zero makes this infinity, but the loop body never runs in that case.
             var scale = 80.0 / proccount;
+            var frame = 0;
 
             foreach (var printjob in printJobs)
             {
+                printjob.FrameNum = ++frame;
+                printjob.DestFilename = string.Format("{0}.jpg", printjob.FrameNum);
+
                 if (!File.Exists(printjob.ImageFilename))
                 {
                     this.ReportError("OrderList", "Missing file in " + outputFolder + ": " + printjob.ImageFilename, "", true);
@@ -125,49 +143,46 @@ namespace FujiC8Output
         }
 
         /// <summary>
-        /// Writes condition.txt, optionally adds the checksum, then creates end.txt last. The
-        /// marker must come after the settings are complete.
+        /// Writes condition.txt into orderFolder (from GetOrderFolder(orderNumber) when none is
+        /// given), optionally adds the checksum, then creates end.txt last. The marker must come
+        /// after the settings are complete. Returns true with the order folder, or false with the
+        /// error. convertTif and the fourth argument (036 passes false) are not used.
         /// </summary>
-        public bool OutputOrder(PrintOrder printOrder, string orderNumber, bool convertTif, out string orderFolder)
+        public (bool, string) OutputOrder(PrintOrder printOrder, string orderNumber, bool convertTif, bool option, string orderFolder)
         {
-            orderFolder = "";
+            if (string.IsNullOrEmpty(orderFolder))
+                orderFolder = GetOrderFolder(orderNumber);
 
             if (printOrder != null)
             {
-                // The order number is appended to the base folder on every call, so each instance
-                // handles a single order.
-                OrderNumberFolder = Path.Combine(OrderNumberFolder, orderNumber);
-                // Gives a different folder name with "_" when one with this name already exists,
-                // so earlier orders are not overwritten.
-                OrderNumberFolder = RegexFileConverter.DuplicateFolder(OrderNumberFolder, OrderNumberFolder, "_");
-
                 var lines = PrepareOutput(this.DeviceName, printOrder, this._c8Backprint);
                 if (lines != null)
                 {
-                    WriteOutput(lines, OrderNumberFolder, "condition.txt");
+                    if (!WriteOutput(lines, orderFolder, "condition.txt"))
+                        return (false, "Output error: " + orderFolder);
                     // The checksum reads image sizes from the order folder, so the images must
                     // already be there before OutputOrder runs.
-                    if (compat && !AddCS.ParseCondition(OrderNumberFolder))
+                    if (compat && !AddCS.ParseCondition(orderFolder))
                     {
                         this.ReportError("OutputC8", "Parse error: " + AddCS.lastError, "", true);
-                        return false;
+                        return (false, "Parse error: " + AddCS.lastError);
 
                     }
-                    orderFolder = OrderNumberFolder;
-                    // orderFolder is set only when the settings were written; the return value
-                    // still depends on end.txt being created.
-                    return this.WriteEndTxt(OrderNumberFolder);
+                    // The return value depends on end.txt being created.
+                    if (!this.WriteEndTxt(orderFolder))
+                        return (false, "Write end txt error: " + orderFolder);
+                    return (true, orderFolder);
                 }
                 else
                 {
-                    this.ReportError("OutputC8", "Output error: " + OrderNumberFolder, "", true);
-                    return false;
+                    this.ReportError("OutputC8", "Output error: " + orderFolder, "", true);
+                    return (false, "Output error: " + orderFolder);
                 }
             }
             else
             {
-                this.ReportError("OutputC8", "Output error: " + OrderNumberFolder, "", true);
-                return false;
+                this.ReportError("OutputC8", "Output error: " + orderFolder, "", true);
+                return (false, "Output error: " + orderFolder);
             }
         }
 
@@ -176,7 +191,7 @@ namespace FujiC8Output
             try
             {
                 // The second argument is passed through as given.
-                PrinterHelpers.DirectoryCreate(outFolder, 3);
+                FileHelper.DirectoryCreate(outFolder, 3);
                 // UTF-8 is written without a byte order mark, so the first line starts with the
                 // section header.
                 File.WriteAllText(Path.Combine(outFolder, fileName), lines, new UTF8Encoding(false));
@@ -191,7 +206,8 @@ namespace FujiC8Output
 
         /// <summary>
         /// Numbers the jobs in list order as FrameNum 1..n and renames each destination to
-        /// "&lt;n&gt;.jpg". Section names and ImageList entries depend on this numbering.
+        /// "&lt;n&gt;.jpg", as CopyFiles named the copies. Section names and ImageList entries
+        /// depend on this numbering.
         /// </summary>
         private string PrepareOutput(string deviceName, PrintOrder printOrder, C8Backprint c8Backprint)
         {
@@ -210,8 +226,7 @@ namespace FujiC8Output
             var i = 0;
             foreach (var printJob in printJobs)
             {
-                // This overwrites any DestFilename set earlier, so CopyFiles must run after
-                // PrepareOutput to use these names.
+                // The same names CopyFiles gave, in the same order.
                 printJob.FrameNum = ++i;
                 printJob.DestFilename = string.Format("{0}.jpg", printJob.FrameNum);
                 sb.AppendLine(string.Format("{0}={1}.jpg", i, i));
@@ -227,15 +242,15 @@ namespace FujiC8Output
                 sb.AppendLine(string.Format("PrintCnt={0}", printJob.Quantity));
                 switch (c8Backprint)
                 {
-                    case C8Backprint.Calendar:
+                    case C8Backprint.FILE:
                         // カレンダー印刷
                         sb.AppendLine("BackPrint=FILE");
                         break;
-                    case C8Backprint.Ignore:
+                    case C8Backprint.NONE:
                         // 無視
                         sb.AppendLine("BackPrint=NONE");
                         break;
-                    // Any value other than Calendar or Ignore is treated as free text and writes
+                    // Any value other than FILE or NONE is treated as free text and writes
                     // both back print lines, even when they are empty.
                     default:
                         // Free

@@ -113,7 +113,7 @@ namespace FujiJobmakerOutput
         /// treats that name as taken. Creation failure is rethrown wrapped, not returned as an
         /// error.
         /// </summary>
-        public static (string Folder, string JobFile) GetFolderFile(string folder, string orderNumber, int addn=0)
+        public static (string imagePath, string txtFile) GetFolderFile(string folder, string orderNumber, int addn=0)
         {
             string newFolder;
             string newFile;

@@ -125,7 +125,7 @@ namespace FujiJobmakerSettings2 {
             OutputNameShare.nameSetting += OutputNameShare_nameSetting;
         }
 
-        private async void OutputNameShare_nameSetting(OutputEventArgs val)
+        private async void OutputNameShare_nameSetting(object sender, OutputEventArgs val)
         {
             // Only announcements for type "J" machines are handled. Any other type leaves the
             // loaded settings untouched.

@@ -29,7 +29,7 @@ namespace FujiPICOutput
             _backprintInputs = backprintInputs;
         }
 
-        public (bool ok, string errorMessage) WriteOutput(string miscFolder)
+        public (bool ok, string error) WriteOutput(string miscFolder)
         {
             try
             {

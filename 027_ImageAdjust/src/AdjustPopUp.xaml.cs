@@ -10,7 +10,10 @@ using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
 using ColorAdjustment;
 using ColorConvert;
+using ImageInterfaces;
+using ImageInterfaces.ColorConvert;
 using OMInterfaces;
+using OMInterfaces.WindowPlacement;
 
 namespace ImageAdjust
 {
@@ -199,7 +202,7 @@ namespace ImageAdjust
 				return null;
 			}
 
-			return _viewImage.GetViewImage(fileName, 1200, new System.Threading.CancellationToken(), ref imageEnum);
+			return _viewImage.GetViewImage(fileName, 1200, new System.Threading.CancellationToken(), out imageEnum);
 		}
 
 		private void ucColorAdjust_adjust(object sender, AdjustValuesEventArgs eventArgs)

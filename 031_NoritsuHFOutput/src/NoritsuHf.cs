@@ -3,6 +3,7 @@ using ImageInterfaces.ColorConvert;
 using OMPrintInterfaces;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
@@ -232,7 +233,7 @@ namespace NoritsuHFOutput
 
                     // Border is written only when it parses as a number from 0 to 9.9 inclusive;
                     // anything else leaves the line out.
-                    if (!string.IsNullOrEmpty(frame.Border) && double.TryParse(frame.Border, out var dBorder) &&
+                    if (!string.IsNullOrEmpty(frame.Border) && double.TryParse(frame.Border, NumberStyles.Float, CultureInfo.InvariantCulture, out var dBorder) &&
                         !(dBorder > 9.9) && !(dBorder < 0))
                         command.AppendLine("Border=" + frame.Border);
 
@@ -242,8 +243,8 @@ namespace NoritsuHFOutput
                     command.AppendLine("RepeatNum=" + frame.RepeatNum);
                     command.AppendLine("PaperLength=" + productlength);
                     command.AppendLine("PaperWidth=" + frame.PaperWidth);
-                    // Surface is written as the enum's integer, so Na is 0 and S1 to S4 are 1 to
-                    // 4; reordering the enum changes the output.
+                    // Surface is written as the enum's integer, so Na is 0 and S1 to S4 (Glossy,
+                    // Standard, Lustre, GlossMatt) are 1 to 4; reordering the enum changes the output.
                     command.AppendLine("Surface=" + ((int)frame.Surface ));
                     command.AppendLine();
                 }
@@ -270,6 +271,9 @@ namespace NoritsuHFOutput
                 case SPaperFitting.Shrink:
                     return "Shrink";
 
+                case SPaperFitting.BackPrintSet:
+                    return "BackPrintSet";
+
                 default:
                     return "Real";
 
@@ -285,6 +289,9 @@ namespace NoritsuHFOutput
 
                 case SImageFormat.Tiff:
                     return "tiff";
+
+                case SImageFormat.tiff8:
+                    return "tiff8";
 
                 default:
                     return "jpeg";
@@ -433,7 +440,7 @@ namespace NoritsuHFOutput
                 PaperWidthMm = paperWidthmm;
                 if (border != null)
                 {
-                    Border = string.Format("{0}", border.Value);
+                    Border = string.Format(CultureInfo.InvariantCulture, "{0}", border.Value);
                 }
 
                 // Quantities above 999 are capped at 999 copies.
@@ -475,7 +482,7 @@ namespace NoritsuHFOutput
                 {
                     // Null whenever SetPrintLength has not been called or found no valid length,
                     // which makes AddFrames drop the frame.
-                    if (!_lengthSetting.IsValid)
+                    if (_lengthSetting == null || !_lengthSetting.IsValid)
                         return null;
                     IsShrink = _lengthSetting.IsShrink;
                     return $"{_lengthSetting.Length}";
@@ -506,14 +513,16 @@ namespace NoritsuHFOutput
         {
             Bmp,
             Tiff,
-            Jpeg
+            Jpeg,
+            tiff8
         }
 
         public enum SPaperFitting
         {
             Crop,
             Shrink,
-            Real
+            Real,
+            BackPrintSet
         }
 
         public enum SSurface
@@ -522,7 +531,12 @@ namespace NoritsuHFOutput
             S1,
             S2,
             S3,
-            S4
+            S4,
+            // The surface codes 1 to 4 of the lab's channels ("3:152" is Lustre at 152 mm).
+            Glossy = S1,
+            Standard = S2,
+            Lustre = S3,
+            GlossMatt = S4
         }
     }
 }

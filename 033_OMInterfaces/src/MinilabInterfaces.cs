@@ -465,6 +465,7 @@ namespace OMInterfaces.MinilabInterfaces
 
         public class AgfaSettings
         {
+            public string minilabName;
             public string Folder;
             public Guid? Backprintid;
             public bool? Dtfs;
@@ -1379,6 +1380,7 @@ namespace OMInterfaces.MinilabInterfaces
             public string Font { get; set; }
             public Guid? HotFolderMinilabId { get; set; }
             public Guid? SelectedBackprintId { get; set; }
+            public bool Collate { get; set; }
         }
 
         public interface IPdfPressData

@@ -15,5 +15,6 @@ namespace OMInterfaces {
         public bool? ClearOutput;
         public bool VerifyPrinted;
         public bool TriggerTxt;
+        public bool? Autoprint;
     }
 }

@@ -2,7 +2,7 @@ using System;
 
 namespace OMInterfaces
 {
-    public delegate void OutputNameDelegate(OutputEventArgs val);
+    public delegate void OutputNameDelegate(object sender, OutputEventArgs val);
 
     public class OutputEventArgs : EventArgs
     {
@@ -26,7 +26,7 @@ namespace OMInterfaces
         public static void OnNameSetting(OutputEventArgs val)
         {
             _outputName = val;
-            nameSetting?.Invoke(val);
+            nameSetting?.Invoke(null, val);
         }
     }
 }

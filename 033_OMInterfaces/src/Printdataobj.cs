@@ -11,6 +11,7 @@ namespace OMInterfaces {
     
     public class MinilabPrintData {
         public Guid MinilabId;
+        public string MinilabName;
         public string type;
         public string folder;
         public byte? useIccProfile;

@@ -37,13 +37,13 @@ namespace OMSqlite2020a
                         // Options is a nullable number stored as flags. Each setting tests a
                         // single bit of it.
                         sldConnectorSetting.UseSurface =
-                            ((Enums.MinilabOption)minilab.Options).HasFlag(
+                            ((OMInterfaces.Enums.MinilabOption)minilab.Options).HasFlag(
                                 OMInterfaces.Enums.MinilabOption.UseSurface);
 
                         // HoldAutoprint is read from the UseOrder flag, not from a separate
                         // autoprint flag.
                         sldConnectorSetting.HoldAutoprint =
-                            ((Enums.MinilabOption)minilab.Options).HasFlag(
+                            ((OMInterfaces.Enums.MinilabOption)minilab.Options).HasFlag(
                                 OMInterfaces.Enums.MinilabOption.UseOrder);
                     }
                     else
@@ -81,10 +81,10 @@ namespace OMSqlite2020a
                     folder = minilab.OutputFolder;
                     if (minilab.Options != null)
                     {
-                        useSurface = ((Enums.MinilabOption)minilab.Options).HasFlag(
+                        useSurface = ((OMInterfaces.Enums.MinilabOption)minilab.Options).HasFlag(
                             OMInterfaces.Enums.MinilabOption.UseSurface);
 
-                        holdAutoprint = ((Enums.MinilabOption)minilab.Options).HasFlag(
+                        holdAutoprint = ((OMInterfaces.Enums.MinilabOption)minilab.Options).HasFlag(
                             OMInterfaces.Enums.MinilabOption.UseOrder);
                     }
                     else
@@ -129,8 +129,8 @@ namespace OMSqlite2020a
                     {
                         if (minilab.Options != null)
                         {
-                            useSurface = ((Enums.MinilabOption)minilab.
-                                Options).HasFlag(Enums.MinilabOption.UseSurface);
+                            useSurface = ((OMInterfaces.Enums.MinilabOption)minilab.
+                                Options).HasFlag(OMInterfaces.Enums.MinilabOption.UseSurface);
                         }
                         else
                         {

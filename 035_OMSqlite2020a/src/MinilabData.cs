@@ -488,7 +488,7 @@ namespace OMSqlite2020a
                     var minilab = ent.Minilabs.Where(p => p.Name == name).FirstOrDefault();
                     if (minilab !=null && minilab.MinilabType != "T")
                     {
-                        foreach (var wallet in ent.Wallets.Where(p => p.Minilab.Name == name))
+                        foreach (var wallet in ent.Wallets.Where(p => p.AttachedMinilabId == minilab.MinilabId))
                         {
                             wallet.AttachedMinilabId = null;
                             // ToList copies the pages first, so removing them does not change the

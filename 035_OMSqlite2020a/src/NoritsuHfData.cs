@@ -359,10 +359,10 @@ namespace OMSqlite2020a
             {
                 using (var context = new OM2020Entities())
                 {
-                    var minilabId = context.Minilabs.Where(p => p.Name == minilabname)
-                        .Select(p => p.MinilabId).FirstOrDefault();
+                    var minilab = context.Minilabs.Where(p => p.Name == minilabname).FirstOrDefault();
+                    var minilabId = minilab?.MinilabId ?? Guid.Empty;
                     var query = new NoritsuHF();
-                    query.Minilab.Backprint_id = Guid.Empty;
+                    if (minilab != null) minilab.Backprint_id = Guid.Empty;
                     query.CmsFlag = false;
                     query.DeleteImage = false;
                     query.Fitting = null;
@@ -381,10 +381,10 @@ namespace OMSqlite2020a
         {
             using (var context = new OM2020Entities())
             {
-                var minilabId = context.Minilabs.Where(p => p.Name == minilabname)
-                        .Select(p => p.MinilabId).FirstOrDefault();
+                var minilab = context.Minilabs.Where(p => p.Name == minilabname).FirstOrDefault();
+                var minilabId = minilab?.MinilabId ?? Guid.Empty;
                 var query = new NoritsuHF();
-                query.Minilab.Backprint_id = backprintID;
+                if (minilab != null) minilab.Backprint_id = backprintID;
                 query.CmsFlag = cmsflag;
                 query.DeleteImage = deleteimage;
                 // A fitting of 0 is stored as 0, not null, so the read methods return a fitting

@@ -110,7 +110,7 @@ namespace OMSqlite2020a
                     MinilabData.RemoveOption(x, MinilabOption.PdfAddRef);
                     // Applies the PdfOption value through the Minilab option helper, so it must
                     // use the same bits as the matching MinilabOption values.
-                    MinilabData.SetOption(x, value);
+                    MinilabData.SetOption(x, (MinilabOption)(int)value);
                     return MinilabData.SaveEntitities(db);
                 }
             }

@@ -196,6 +196,19 @@ namespace OMSqlite2020a
                 sbErrors.AppendLine("Error while saving backprints");
             }
 
+            try
+            {
+                // Fuji job surfaces and PDF page lookups point at these rows, so they are copied
+                // before the outputs.
+                SavePrintingOrderOptions(dbCount.PrintingOrderOptions);
+                SavePdfPages();
+            }
+            catch (Exception)
+            {
+                PercentProgress("Error while saving print options and PDF pages", 0);
+                sbErrors.AppendLine("Error while saving print options and PDF pages");
+            }
+
 
             var newMinilabIds = new List<Guid>();
             try

@@ -128,16 +128,16 @@ namespace OMSqlite2020a
                 var wqry = await ent.Wallets.Where(p => p.Minilab.Name == walletname).FirstOrDefaultAsync();
                 if (wqry != null)
                 {
+                    var oldId = wqry.AttachedMinilabId;
                     wqry.AttachedMinilabId = minilabId;
-                    if (await ent.SaveEntititiesAsync())
+                    if (await MinilabData.SaveEntititiesAsync(ent))
                     {
-                        // newId is the id just attached, and oldid is the wallet's own MinilabId,
-                        // not the previously attached id.
-                        return (minilabId, wqry.MinilabId);
+                        // newId is the id just attached, and oldid the previously attached id.
+                        return (minilabId, oldId);
                     }
                     else
                     {
-                        return (null, wqry.MinilabId);
+                        return (null, oldId);
                     }
 
                 }
@@ -252,7 +252,7 @@ namespace OMSqlite2020a
                 ent.WalletPages.Remove(wsOld);
                 // The result reflects only this save; the format deletion above may already have
                 // been persisted by its own call.
-                return await ent.SaveEntititiesAsync();
+                return await MinilabData.SaveEntititiesAsync(ent);
             }
         }
         Guid? IWalletData.IsWalletPageDefined(string walletName, string walletPageName)
@@ -300,7 +300,7 @@ namespace OMSqlite2020a
                 ws.ProdWidth = walletViewData.ProdWidth;
                 ws.Rows = walletViewData.Rows;
 
-                if (await ent.SaveEntititiesAsync())
+                if (await MinilabData.SaveEntititiesAsync(ent))
                 {
                     return (true, isNameChanged);
                 }

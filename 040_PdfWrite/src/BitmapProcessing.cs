@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Media.Imaging;
-using OMInterfaces;
-using OMPrintInterfaces;
+using ImageInterfaces;
+using ImageInterfaces.ColorConvert;
 
 namespace PdfWrite
 {
@@ -21,7 +21,7 @@ namespace PdfWrite
             // WPF Size uses doubles, so the float width and height widen without loss.
             Size productSize = new Size(productSizeF.Width, productSizeF.Height);
 
-            BitmapFrame bitmapFrame = _imageProcessor.GetBitmapSourcePdf(inputFile, productSize, dpi, adjustValues, invert);
+            BitmapFrame bitmapFrame = _imageProcessor.GetPdfBitmapSource(inputFile, productSize, dpi, adjustValues, invert);
 
             return (ConvertImage.GetJpgBytes(bitmapFrame), bitmapFrame.PixelWidth, bitmapFrame.PixelHeight);
         }

@@ -12,7 +12,6 @@ using Patagames.Pdf.Net;
 using Patagames.Pdf.Net.BasicTypes;
 using Patagames.Pdf.Net.Controls.Wpf;
 using Patagames.Pdf.Net.Exceptions;
-using PdfCommons;
 namespace PdfWrite
 {
     public sealed class PdfManage
@@ -36,13 +35,15 @@ namespace PdfWrite
         private bool _cropMarks;
         private short _dpi;
         private bool _bleedIncluded;
+        private bool _cropBox;
+        private PdfOrder _pdfOrder;
         private string _iccProfileUri;
         private const string fontName = "Arial";
 
         private Units _units;
 
 
-        public PdfManage(OMPrintInterfaces.IImageProcessor imageProcessor, Units units, short dpi = 300)
+        public PdfManage(ImageInterfaces.ColorConvert.IImageProcessor imageProcessor, Units units, short dpi = 300)
         {
 
             _iccProfileUri = imageProcessor.ProfileUri;
@@ -54,7 +55,7 @@ namespace PdfWrite
         [DllImport("gdi32")]
         private static extern int DeleteObject(IntPtr o);
 
-        public int PrintDocument(PdfOrder printOrder, string fileName, double widthIn, double heightIn, double? margin)
+        public int PrintDocument(PdfOrder printOrder, string fileName, double widthIn, double heightIn, double? margin = null)
         {
             // PrintDocument uses only _slugPoints. The bleed and crop fields keep whatever a
             // previous PrintPressDocument call left in them.
@@ -63,7 +64,7 @@ namespace PdfWrite
         }
 
         public int PrintPressDocument(PdfOrder pdfOrder, string fileName, double widthIn, double heightIn, double? slugs,
-            double? bleed, bool? bleedIncluded, bool? cropMarks)
+            double? bleed, bool? bleedIncluded, bool? cropMarks, bool? cropBox)
         {
 
 
@@ -75,11 +76,13 @@ namespace PdfWrite
             _slugIn = slugs != null ? Inches((double)slugs, _units) : 0;
             _cropMarks = cropMarks != null && (bool)cropMarks;
             _bleedIncluded = bleedIncluded != null && (bool)bleedIncluded;
+            _cropBox = cropBox != null && (bool)cropBox;
             return PrintPressDocument(pdfOrder, fileName, new SizeF((float)widthIn, (float)heightIn));
         }
         private int PrintPressDocument(PdfOrder pdfOrder, string fileName, SizeF docSizeIn)
         {
 
+            _pdfOrder = pdfOrder;
             var pdfFiles = pdfOrder.PdfFiles;
             OnProgress(0, pdfFiles.Count, "Preparing");
             SizeF pageSizeF;
@@ -138,10 +141,11 @@ namespace PdfWrite
                     using (var page = AddNewPage(doc, pageSizeF.Width, pageSizeF.Height))
                     {
                         OnProgress(++count, pdfFiles.Count, "Processing");
-                        // The crop and trim boxes are set to the inset box, which leaves the slug
-                        // and bleed outside the visible page. The bleed box uses the wider
-                        // cropBox.
-                        page.CropBox = mediaBox;
+                        // The trim box, and the crop box when asked for, are set to the inset box,
+                        // which leaves the slug and bleed outside the visible page. The bleed box
+                        // uses the wider cropBox.
+                        if (_cropBox)
+                            page.CropBox = mediaBox;
                         page.TrimBox = mediaBox;
                         page.BleedBox = cropBox;
                         // When bleed is included, the image is placed in the inner box only.
@@ -183,12 +187,12 @@ namespace PdfWrite
                 OnProgress(count, pdfFiles.Count, $"Saving {Path.GetFileName(fileName)}...");
                 if (SaveDoc(doc, fileName))
                 {
-                    OnProgress(count, pdfFiles.Count, "Saved to " + fileName);
+                    OnProgress(count, pdfFiles.Count, "Saved to " + fileName, OMPrintInterfaces.SuccessStatus.Printed);
                     return pdfFiles.Count;
                 }
                 else
                 {
-                    OnProgress(count, pdfFiles.Count, "NOT Saved to " + fileName);
+                    OnProgress(count, pdfFiles.Count, "NOT Saved to " + fileName, OMPrintInterfaces.SuccessStatus.Failed);
                     return 0;
                 }
 
@@ -198,6 +202,7 @@ namespace PdfWrite
         private int PrintDocument(PdfOrder pdfOrder, string fileName, SizeF docSizeIn)
         {
 
+            _pdfOrder = pdfOrder;
             var pdfFiles = pdfOrder.PdfFiles;
             OnProgress(0, pdfFiles.Count, "Preparing");
             PdfCommon.Initialize(OMPrintInterfaces.PdfLicense.License);
@@ -246,12 +251,12 @@ namespace PdfWrite
                 OnProgress(count, pdfFiles.Count, $"Saving {Path.GetFileName(fileName)}...");
                 if (SaveDoc(doc, fileName))
                 {
-                    OnProgress(count, pdfFiles.Count, "Saved to " + fileName);
+                    OnProgress(count, pdfFiles.Count, "Saved to " + fileName, OMPrintInterfaces.SuccessStatus.Printed);
                     return pdfFiles.Count;
                 }
                 else
                 {
-                    OnProgress(count, pdfFiles.Count, "NOT Saved to " + fileName);
+                    OnProgress(count, pdfFiles.Count, "NOT Saved to " + fileName, OMPrintInterfaces.SuccessStatus.Failed);
                     return 0;
                 }
 
@@ -299,6 +304,7 @@ namespace PdfWrite
         public int PrintDocument(PdfOrder pdfOrder, string fileName)
         {
 
+            _pdfOrder = pdfOrder;
             var pdfFiles = pdfOrder.PdfFiles;
             OnProgress(0, pdfFiles.Count, "Preparing");
             PdfCommon.Initialize(OMPrintInterfaces.PdfLicense.License);
@@ -346,12 +352,12 @@ namespace PdfWrite
                 OnProgress(count, pdfFiles.Count, $"Saving {Path.GetFileName(fileName)}...");
                 if (SaveDoc(doc, fileName))
                 {
-                    OnProgress(count, pdfFiles.Count, "Saved to " + fileName);
+                    OnProgress(count, pdfFiles.Count, "Saved to " + fileName, OMPrintInterfaces.SuccessStatus.Printed);
                     return pdfFiles.Count;
                 }
                 else
                 {
-                    OnProgress(count, pdfFiles.Count, "NOT Saved to " + fileName);
+                    OnProgress(count, pdfFiles.Count, "NOT Saved to " + fileName, OMPrintInterfaces.SuccessStatus.Failed);
                     return 0;
                 }
             }
@@ -1125,13 +1131,16 @@ namespace PdfWrite
         {
             progress?.Invoke(pdfprogress);
         }
-        private void OnProgress(int count, int total, string message = "")
+        private void OnProgress(int count, int total, string message = "",
+            OMPrintInterfaces.SuccessStatus status = OMPrintInterfaces.SuccessStatus.Printing)
         {
             PdfProgressArgs pdfprogress = new PdfProgressArgs
             {
                 CurrentPage = count,
                 TotalPages = total,
-                Message = message
+                Message = message,
+                PdfOrder = _pdfOrder,
+                Status = status
             };
             progress?.Invoke(pdfprogress);
         }

@@ -1,5 +1,5 @@
 using System;
-using OMInterfaces;
+using OMPrintInterfaces;
 
 namespace PdfWrite
 {
@@ -11,5 +11,7 @@ namespace PdfWrite
         public int TotalPages;
         public int CurrentPage;
         public string Message;
+        public PdfOrder PdfOrder;
+        public SuccessStatus Status;
     }
 }

@@ -7,6 +7,9 @@ namespace PdfWrite
     {
         Mm,
         In,
-        Pt
+        Pt,
+        Inch = In,
+        Inches = In,
+        Points = Pt
     }
 }

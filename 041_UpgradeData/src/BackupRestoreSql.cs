@@ -22,7 +22,7 @@ namespace UpgradeData
         /// </summary>
         StringBuilder sbErrors = new StringBuilder();
 
-        public (bool success, string msg) Backup2020Sql(string sourceFile, string destFile, OMInterfaces.Progress.ProgressViewData progress, out string msg)
+        public (bool success, string msg) Backup2020Sql(string sourceFile, string destFile, OMInterfaces.Progress.ProgressViewData progress, ref string msg)
         {
             // Must be set before the handler is attached, because the handler writes to this field
             // on every event.
@@ -68,7 +68,7 @@ namespace UpgradeData
             return efRestore.ConvertDb(sourceFile, destFile, false);
         }
 
-        public bool Restore2017To2020Sql(string sourceFile, string destFile, OMInterfaces.Progress.ProgressViewData progress, string fujiPicProTempFolder, out string msg)
+        public bool Restore2017To2020Sql(string sourceFile, string destFile, OMInterfaces.Progress.ProgressViewData progress, string fujiPicProTempFolder, ref string msg)
         {
             _progress = progress;
             _progress.UpgradeDescription = "Restoring data from " + sourceFile;
@@ -90,7 +90,7 @@ namespace UpgradeData
             return ret.success;
         }
 
-        public bool Restore2016To2020Sql(string sourceFile, string destFile, OMInterfaces.Progress.ProgressViewData progress, string fujiTempFolder,  string fujiPicProTempFolder, out string msg)
+        public bool Restore2016To2020Sql(string sourceFile, string destFile, OMInterfaces.Progress.ProgressViewData progress, string fujiTempFolder,  string fujiPicProTempFolder, ref string msg)
         {
             _progress = progress;
             _progress.UpgradeDescription = "Restoring data from " + sourceFile;
@@ -102,7 +102,7 @@ namespace UpgradeData
             return ret;
         }
 
-        public bool Restore2015To2020Sql(string sourceFile, string destFile, OMInterfaces.Progress.ProgressViewData progress, out string msg)
+        public bool Restore2015To2020Sql(string sourceFile, string destFile, OMInterfaces.Progress.ProgressViewData progress, ref string msg)
         {
             // Always throws, so no 2015 data can be restored through this class.
             throw new System.NotSupportedException();

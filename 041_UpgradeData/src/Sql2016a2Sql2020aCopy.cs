@@ -8,7 +8,6 @@ using Backprint = OMSqlite2020a.Backprint;
 using Channel = OMSqlite2020a.Channel;
 using Minilab = OMSqlite2020a.Minilab;
 using System.Text;
-using NotifyHFolder;
 using System.Data.Entity;
 using PrintingOrderOption = OMSqlite2020a.PrintingOrderOption;
 using Setting = OMSqlite2020a.Setting;
@@ -473,27 +472,27 @@ namespace UpgradeData
                                 // its id is not recorded.
                                 if (oldMinilab.Agfa != null)
                                 {
-                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab));
+                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab, oldMinilab.Agfa.backprint_id, backprintsIds));
                                     om2020Entities.Agfas.Add(AddAllAgfa(oldMinilab.Agfa));
                                 }                                
                                 else if (oldMinilab.EpsonDpof != null)
                                 {
-                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab));
+                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab, oldMinilab.EpsonDpof.backprint_id, backprintsIds));
                                     om2020Entities.EpsonDpofs.Add(AddEpson(oldMinilab.EpsonDpof));
                                 }
                                 else if (oldMinilab.Frontline != null)
                                 {
-                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab));
+                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab, oldMinilab.Frontline.backprint_id, backprintsIds));
                                     om2020Entities.Frontlines.Add(AddFrontline(oldMinilab.Frontline));
                                 }
                                 else if (oldMinilab.FujiC8 != null)
                                 {
-                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab));
+                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab, oldMinilab.FujiC8.backprint_id, backprintsIds));
                                     om2020Entities.FujiC8.Add(AddFujiC8(oldMinilab.FujiC8));
                                 }
                                 else if (oldMinilab.FujiJob != null)
                                 {
-                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab));
+                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab, oldMinilab.FujiJob.Backprint_id, backprintsIds));
                                     om2020Entities.FujiJobs.Add(AddFujiJob(oldMinilab.FujiJob,fujiTempFolder));
                                 }
                                 else if (oldMinilab.FujiPic != null)
@@ -503,7 +502,7 @@ namespace UpgradeData
                                 }
                                 else if (oldMinilab.FujiPicPro != null)
                                 {
-                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab));
+                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab, oldMinilab.FujiPicPro.backprint_id, backprintsIds));
                                     om2020Entities.FujiPicProes.Add(addFujiPicPro(oldMinilab.FujiPicPro, fujiPicProTempFolder));
                                 }
                                 else if (oldMinilab.HotFolder != null)
@@ -513,12 +512,12 @@ namespace UpgradeData
                                 }
                                 else if (oldMinilab.NoritsuNet != null)
                                 {
-                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab));
+                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab, oldMinilab.NoritsuNet.backprint_id, backprintsIds));
                                     om2020Entities.NoritsuNets.Add(AddNoritsu(oldMinilab.NoritsuNet));
                                 }
                                 else if (oldMinilab.NoritsuHF != null)
                                 {
-                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab));
+                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab, oldMinilab.NoritsuHF.Backprint_id, backprintsIds));
                                     om2020Entities.NoritsuHFs.Add(AddAllNoritsuHf(oldMinilab.NoritsuHF));
                                 }
                                 else if (oldMinilab.Pdf != null)
@@ -530,7 +529,7 @@ namespace UpgradeData
                                 }
                                 else if (oldMinilab.PdfPress != null)
                                 {
-                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab));
+                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab, oldMinilab.PdfPress.BackPrintId, backprintsIds));
                                     // No hot folder id is known at this point, so none is linked
                                     // here.
                                     om2020Entities.PdfPresses.Add(AddPdfPress(oldMinilab.PdfPress, null));
@@ -557,7 +556,7 @@ namespace UpgradeData
                                 }
                                 else if (oldMinilab.RoesOrb != null)
                                 {
-                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab));
+                                    om2020Entities.Minilabs.Add(AddMinilab(oldMinilab, oldMinilab.RoesOrb.BackprintId, backprintsIds));
                                     om2020Entities.RoesOrbs.Add(AddRoes(oldMinilab.RoesOrb));
                                 }                                
                                 // An id is recorded only when rows were actually written, which is
@@ -925,9 +924,10 @@ namespace UpgradeData
 
         /// <summary>
         /// Builds the destination minilab with the source id kept; PrintBatch is carried over as
-        /// IndexEnum, and nullable numbers are cast with null kept as null.
+        /// IndexEnum, and nullable numbers are cast with null kept as null. The output keeps its
+        /// device's backprint only when that backprint was copied.
         /// </summary>
-        private Minilab AddMinilab(OMSqlite2016a.Minilab oldMinilab)
+        private Minilab AddMinilab(OMSqlite2016a.Minilab oldMinilab, Guid? backprintId = null, List<Guid?> backprintsIds = null)
         {
             var minilab = new Minilab
             {
@@ -944,6 +944,10 @@ namespace UpgradeData
                 UseIccProfile = oldMinilab.UseIccProfile,
                 AddProfile = oldMinilab.AddProfile, 
             };            
+            if (backprintId.HasValue && backprintsIds != null && backprintsIds.Contains(backprintId))
+            {
+                minilab.Backprint_id = backprintId;
+            }
             return minilab;
         }        
 
@@ -1031,7 +1035,7 @@ namespace UpgradeData
                 oldFujiJob.FormatLocation,
                 oldFujiJob.AutoCorrect,
                 oldFujiJob.CDStagingFolder,
-                oldFujiJob.Cd, "");
+                oldFujiJob.Cd, imagefolder);
             // Surfaces are attached to the new job, so they are saved with it.
             foreach (var fjSurface in oldFujiJob.FujiJobSurfaces)
             {
@@ -1279,14 +1283,13 @@ namespace UpgradeData
             {
                 var id = page.id;
                 var minilabId = page.MinilabId;
+                var name = page.name;
                 var printerName = page.printer_name;
                 var devmode = page.devmode;                
                 var pagemode = page.page_mode == null ? (int?)null : (int?)page.page_mode;
-                // The export name is taken from printer_name, the same value as printerName.
-                var exportName = page.printer_name;
                 var schemaNumber = page.schemaNumber;
-                var newPage = OMSqlite2020a.Add2020aEntities.GetWinPrinterPage(id, minilabId, printerName, devmode,
-                    pagemode, exportName, schemaNumber);
+                var newPage = OMSqlite2020a.Add2020aEntities.GetWinPrinterPage(id, minilabId, name, devmode,
+                    pagemode, printerName, schemaNumber);
                 newwinp.WinPrinterPages.Add(newPage);
             }
             return newwinp;

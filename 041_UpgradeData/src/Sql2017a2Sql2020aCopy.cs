@@ -1,5 +1,4 @@
-using OMSqlite2016a;
-using OMSqlite2017a;
+using OM2017aEntities = OMSqlite2017a.OM2017aEntities;
 using OMSqlite2020a;
 using System;
 using System.Collections.Generic;
@@ -101,9 +100,8 @@ namespace UpgradeData
             }
 
             OnProgress(2, "Verifying tables");
-            string source1 = DbInfo.GetSource(source);
-            var sqlIn = BuildOm2017a.IntegrityCheck(source1);
-            var sqlOut = BuildOm2017a.IntegrityCheck(DbInfo.GetSource(destination));
+            var sqlIn = DbInfo.IntegrityCheck(source);
+            var sqlOut = DbInfo.IntegrityCheck(destination);
             // Both files must report an integrity result starting with "ok". Otherwise nothing is
             // cleared or copied, and the exception lists each file path followed by its check
             // result.
@@ -1356,7 +1354,7 @@ namespace UpgradeData
             foreach (var oldWinPrinterPage in oldWinprinter.WinPrinterPages)
             {
                 var winPrinterPage = Add2020aEntities.GetWinPrinterPage(oldWinPrinterPage.id,
-                    oldWinPrinterPage.MinilabId, oldWinPrinterPage.printer_name, oldWinPrinterPage.devmode,
+                    oldWinPrinterPage.MinilabId, oldWinPrinterPage.name, oldWinPrinterPage.devmode,
                     oldWinPrinterPage.page_mode, oldWinPrinterPage.printer_name, oldWinPrinterPage.schemaNumber);
                 winPrinter.WinPrinterPages.Add(winPrinterPage);
             }

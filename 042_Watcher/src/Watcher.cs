@@ -283,13 +283,13 @@ namespace Watcher
             var folders = await GetFoldersAsync(folder);
             if (folders == null)
             {
-                // A missing or unreadable folder reports NotWatching. WatchStatus raises the event
+                // A missing or unreadable folder reports NotStarted. WatchStatus raises the event
                 // only when the status changes, so it is not raised again on every tick.
-                OnWatchEvent(WatchEventStatus.NotWatching);
+                OnWatchEvent(WatchEventStatus.NotStarted);
                 return;
             }
             folders = GetDatedFolders(folders);
-            OnWatchEvent(WatchEventStatus.Watching);
+            OnWatchEvent(WatchEventStatus.Started);
 
             foreach (var folder1 in folders)
             {
@@ -300,15 +300,15 @@ namespace Watcher
 
                 var (isDownload, isRendered) = GetIsDownloadedRendered(folder1);
 
-                // A Download event fires only when the state changes to true. Because listed
+                // An Added event fires only when the state changes to true. Because listed
                 // folders already have download_complete, a folder seen for the first time raises
-                // Download.
+                // Added.
                 if (isDownload != ralrenoFileInfo.IsDownloaded)
                 {
                     if (isDownload)
                     {
                         if(!ralrenoFileInfo.IsNew)
-                            OnOrderEvent(folder1, isDownload ? MeldaNiatatus.Download : MeldaNiatatus.Delete);
+                            OnOrderEvent(folder1, isDownload ? MeldaNiatatus.Added : MeldaNiatatus.Removed);
                     }
                     ralrenoFileInfo.IsDownloaded = isDownload;
                 }
@@ -322,16 +322,16 @@ namespace Watcher
                         if (isRendered.Value)
                         {
                             if(!ralrenoFileInfo.IsNew)
-                                OnOrderEvent(folder1, MeldaNiatatus.Render);
+                                OnOrderEvent(folder1, MeldaNiatatus.Rendered);
                         }
                         else
                         {
-                            // UnRender fires only when the state changes from true to false, not
+                            // UnRendered fires only when the state changes from true to false, not
                             // from null to false.
                             if (ralrenoFileInfo.IsRendered != null && ralrenoFileInfo.IsRendered.Value)
                             {
                                 if(!ralrenoFileInfo.IsNew)
-                                    OnOrderEvent(folder1, MeldaNiatatus.UnRender);
+                                    OnOrderEvent(folder1, MeldaNiatatus.UnRendered);
                             }
                         }
                     }
@@ -357,7 +357,7 @@ namespace Watcher
                 foreach (var del in deleted)
                 {
                     RalrenoFileInfos.TryRemove(del, out var ralrenoFileInfo);
-                    OnOrderEvent(del, MeldaNiatatus.Delete);
+                    OnOrderEvent(del, MeldaNiatatus.Removed);
                 }
                 deleted.Clear();
             }
@@ -482,12 +482,12 @@ namespace Watcher
 
     public enum MeldaNiatatus
     {
-        Download,
-        Render,
-        UnRender,
-        Delete,
+        Added,
+        Rendered,
+        UnRendered,
+        Removed,
         Error,
         Closed
     }
-    public enum WatchEventStatus { Error, Watching, NotWatching, Stopped, Cancelled }
+    public enum WatchEventStatus { Error, Started, NotStarted, Stopped, Cancelled }
 }

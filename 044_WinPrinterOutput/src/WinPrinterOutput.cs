@@ -10,6 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Xml.Linq;
 using ImageInterfaces.ColorConvert;
 using OMPrintInterfaces.Order;
 using WinPrinter;

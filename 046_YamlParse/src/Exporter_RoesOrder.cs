@@ -133,8 +133,8 @@ namespace YamlParse
         /// <summary>
         /// Returns the index of the first colon outside double quotes. The scan starts one
         /// character past the indent so a leading ':' in a key such as ":id" is not taken as the
-        /// separator. With indent 2, "  :id: 5" gives 5. With no colon it returns indent plus the
-        /// remaining length.
+        /// separator. With indent 2, "  :id: 5" gives 5. With no colon, as in a bare list item
+        /// "  - 7", it returns -1.
         /// </summary>
         int GetSplit(string inputLine)
         {
@@ -152,11 +152,11 @@ namespace YamlParse
 
                 if (!inString && c == ':')
                 {
-                    break;
+                    return retn;
                 }
             }
 
-            return retn;
+            return -1;
         }
         (string, string)? _myitems;
         (string, string) Items
@@ -171,20 +171,31 @@ namespace YamlParse
                 }
 
                 int split2 = GetSplit(this.line);
+                string key;
+                string value;
                 if (split2 == -1)
                 {
-                    return ("", @line.Substring(indent));
+                    // A bare list item has no key; its value goes into the list as it is.
+                    key = "";
+                    value = @line.Substring(indent).Trim();
                 }
-
-                // The key keeps its leading ':' (":id"), which is why the typed views look keys up
-                // as ":name".
-                int length = split2 - this.indent;
-                string key = @line.Substring(indent, length);
-                string value = this.line.Substring(key.Length + indent + 1).Trim();
-                // Only a value that opens with a quote has quotes stripped, from both ends.
+                else
+                {
+                    // The key keeps its leading ':' (":id"), which is why the typed views look keys
+                    // up as ":name".
+                    int length = split2 - this.indent;
+                    key = @line.Substring(indent, length);
+                    value = this.line.Substring(key.Length + indent + 1).Trim();
+                }
+                // Only a value that opens with a quote has quotes stripped, from both ends. In a
+                // single-quoted value ('12.50'), a doubled quote stands for one.
                 if (value.StartsWith("\""))
                 {
                     value = value.Trim(new[]{'"'});
+                }
+                else if (value.StartsWith("'"))
+                {
+                    value = value.Trim(new[]{'\''}).Replace("''", "'");
                 }
 
                 value = Decode1.Unescape(value);

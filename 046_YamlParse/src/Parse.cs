@@ -384,7 +384,7 @@ namespace YamlParse
         /// Adds PageMissing only when rendering is complete, the job is not outsourced, and the
         /// valid image count differs from the page count.
         /// </summary>
-        private static OrderChannelStatus GetOrderChannelStatus(OrderChannelStatus jobStatus, int validImageCount,
+        internal static OrderChannelStatus GetOrderChannelStatus(OrderChannelStatus jobStatus, int validImageCount,
             int pagecount, bool isrenderingComplete)
         {
             if (!jobStatus.HasFlag(OrderChannelStatus.OutsourcedToOtherStore) && isrenderingComplete &&
@@ -417,13 +417,13 @@ namespace YamlParse
         public static bool IsRenderingComplete(string path)
         {
             // The markers are files under metadata; only their existence is checked.
-            var file = new FileInfo(Path.Combine(path , @"metadata\rendering_complete"));
+            var file = new FileInfo(Path.Combine(path, "metadata", "rendering_complete"));
             return file.Exists;
         }
         
         public static bool IsRenderingError(string path)
         {
-            var file = new FileInfo(Path.Combine(path , @"metadata\rendering_error"));
+            var file = new FileInfo(Path.Combine(path, "metadata", "rendering_error"));
             return file.Exists;
         }
 
@@ -458,7 +458,7 @@ namespace YamlParse
             return result.ToList();
         }
 
-        private static int GetPageNumber(string fileNamePath)
+        internal static int GetPageNumber(string fileNamePath)
         {
             // Expects names like "Page 3". When parsing fails, TryParse leaves the result 0, so
             // unnumbered files give page 0.

@@ -14,7 +14,7 @@ namespace YamlParse
         /// </summary>
         public static async Task<Dictionary<object, object>> GetDictionaryAsync(string file, DateTime? dateTime = null)
         {
-            var lines = await FileHelper.ReadLinesAsync1(file, 5);
+            var lines = await FileHelper.ReadLinesAsync(file, 5);
             if (dateTime != null)
             {
                 try

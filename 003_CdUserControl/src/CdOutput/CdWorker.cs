@@ -89,6 +89,22 @@ namespace CdOutput
 
         public IMAPI_MEDIA_PHYSICAL_TYPE SelectedMediaPhysicalType { get; set; }
 
+        /// <summary>
+        /// True when the IMAPI2 file-system image (IMAPI2FS), which builds the ISO files, can be created.
+        /// </summary>
+        public bool CheckMapi()
+        {
+            try
+            {
+                new MsftFileSystemImage();
+                return true;
+            }
+            catch (COMException)
+            {
+                return false;
+            }
+        }
+
         public class ProgressArgs : EventArgs
         {
             public int Volume;

@@ -8,6 +8,10 @@ namespace ImageInterfaces.ColorConvert {
 		/// </summary>
 		FileData ProcessImage(string inputFile, string outputFile, AdjustValuesEventArgs adjustValues, Size productSize, bool crop, short? dpi = null);
 		FileData ProcessImage(string inputFile, string outputFile, AdjustValuesEventArgs adjustValues);
+		/// <summary>
+		/// A product size crops the image to the product's aspect.
+		/// </summary>
+		FileData ProcessImage(string inputFile, string outputFile, AdjustValuesEventArgs adjustValues, Size? productSize, short? dpi = null);
 		FileData ProcessImage2Tif(string inputFile, string outputFile, AdjustValuesEventArgs adjustValues);
 		/// <summary>
 		/// Adjustments and inversion are optional for the PDF render.

@@ -3,6 +3,6 @@ namespace ImageInterfaces.ColorConvert {
 	/// Result codes for image loading, with Good meaning success.
 	/// </summary>
 	public enum ImageEnum {
-		Good, NoImage, PdfImage, Instant, ImageColorError, Error, NotFound, Locked, Ignore, Cancelled
+		Good, NoImage, PdfImage, Instant, ImageColorError, Error, NotFound, Locked, Ignore, Cancelled, Invalid, NoImageSize, Busy
 	}
 }

@@ -6,7 +6,7 @@ using BackPrint2;
 using ColorConvert;
 using ImageInterfaces.ColorConvert;
 using NoritsuHFOutput;
-using NoritsuHFOutput.NoritsuHf;
+using static NoritsuHFOutput.NoritsuHf;
 using MeldaNia;
 using ImageInterfaces.IccProfiles;
 using OMInterfaces;
@@ -65,7 +65,7 @@ namespace Output.NoritsuHF
                 CmsFlag = noritsuHfSettings.cmsflag
             };
             if (noritsuHfSettings.noritsuPageFitting.HasValue)
-                hfOrder.PaperFitting = noritsuHfSettings.noritsuPageFitting.Value;
+                hfOrder.PaperFitting = (SPaperFitting)noritsuHfSettings.noritsuPageFitting.Value;
 
             HfOrder hfOrder2 = new HfOrder(backprintInputs.Ordernumber)
             {

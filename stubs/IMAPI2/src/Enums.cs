@@ -1,0 +1,58 @@
+// Stand-in for the IMAPI2 / IMAPI2FS COM interop (imapi2.dll, imapi2fs.dll): the enumerations that
+// 002_BurnMediaWpf and 003_CdUserControl use, with the values of imapi2.h and imapi2fs.h.
+namespace IMAPI2.Interop
+{
+    public enum IMAPI_MEDIA_PHYSICAL_TYPE
+    {
+        IMAPI_MEDIA_TYPE_UNKNOWN = 0,
+        IMAPI_MEDIA_TYPE_CDROM = 1,
+        IMAPI_MEDIA_TYPE_CDR = 2,
+        IMAPI_MEDIA_TYPE_CDRW = 3,
+        IMAPI_MEDIA_TYPE_DVDROM = 4,
+        IMAPI_MEDIA_TYPE_DVDRAM = 5,
+        IMAPI_MEDIA_TYPE_DVDPLUSR = 6,
+        IMAPI_MEDIA_TYPE_DVDPLUSRW = 7,
+        IMAPI_MEDIA_TYPE_DVDPLUSR_DUALLAYER = 8,
+        IMAPI_MEDIA_TYPE_DVDDASHR = 9,
+        IMAPI_MEDIA_TYPE_DVDDASHRW = 10,
+        IMAPI_MEDIA_TYPE_DVDDASHR_DUALLAYER = 11,
+        IMAPI_MEDIA_TYPE_DISK = 12,
+        IMAPI_MEDIA_TYPE_DVDPLUSRW_DUALLAYER = 13,
+        IMAPI_MEDIA_TYPE_HDDVDROM = 14,
+        IMAPI_MEDIA_TYPE_HDDVDR = 15,
+        IMAPI_MEDIA_TYPE_HDDVDRAM = 16,
+        IMAPI_MEDIA_TYPE_BDROM = 17,
+        IMAPI_MEDIA_TYPE_BDR = 18,
+        IMAPI_MEDIA_TYPE_BDRE = 19,
+        IMAPI_MEDIA_TYPE_MAX = 19
+    }
+
+    public enum IMAPI_BURN_VERIFICATION_LEVEL
+    {
+        IMAPI_BURN_VERIFICATION_NONE = 0,
+        IMAPI_BURN_VERIFICATION_QUICK = 1,
+        IMAPI_BURN_VERIFICATION_FULL = 2
+    }
+
+    public enum IMAPI_FORMAT2_DATA_WRITE_ACTION
+    {
+        IMAPI_FORMAT2_DATA_WRITE_ACTION_VALIDATING_MEDIA = 0,
+        IMAPI_FORMAT2_DATA_WRITE_ACTION_FORMATTING_MEDIA = 1,
+        IMAPI_FORMAT2_DATA_WRITE_ACTION_INITIALIZING_HARDWARE = 2,
+        IMAPI_FORMAT2_DATA_WRITE_ACTION_CALIBRATING_POWER = 3,
+        IMAPI_FORMAT2_DATA_WRITE_ACTION_WRITING_DATA = 4,
+        IMAPI_FORMAT2_DATA_WRITE_ACTION_FINALIZATION = 5,
+        IMAPI_FORMAT2_DATA_WRITE_ACTION_COMPLETED = 6,
+        IMAPI_FORMAT2_DATA_WRITE_ACTION_VERIFYING = 7
+    }
+
+    [System.Flags]
+    public enum FsiFileSystems
+    {
+        FsiFileSystemNone = 0,
+        FsiFileSystemISO9660 = 1,
+        FsiFileSystemJoliet = 2,
+        FsiFileSystemUDF = 4,
+        FsiFileSystemUnknown = 0x40000000
+    }
+}
