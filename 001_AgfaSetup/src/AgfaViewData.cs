@@ -295,7 +295,7 @@ namespace AgfaSetup
 			// Returns false without saving when no minilab or surface is selected. A surface
 			// missing from Surfaces makes the lookup below throw KeyNotFoundException.
 			if (MinilabName == null || !SelectedSurface.HasValue) return false;
-			return agfaPapersData.SetAgfaPaperLists(MinilabName, SelectedSurface !=null ? SelectedSurface.Value:1, Surfaces[SelectedSurface.Value], widths,ref del);
+			return agfaPapersData.SetAgfaPaperLists(MinilabName, SelectedSurface !=null ? SelectedSurface.Value:1, Surfaces[SelectedSurface.Value], widths,out del);
 		}
 
 		private bool? _dTfs;

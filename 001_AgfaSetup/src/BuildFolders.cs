@@ -20,15 +20,15 @@ namespace AgfaSetup
 		{
 			try
 			{
-				Directory.CreateDirectory(Path.Combine(folder, @"DB\Data"));
-				Directory.CreateDirectory(Path.Combine(folder, @"DB\Delete"));
+				Directory.CreateDirectory(Path.Combine(folder, "DB", "Data"));
+				Directory.CreateDirectory(Path.Combine(folder, "DB", "Delete"));
 
-				Directory.CreateDirectory(Path.Combine(folder, @"DB\Pict"));
-				Directory.CreateDirectory(Path.Combine(folder, @"DB\Prot"));
-				Directory.CreateDirectory(Path.Combine(folder, @"DB\Recv"));
-				Directory.CreateDirectory(Path.Combine(folder, @"DB\Send"));
-				Directory.CreateDirectory(Path.Combine(folder, @"DB\Serialize"));
-				Directory.CreateDirectory(Path.Combine(folder, @"DB\Version"));
+				Directory.CreateDirectory(Path.Combine(folder, "DB", "Pict"));
+				Directory.CreateDirectory(Path.Combine(folder, "DB", "Prot"));
+				Directory.CreateDirectory(Path.Combine(folder, "DB", "Recv"));
+				Directory.CreateDirectory(Path.Combine(folder, "DB", "Send"));
+				Directory.CreateDirectory(Path.Combine(folder, "DB", "Serialize"));
+				Directory.CreateDirectory(Path.Combine(folder, "DB", "Version"));
 				return true;
 			}
 			catch (Exception)
@@ -44,14 +44,14 @@ namespace AgfaSetup
 		{
 			return new List<string>()
 			{
-				Path.Combine(folder, @"db\data"),
-				Path.Combine(folder, @"db\delete"),
-				Path.Combine(folder, @"db\pict"),
-				Path.Combine(folder, @"db\prot"),
-				Path.Combine(folder, @"db\recv"),
-				Path.Combine(folder, @"db\send"),
-				Path.Combine(folder, @"db\serialize"),
-				Path.Combine(folder, @"db\version")
+				Path.Combine(folder, "db", "data"),
+				Path.Combine(folder, "db", "delete"),
+				Path.Combine(folder, "db", "pict"),
+				Path.Combine(folder, "db", "prot"),
+				Path.Combine(folder, "db", "recv"),
+				Path.Combine(folder, "db", "send"),
+				Path.Combine(folder, "db", "serialize"),
+				Path.Combine(folder, "db", "version")
 			};
 		}
 		/// <summary>
@@ -60,7 +60,7 @@ namespace AgfaSetup
 		/// </summary>
 		public static bool AddAttys(string folder)
 		{
-			var versionFolder = Path.Combine(folder,@"db\version");
+			var versionFolder = Path.Combine(folder,"db", "version");
 			if (Directory.Exists(versionFolder))
 			{
 				if (!WriteFile(Properties.Resources.RefuseAtty, Path.Combine(versionFolder, @"RefuseAtty.ini"))) return false;
@@ -99,7 +99,7 @@ namespace AgfaSetup
 
 			if (Folders(agfaDbFolder).Any(variable => !Directory.Exists(variable))) return false;
 
-			var versionFolder = Path.Combine(agfaDbFolder, @"db\version");
+			var versionFolder = Path.Combine(agfaDbFolder, "db", "version");
 			if (!File.Exists(Path.Combine(versionFolder, @"atty_4_05.txt"))) return false;
 			if (!File.Exists(Path.Combine(versionFolder, @"atty_4_2.txt"))) return false;
 			if (!File.Exists(Path.Combine(versionFolder, @"attybits_4_05.txt"))) return false;

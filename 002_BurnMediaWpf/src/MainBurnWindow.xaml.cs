@@ -142,7 +142,7 @@ namespace BurnMediaWpf
             {
                 // The master object is only needed for enumeration, so it is released on every
                 // path, including the early returns.
-                if (discMaster != null)
+                if (discMaster != null && Marshal.IsComObject(discMaster))
                     Marshal.ReleaseComObject(discMaster);
             }
             _viewData.ProgressMessage = string.Empty;
@@ -242,7 +242,7 @@ namespace BurnMediaWpf
             // Devices list must not be used.
             foreach (MsftDiscRecorder2 drecorder in _viewData.Devices)
             {
-                if(drecorder != null)
+                if(drecorder != null && Marshal.IsComObject(drecorder))
                     Marshal.ReleaseComObject(drecorder);
             }
             // The host is told about closing with IsClosing set to true; a finished burn reports
@@ -322,10 +322,10 @@ namespace BurnMediaWpf
                 }
                 finally
                 {
-                    if (discFormatData != null)
+                    if (discFormatData != null && Marshal.IsComObject(discFormatData))
                         Marshal.ReleaseComObject(discFormatData);
 
-                    if (fsi != null)
+                    if (fsi != null && Marshal.IsComObject(fsi))
                         Marshal.ReleaseComObject(fsi);
                 }
                 // This runs after a COM error as well, so the detect button is always enabled

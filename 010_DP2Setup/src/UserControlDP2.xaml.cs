@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
 using OMInterfaces;
-using OMSqlite2020;
 
 namespace DP2Setup
 {

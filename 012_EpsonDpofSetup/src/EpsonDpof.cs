@@ -5,7 +5,7 @@ using OMInterfaces;
 using OMInterfaces.MinilabInterfaces;
 using System.ComponentModel;
 using OMInterfaces.Enums;
-using OMInterfaces.Channels.ChannelInterfaces;
+using static OMInterfaces.Channels.ChannelInterfaces;
 using CsvChannels;
 using OMSqlite2020a;
 using System.Windows;

@@ -112,7 +112,7 @@ namespace FujiC8Settings
 					{
 						_SelectedBackprint = value;
 					}
-					this.Notify("SelectedBackprintId");
+					this.Notify("SelectedBackprint");
 				}
 			}
 		}
@@ -163,8 +163,9 @@ namespace FujiC8Settings
 			{
 				if((byte)_Backprint != value)
 				{
-					// Byte 1 maps to FILE, 2 to FREE, and any other value to NONE.
-					if (_fujiC8Data.SetC8Backprint(MinilabName, value == 1 ? C8Backprint.FILE : (value == 2 ? C8Backprint.FREE : C8Backprint.NONE)))
+					// Byte 0 maps to FREE, 1 to FILE, and any other value to NONE, as C8Backprint
+					// numbers them.
+					if (_fujiC8Data.SetC8Backprint(MinilabName, value == 1 ? C8Backprint.FILE : (value == 0 ? C8Backprint.FREE : C8Backprint.NONE)))
 					{
 						_Backprint = (C8Backprint)value;
 					}

@@ -87,7 +87,7 @@ namespace FujiC8Settings
             // DeviceList/DeviceCnt gives the count, and devices are stored in sections named "1"
             // to DeviceCnt under OutDeviceName. The position in the returned array is therefore
             // the section number minus one.
-            string gdc = INI.INIAccess.INIRead(filename, "DeviceList", "DeviceCnt");
+            string gdc = INIAccess.INIRead(filename, "DeviceList", "DeviceCnt");
             if (gdc == "")
             {
                 return null;
@@ -98,7 +98,7 @@ namespace FujiC8Settings
             {
                 try
                 {
-                    string p = INI.INIAccess.INIRead(filename, i.ToString(), "OutDeviceName");
+                    string p = INIAccess.INIRead(filename, i.ToString(), "OutDeviceName");
                     devices.Add(p);
                 }
                 catch (Exception)
@@ -115,7 +115,7 @@ namespace FujiC8Settings
         static string GetDeviceNumber(string filename, string deviceName)
         {
 
-            string gdc = INI.INIAccess.INIRead(filename, "DeviceList", "DeviceCnt");
+            string gdc = INIAccess.INIRead(filename, "DeviceList", "DeviceCnt");
             if (gdc == "")
             {
                 return null;
@@ -128,7 +128,7 @@ namespace FujiC8Settings
 
                     // The first section whose OutDeviceName equals the name gives the section
                     // number, as text, for the channel lookup.
-                    if (INI.INIAccess.INIRead(filename, i.ToString(), "OutDeviceName") == deviceName)
+                    if (INIAccess.INIRead(filename, i.ToString(), "OutDeviceName") == deviceName)
                         return i.ToString();
                 }
                 catch (Exception)
@@ -149,7 +149,7 @@ namespace FujiC8Settings
                 // An unknown device returns null and not an empty dictionary.
                 return null;
             }
-            string read = INI.INIAccess.INIRead(filename, deviceNumber, "PSizeCnt");
+            string read = INIAccess.INIRead(filename, deviceNumber, "PSizeCnt");
             if (read == "")
             {
                 return null;
@@ -158,7 +158,7 @@ namespace FujiC8Settings
             Dictionary<string,string> products=new Dictionary<string,string>();
             for (int i = 1; i < count + 1; i++)
             {
-                string p = INI.INIAccess.INIRead(filename, deviceNumber, i.ToString());
+                string p = INIAccess.INIRead(filename, deviceNumber, i.ToString());
                 if (p != "")
                 {
                     // Size names act as both key and value, and a duplicate name throws.

@@ -306,7 +306,7 @@ namespace FujiC8Settings
                         // goes through Devices, which also marks the data Changed.
                         if (!_isServer)
                         {
-                            Devices = OMSqlite2020a.FujiChannelData.GetDevicesFile(value);
+                            Devices = FujiChannelData.GetDevicesFile(value);
                         }
 
                         _DeviceFileLoc = value;

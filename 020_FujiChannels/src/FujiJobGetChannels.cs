@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using OMInterfaces;
+using OMInterfaces.Channels;
 using OMSqlite2020a;
-using iniMgr;
+using iniMgr.INI;
 
 
 namespace FujiChannels
@@ -70,7 +71,7 @@ namespace FujiChannels
         {
             try
             {
-                return INI.INIAccess.INIReadArray(filename);
+                return INIAccess.INIReadArray(filename);
             }
             catch (Exception)
             {

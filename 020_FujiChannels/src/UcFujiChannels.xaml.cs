@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using OMInterfaces;
+using OMInterfaces.Channels;
 using OMSqlite2020a;
 
 namespace FujiChannels
@@ -30,6 +31,9 @@ namespace FujiChannels
         public UcFujiChannels()
         {
             InitializeComponent();
+            // The resource exists once InitializeComponent has run, so a host may set
+            // FormatLocation, MinilabName or MinilabId before the control is loaded.
+            channelViewData = (this.Resources["ChannelViewData"]) as ChannelViewData;
         }
 
         #endregion Constructor
@@ -59,7 +63,6 @@ namespace FujiChannels
             set
             {
                 SetValue(FormatLocationProperty, value);
-                // channelViewData is assigned only in UserControl_Loaded and is null before that.
                 channelViewData.Formatlocation = value;
             }
         }

@@ -1,4 +1,5 @@
 using OMInterfaces;
+using OMInterfaces.Channels;
 using OMSqlite2020a;
 using System;
 using System.Collections;

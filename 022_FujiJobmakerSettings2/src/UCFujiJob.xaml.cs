@@ -8,6 +8,8 @@ using System.Windows.Media.Animation;
 using FujiChannels;
 using FujiJobmakerSettings2.Properties;
 using OMInterfaces;
+using OMInterfaces.BackPrint;
+using OMInterfaces.Enums;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using OMInterfaces.MinilabInterfaces;
@@ -153,6 +155,10 @@ namespace FujiJobmakerSettings2 {
                 return false;
             }
 
+            // Cd and CdStagingFolder keep their own fields, so they are loaded here too.
+            _Cd = fujiJobSettings.cd;
+            _CdStagingFolder = fujiJobSettings.cDStagingFolder;
+
             // Maps the nullable flag onto the three strings listed in AutocorrectSettings.
             if (fujiJobSettings.autocorrect != null)
 
@@ -245,7 +251,7 @@ namespace FujiJobmakerSettings2 {
                     break;
                 }
 
-                if (fujiJobData.SetAutocorrect(MinilabName,returnValue))
+                if (fujiJobData.SetAutocorrect(MinilabId, returnValue))
                 {
                     _autocorrectSetting = value;
                 }
@@ -272,7 +278,7 @@ namespace FujiJobmakerSettings2 {
                     {
                         value = null;
                     }
-                    if (fujiJobData.SetBackprint(MinilabName, value))
+                    if (fujiJobData.SetBackprint(MinilabId, value))
                     {
                         fujiJobSettings.backprintid = value;
                     }
@@ -320,7 +326,7 @@ namespace FujiJobmakerSettings2 {
                     return;
                 }
 
-                if (fujiJobData.SetCD(MinilabName, value))
+                if (fujiJobData.SetCD(MinilabId, value))
                 {
                     _Cd = value;
                 }
@@ -350,7 +356,7 @@ namespace FujiJobmakerSettings2 {
 
                 // This writes the same stored value as AutocorrectSetting but raises only its own
                 // notification.
-                if (fujiJobData.SetAutocorrect(MinilabName,value))
+                if (fujiJobData.SetAutocorrect(MinilabId, value))
                 {
                     fujiJobSettings.autocorrect = value;
                 }
@@ -370,7 +376,7 @@ namespace FujiJobmakerSettings2 {
             {
                 if (fujiJobSettings.surface != value)
                 {
-                    if (fujiJobData.SetSurface(MinilabName, value))
+                    if (fujiJobData.SetSurface(MinilabId, value))
                     {
                         fujiJobSettings.surface = value; 
                     }
@@ -389,7 +395,7 @@ namespace FujiJobmakerSettings2 {
             set
             {
                 // Unlike Surface, this raises a notification even when the value is unchanged.
-                if (fujiJobSettings.printer != value && fujiJobData.SetPrinter(MinilabName, value))
+                if (fujiJobSettings.printer != value && fujiJobData.SetPrinter(MinilabId, value))
                 {
                     fujiJobSettings.printer = value;
                 }
@@ -408,7 +414,7 @@ namespace FujiJobmakerSettings2 {
             {
                 if (fujiJobSettings.formatLocation != value)
                 {
-                    if (fujiJobData.SetFormatLocation(MinilabName, value))
+                    if (fujiJobData.SetFormatLocation(MinilabId, value))
                     {
                         fujiJobSettings.formatLocation = value;
                     }
@@ -466,7 +472,7 @@ namespace FujiJobmakerSettings2 {
                     return;
                 }
 
-                if (fujiJobData.SetImageFolder(MinilabName, value))
+                if (fujiJobData.SetImageFolder(MinilabId, value))
                 {
                     fujiJobSettings.imageFolder = value;
                 }
@@ -486,7 +492,7 @@ namespace FujiJobmakerSettings2 {
             get => _CdStagingFolder;
             set
             {
-                if (_CdStagingFolder != value && fujiJobData.SetCdStagingFolder(MinilabName, value))
+                if (_CdStagingFolder != value && fujiJobData.SetCdStagingFolder(MinilabId, value))
                 {
                     _CdStagingFolder = value;
                 }

@@ -202,6 +202,7 @@ namespace FujiPicProSetup
             {
                 FujiPicProSettings = await fujiPicProData.FujiPicProAllSettingsAsync(minilabId);
                 MinilabId = minilabId;
+                MinilabName = FujiPicProSettings?.Minilabname;
             }
             catch (Exception)
             {

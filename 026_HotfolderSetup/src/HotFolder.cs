@@ -72,6 +72,7 @@ namespace HotfolderSetup
 				return false;
 			}
 	        MinilabName = allSettings.MinilabName;
+	        MinilabId = minilabId;
 	        // These go straight to the fields, so loading does not write them back.
 	        _selectedOrderNumber = allSettings.OrderNumber;
 	        _selectedProduct = allSettings.Product;

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using OMInterfaces;
+using OMInterfaces.Enums;
 using Prism.Commands;
 
 namespace MainSettings

@@ -228,7 +228,7 @@ namespace NoritsuHFSetup2
                 // parsing, which fails and throws "Border is invalid."
                 if (string.IsNullOrWhiteSpace(value))
                 {
-                    if (_noritsuHfData.SetBorder(MinilabName, null))
+                    if (_noritsuHfData.SetBorder(MinilabName, (double?)null))
                     {
                         _border = null;
                         OnPropertyChanged("Border");

@@ -514,6 +514,8 @@ namespace OMInterfaces.MinilabInterfaces
 
             AgfaSettings AgfaAllSettings(string minilabname);
 
+            AgfaSettings AgfaAllSettings(Guid minilabId);
+
             bool SetBackprintId(Guid minilabId, Guid? id);
 
             bool SetDtfs(string minilabname, bool dtfs);
@@ -766,6 +768,7 @@ namespace OMInterfaces.MinilabInterfaces
             bool SetMergeFolder(Guid minilabId, string mergefolder);
             bool SetTempFolder(Guid minilabId, string tempFolder);
             bool SetVersion(Guid minilabId, string version);
+            bool SetRelease(Guid minilabId, bool release);
         }
 
         #endregion
@@ -967,6 +970,8 @@ namespace OMInterfaces.MinilabInterfaces
         public interface IWorkStreamData
         {
             WorkStreamSettings WorkstreamAllSettings(string minilabname);
+
+            bool SetTiff(string minilabName, bool tiff);
 
             System.Threading.Tasks.Task<IList<WsFolderData>> FolderDatas(string minilabname);
 

@@ -244,10 +244,11 @@ namespace PdfSetup2
             bool collate)
         {
             // Starts from the stored flags so bits not handled here are kept.
-            MinilabOption curentSetting = _pdfSettings.Options;
+            // PdfOption uses the MinilabOption bits, so the flags convert one to one.
+            MinilabOption curentSetting = (MinilabOption)_pdfSettings.Options;
             GetOption(ref curentSetting, pageSetting, usePages, ignoreQty, invert, collate);
 
-            _pdfSettings.Options = curentSetting;
+            _pdfSettings.Options = (PdfOption)curentSetting;
 
 
             if (usePages != null && usePages.Value)

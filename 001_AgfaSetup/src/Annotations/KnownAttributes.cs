@@ -120,4 +120,29 @@ namespace AgfaSetup.Annotations
 	public sealed class PureAttribute : Attribute
 	{
 	}
+
+	/// <summary>
+	/// Marks an element that is never null, for static analysis tools; it has no run-time effect.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field |
+		AttributeTargets.Parameter | AttributeTargets.Delegate)]
+	public sealed class NotNullAttribute : Attribute
+	{
+	}
+
+	/// <summary>
+	/// Marks a method that raises PropertyChanged, optionally naming the property by parameterName.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Method)]
+	public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+	{
+		public NotifyPropertyChangedInvocatorAttribute() { }
+
+		public NotifyPropertyChangedInvocatorAttribute(string parameterName)
+		{
+			ParameterName = parameterName;
+		}
+
+		public string ParameterName { get; }
+	}
 }

@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using MainSettings.RalrenoMainSettings;
 using MainSettings.Properties;
 using OMInterfaces;
 using OMInterfaces.IndexPrint;
@@ -168,10 +167,11 @@ namespace MainSettings.IndexPrints
                 height = SelectedIndexPrintSetting.Height.Value;
             }
 
+            // The layout editor has no logo choice, so no logo is stored with the layout.
             var my = await indexPrintData.AddIndexPrint(SelectedIndexPrintSetting.Id.Value,
                 SelectedIndexPrintSetting.MinilabId, SelectedIndexPrintSetting.MinilabType,
                 SelectedIndexPrintSetting.Name, SelectedIndexPrintSetting.Channel, width,
-                height, false);
+                height, false, null);
 
             if (my == null) return false;
 

@@ -43,6 +43,14 @@ namespace MainSettings.ViewData
             return deleted;
         }
 
+        /// <summary>
+        /// The texts of the selected category, read from the database on every get.
+        /// </summary>
+        public string[] CategoriesText
+        {
+            get { return categoriesData.CategoriesText(_selectedCategory); }
+        }
+
         public string SelectedCategoriesText
         {
             get;

@@ -26,7 +26,6 @@ namespace OMInterfaces.Enums
 		BorderlessPrint = 0x4000,
 		CropWithFlexbit = 0x8000,
 		DuplexPrinter = 0x10000,
-		MergeFiles = 0x20000,
 		PdfAddRef = 0x40000,
 		PdfBarcode = 0x80000,
 		PdfBarcodeText = 0x100000,
@@ -48,5 +47,6 @@ namespace OMInterfaces.Enums
 		Trigger_txt_file_for_orders_completed = TriggerTxt,
 		EnableTIFF = Tiff,
 		Hotfolder_enable_trim = CropWithFlexbit,
+		MergeFiles = SplitJobs,
 		}
 	}
