@@ -28,7 +28,7 @@ namespace Tests
 
 				File.WriteAllText(Path.Combine(folder, "printer_list.x.42.done"), "");
 				Assert.True(fired.Wait(TimeSpan.FromSeconds(15)));
-				Assert.Equal(PrinterEvent.PrinterList, reported.Event);
+				Assert.Equal(PrinterEvent.PrinterStatus, reported.Event);
 				Assert.Equal(statusFile, reported.Filename);
 
 				var (status, error) = XmlFile.ReadPrintStatus(reported.Filename);

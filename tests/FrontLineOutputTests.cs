@@ -24,7 +24,7 @@ namespace Tests
 				batch.Orders.Add(order);
 				settings.Batches.Add(batch);
 
-				Assert.True(new Output().Print(folder, settings, out var msg), msg);
+				Assert.True(new FrontLineOutput.Output().Print(folder, settings, out var msg), msg);
 
 				var root = XDocument.Load(Path.Combine(folder, "order.xml")).Root;
 				Assert.Equal("frontline", root.Name.LocalName);

@@ -37,21 +37,21 @@ namespace AgfaSetup
 			}
 		}
 		/// <summary>
-		/// Same folders as Build, in lower case. Windows paths are case-insensitive, so both name
-		/// the same directories.
+		/// Same folders as Build, spelt the same way, so they match on case-sensitive file
+		/// systems too.
 		/// </summary>
 		static List<string> Folders(string folder)
 		{
 			return new List<string>()
 			{
-				Path.Combine(folder, "db", "data"),
-				Path.Combine(folder, "db", "delete"),
-				Path.Combine(folder, "db", "pict"),
-				Path.Combine(folder, "db", "prot"),
-				Path.Combine(folder, "db", "recv"),
-				Path.Combine(folder, "db", "send"),
-				Path.Combine(folder, "db", "serialize"),
-				Path.Combine(folder, "db", "version")
+				Path.Combine(folder, "DB", "Data"),
+				Path.Combine(folder, "DB", "Delete"),
+				Path.Combine(folder, "DB", "Pict"),
+				Path.Combine(folder, "DB", "Prot"),
+				Path.Combine(folder, "DB", "Recv"),
+				Path.Combine(folder, "DB", "Send"),
+				Path.Combine(folder, "DB", "Serialize"),
+				Path.Combine(folder, "DB", "Version")
 			};
 		}
 		/// <summary>
@@ -60,7 +60,7 @@ namespace AgfaSetup
 		/// </summary>
 		public static bool AddAttys(string folder)
 		{
-			var versionFolder = Path.Combine(folder,"db", "version");
+			var versionFolder = Path.Combine(folder,"DB", "Version");
 			if (Directory.Exists(versionFolder))
 			{
 				if (!WriteFile(Properties.Resources.RefuseAtty, Path.Combine(versionFolder, @"RefuseAtty.ini"))) return false;
@@ -99,7 +99,7 @@ namespace AgfaSetup
 
 			if (Folders(agfaDbFolder).Any(variable => !Directory.Exists(variable))) return false;
 
-			var versionFolder = Path.Combine(agfaDbFolder, "db", "version");
+			var versionFolder = Path.Combine(agfaDbFolder, "DB", "Version");
 			if (!File.Exists(Path.Combine(versionFolder, @"atty_4_05.txt"))) return false;
 			if (!File.Exists(Path.Combine(versionFolder, @"atty_4_2.txt"))) return false;
 			if (!File.Exists(Path.Combine(versionFolder, @"attybits_4_05.txt"))) return false;

@@ -9,8 +9,8 @@ namespace DirectPrint
     public enum PrinterEvent
     {
         Command = 0,
-        PrinterList = 1,
-        Status = 2,
+        PrinterStatus = 1,
+        OrderMessage = 2,
         Order = 3,
         Report = 4,
         Error = 5
@@ -130,7 +130,7 @@ namespace DirectPrint
                 case "command":
                     break; // Nothing to do, the printer still has to receive the file
                 case "order_status":
-                    ProcessStatus( _orderStatus, splitName, fullFilename, PrinterEvent.Status);
+                    ProcessStatus( _orderStatus, splitName, fullFilename, PrinterEvent.OrderMessage);
                     break;
                 case "report":
                     ProcessReport(fullFilename);
@@ -139,7 +139,7 @@ namespace DirectPrint
                     ProcessStatus(_errorStatus, splitName, fullFilename, PrinterEvent.Error);
                     break;
                 case "printer_list":
-                    ProcessStatus(_printerListStatus, splitName, fullFilename, PrinterEvent.PrinterList);
+                    ProcessStatus(_printerListStatus, splitName, fullFilename, PrinterEvent.PrinterStatus);
                     break;
             }
         }

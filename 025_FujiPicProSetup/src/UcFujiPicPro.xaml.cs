@@ -6,8 +6,8 @@ using OMInterfaces.BackPrint;
 namespace FujiPicProSetup
 {
 	/// <summary>
-	/// Setup of a Fuji PIC Pro output; its FujiPicProViewData (the DataContext) loads the output
-	/// that OutputNameShare announces.
+	/// Setup of a Fuji PIC Pro output; its FujiPicProViewData (a resource, its panel's DataContext)
+	/// loads the output that OutputNameShare announces.
 	/// </summary>
 	public partial class UcFujiPicPro : UserControl
 	{

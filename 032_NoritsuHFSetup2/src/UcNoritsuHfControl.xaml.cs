@@ -6,8 +6,8 @@ using OMInterfaces.BackPrint;
 namespace NoritsuHFSetup2
 {
 	/// <summary>
-	/// Setup of a Noritsu hot folder output; its NoritsuHfViewData (the DataContext) loads the output
-	/// that OutputNameShare announces.
+	/// Setup of a Noritsu hot folder output; its NoritsuHfViewData (a resource, its panel's
+	/// DataContext) loads the output that OutputNameShare announces.
 	/// </summary>
 	public partial class UcNoritsuHfControl : UserControl
 	{

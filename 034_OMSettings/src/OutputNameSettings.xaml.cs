@@ -2,6 +2,7 @@
 /// Interaction logic for OutputNameSettings.xaml
 /// </summary>
 using OMInterfaces;
+using OMInterfaces.MinilabInterfaces;
 using OMSqlite2020a;
 using System;
 using System.Windows;
@@ -102,7 +103,7 @@ namespace OMSettings
         /// <summary>
         /// The database object is created with the control, so every instance has its own.
         /// </summary>
-        MinilabInterfaces.IMinilab _minilabDb = new MinilabData();
+        IMinilab _minilabDb = new MinilabData();
         OutputViewData outputViewData;
         bool _isFolder;
         string _minilabType;

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
 using OMInterfaces;
+using OMInterfaces.Enums;
 using OMInterfaces.MinilabInterfaces;
 using OMSqlite2020a;
 using Prism.Commands;

@@ -8,7 +8,9 @@ using InputBoxWpf;
 using NoritsuHFSetup2;
 using NoritsuNOSetup;
 using OMInterfaces;
-using static OMInterfaces.MinilabInterfaces;
+using OMInterfaces.BackPrint;
+using OMInterfaces.MinilabInterfaces;
+using static OMInterfaces.MinilabInterfaces.MinilabInterfaces;
 using OMSqlite2020a;
 using OutputData;
 
@@ -304,8 +306,15 @@ namespace OMSettings
 
                     break;
                 case ChangeValue.Delete:
-                    // The item is removed from the tree in place, with no reload.
+                    // The item is removed from the tree in place, with no reload. Its group is
+                    // selected in its place, so the page no longer shows the deleted output.
+                    var deleted = outputsViewData.SelectedOutputDetail;
                     RemoveMinilab(eventargs.Item);
+                    if (deleted != null && deleted.Name == eventargs.Item)
+                    {
+                        deleted.IsSelected = false;
+                        deleted.Parent.IsSelected = true;
+                    }
                     onOutputsChanged?.Invoke(this, true);
 
                     break;

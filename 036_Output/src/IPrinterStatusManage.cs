@@ -19,7 +19,7 @@ namespace Output
 
         void SetJobStatus(RalrenoJob job, string message, Exception exception);
 
-        void SetJobStatuses(IList<RalrenoJob> ralrenoJobs, string message, Exception ex, string printerName);
+        void SetJobStatuses(IList<RalrenoJob> ralrenoJobs, string message, Exception ex, string printerName = null);
 
         void SetJobStatuses(IList<RalrenoJob> ralrenoJobs, string message, SuccessStatus successStatus, string printerName,
                             string url);

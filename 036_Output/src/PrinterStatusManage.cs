@@ -78,7 +78,7 @@ namespace Output
             SetJobStatus1(job.OriginalJob ?? job, isIndex, message, exception);
         }
 
-        public void SetJobStatuses(IList<RalrenoJob> ralrenoJobs, string message, Exception ex, string printerName)
+        public void SetJobStatuses(IList<RalrenoJob> ralrenoJobs, string message, Exception ex, string printerName = null)
         {
 
 

@@ -11,7 +11,7 @@ namespace Output
         /// Retries once a second after any failure; with the default count of 5 it makes up to six
         /// attempts before giving up with an error.
         /// </summary>
-        public static (SuccessStatus, string) WriteTriggerTxtFile(string folder, int count = 5)
+        public static (SuccessStatus Status, string Message) WriteTriggerTxtFile(string folder, int count = 5)
         {
             if (count < 0)
             {

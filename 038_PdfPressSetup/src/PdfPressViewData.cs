@@ -126,8 +126,8 @@ namespace PdfPressSetup
 
 		/// <summary>
 		/// Bleed and margin are converted from the old unit, so _selectedUnit must change only
-		/// after both conversions. If the save fails, nothing changes and the notify puts the UI
-		/// back.
+		/// after both conversions; the converted values are stored with the new unit. If the save
+		/// fails, nothing changes and the notify puts the UI back.
 		/// </summary>
 		public string SelectedUnit
 		{
@@ -139,10 +139,16 @@ namespace PdfPressSetup
 					if (pdfPressData.SaveOption(MinilabName, "Unit", value))
 					{
 						if (_bleed != null)
+						{
 							_bleed = ConvertUnit(_selectedUnit, value, (decimal) _bleed);
+							pdfPressData.SaveOption(MinilabName, "Bleed", _bleed);
+						}
 						Notify("Bleed");
 						if (_margin != null)
+						{
 							_margin = ConvertUnit(_selectedUnit, value, (decimal) _margin);
+							pdfPressData.SaveOption(MinilabName, "SlugT", _margin);
+						}
 						Notify("Margin");
 						_selectedUnit = value;
 					}

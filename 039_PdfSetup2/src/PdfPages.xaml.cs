@@ -218,7 +218,7 @@ namespace PdfSetup2
                 // A null label means the custom-page path was taken.
                 if( string.IsNullOrEmpty(label))
                 {
-                    if (sizedat.SavePage(height, width, margin, units))
+                    if (sizedat.SavePage(width, height, margin, units))
                     {
                         // Fields are cleared only after a successful save. Clearing width and
                         // height fires their TextChanged handlers, which disables Save in custom

@@ -61,8 +61,12 @@ namespace PdfSetup2
         private void buttonPageSetup_Click(object sender, RoutedEventArgs e)
         {
             PdfPages pdfWindow = new PdfPages();
-            pdfWindow.ShowDialog();
             var pdfs = this.Resources["pdfdata"] as Pdfs;
+            // PdfPages saves and deletes through the "pdfdata" resource of its page grid, and its
+            // page list binds to the same view data.
+            pdfWindow.gridPdfPages.Resources["pdfdata"] = pdfs;
+            pdfWindow.DataContext = pdfs;
+            pdfWindow.ShowDialog();
             if (pdfs != null)
                 pdfs.TriggerUpdate();
         }

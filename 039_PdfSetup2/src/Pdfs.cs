@@ -528,6 +528,21 @@ namespace PdfSetup2
 
 
 
+        /// <summary>
+        /// The folders stored as this machine's channels, re-read on every get, so
+        /// Notify("PdfFolders") refreshes the folders list. Null until a machine is selected.
+        /// </summary>
+        public List<ChannelItem> PdfFolders
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(MinilabName))
+                    return null;
+                IChannnel data = new OMSqlite2020a.ChannelsData();
+                return data.GetMlChannels(MinilabName);
+            }
+        }
+
         public bool DeleteChannels(List<Guid> guids)
         {
             IChannnel data = new OMSqlite2020a.ChannelsData();

@@ -560,7 +560,7 @@ namespace WinPrinterSetup
                 // The getters return false when no page is selected.
                 if (_selectedPage.Invert != value)
                 {
-                    WinPrinterPagesData wpd = new WinPrinterPagesData();
+                    IWinPrinterPagesData wpd = new WinPrinterPagesData();
                     if (value && !winPrinterMode.HasFlag(WinPrinterMode.Invert))
                     {
                         winPrinterMode |= WinPrinterMode.Invert;
@@ -590,7 +590,7 @@ namespace WinPrinterSetup
             {
                 if (_selectedPage.Fill == value) { return; }
                 winPrinterMode = SetWinPrinterMode(value, winPrinterMode, WinPrinterMode.Fill);
-                WinPrinterPagesData wpd = new WinPrinterPagesData();
+                IWinPrinterPagesData wpd = new WinPrinterPagesData();
                 if (wpd.SaveOptionMode(MinilabId, _selectedPage.Name, winPrinterMode))
                 {
                     _selectedPage.Fill = value;
@@ -608,7 +608,7 @@ namespace WinPrinterSetup
             {
                 if (_selectedPage.CropMarks == value) { return; }
                 winPrinterMode = SetWinPrinterMode(value, winPrinterMode, WinPrinterMode.CropMarks);
-                WinPrinterPagesData wpd = new WinPrinterPagesData();
+                IWinPrinterPagesData wpd = new WinPrinterPagesData();
                 if (wpd.SaveOptionMode(MinilabId, _selectedPage.Name, winPrinterMode))
                 {
                     _selectedPage.CropMarks = value;
@@ -626,7 +626,7 @@ namespace WinPrinterSetup
             {
                 if (_selectedPage.Centre == value) { return; }
                 winPrinterMode = SetWinPrinterMode(value, winPrinterMode, WinPrinterMode.Center);
-                WinPrinterPagesData wpd = new WinPrinterPagesData();
+                IWinPrinterPagesData wpd = new WinPrinterPagesData();
                 if (wpd.SaveOptionMode(MinilabId, _selectedPage.Name, winPrinterMode))
                 {
                     _selectedPage.Centre = value;
@@ -645,7 +645,7 @@ namespace WinPrinterSetup
             {
                 if (_selectedPage.Collate == value) { return; }
                 winPrinterMode = SetWinPrinterMode(value, winPrinterMode, WinPrinterMode.Collate);
-                WinPrinterPagesData wpd = new WinPrinterPagesData();
+                IWinPrinterPagesData wpd = new WinPrinterPagesData();
                 if (wpd.SaveOptionMode(MinilabId, _selectedPage.Name, winPrinterMode))
                 {
                     _selectedPage.Collate = value;
@@ -664,7 +664,7 @@ namespace WinPrinterSetup
             {
                 if (_selectedPage.PageNumbers == value) { return; }
                 winPrinterMode = SetWinPrinterMode(value, winPrinterMode, WinPrinterMode.PageNumbers);
-                WinPrinterPagesData wpd = new WinPrinterPagesData();
+                IWinPrinterPagesData wpd = new WinPrinterPagesData();
                 if (wpd.SaveOptionMode(MinilabId, _selectedPage.Name, winPrinterMode))
                 {
                     _selectedPage.PageNumbers = value;

@@ -20,7 +20,6 @@ namespace OMInterfaces.Enums
 		TriggerTxt = 0x100,
 		SortEnable = 0x200,
 		Tiff = 0x400,
-		AllMediaCodes = 0x800,
 		AutoCorrectOff = 0x1000,
 		AutoCorrectOn = 0x2000,
 		BorderlessPrint = 0x4000,
@@ -48,5 +47,6 @@ namespace OMInterfaces.Enums
 		EnableTIFF = Tiff,
 		Hotfolder_enable_trim = CropWithFlexbit,
 		MergeFiles = SplitJobs,
+		AllMediaCodes = TriggerTxt,
 		}
 	}

@@ -163,9 +163,9 @@ namespace Output.Agfa
                         return SuccessStatus.Error;
                     }
 
-                    // The count reported comes from the job's PrintCounter, not from the number of
+                    // The count reported comes from the job's Printcount, not from the number of
                     // images sent.
-                    OnStatusEvent(SuccessStatus.Printed, $"Printed {job.PrintCounter} prints", jobItem);
+                    OnStatusEvent(SuccessStatus.Printed, $"Printed {job.Printcount} prints", jobItem);
                 }
                 catch (Exception)
                 {

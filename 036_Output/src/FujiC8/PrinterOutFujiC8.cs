@@ -36,7 +36,7 @@ namespace Output.FujiC8
             IImageProcessor imageProcessor;
             FujiC8Data fujiC8Data = new FujiC8Data();
             fujiC8Data.FujiC8AllSettings(_minilabname, out Guid? backgroundId, out string? autopath,out string? backgroundname,
-                out string? fileformats, out bool? deleteAfter, out byte backprintnumber, out byte pagefill, out string mediaType, out double? maxImageSize);
+                out string[]? fileformats, out bool? deleteAfter, out byte backprintnumber, out byte pagefill, out string mediaType, out double? maxImageSize);
             // All jobs are merged into a single print order under the order number, with the
             // configured page fill.
             PrintOrder printOrder = ConvertRalreno2PrintOrder.GetPrintOrder(jobs, backprintInputs.Ordernumber, (PageFill)pagefill, "", "", "");

@@ -140,7 +140,7 @@ namespace Output.FujiPIC
 
             foreach (var job in jobs)
             {
-                var message = $"Printed {job.PrintCounter}";
+                var message = $"Printed {job.Printcount}";
                 OnStatusEvent(SuccessStatus.Success,
                               message,
                               GetIndex.GetSafeIndex(jobs, job));

@@ -10,6 +10,7 @@ using static NoritsuHFOutput.NoritsuHf;
 using MeldaNia;
 using ImageInterfaces.IccProfiles;
 using OMInterfaces;
+using OMInterfaces.MinilabInterfaces;
 using OMPrintInterfaces;
 using OMPrintInterfaces.Order;
 using OMSqlite2020a;

@@ -16,6 +16,7 @@ using RoesBridgeOutput;
 using RoesBridgeOutput.HttpPost;
 using YamlParse;
 using System.Linq;
+using Customer = RoesBridgeOutput.Customer;
 
 namespace Output.Roes
 {
@@ -72,14 +73,14 @@ namespace Output.Roes
                 return SuccessStatus.NonFatalError;
             }
 
-            // Test mode replaces the stored credentials and server URL, so an empty ServerUrl is
-            // checked only outside test mode.
+            // Test mode replaces the stored credentials, and the server URL when none is stored, so
+            // an empty ServerUrl is checked only outside test mode.
             if (roesSettings.IsTest is true)
             {
                 roesSettings.UserName = "test";
                 roesSettings.ServerPassword = "test";
                 roesSettings.LabId = "test";
-                roesSettings.ServerUrl = "http://www.roesorb.com/OpenROESBridge/OpenROESBridgeServlet";
+                if (string.IsNullOrWhiteSpace(roesSettings.ServerUrl)) roesSettings.ServerUrl = "http://www.roesorb.com/OpenROESBridge/OpenROESBridgeServlet";
             }
 
             else if (string.IsNullOrWhiteSpace(roesSettings.ServerUrl))
@@ -128,7 +129,7 @@ namespace Output.Roes
             {
                 foreach (var jobImage in j.Imagelist)
                 {
-                    if (jobImage.ImageFormat == Enums.FileFormat.Image)
+                    if (jobImage.ImageFormat == OMInterfaces.Enums.FileFormat.Image)
                     {
 
                         // Processed images are written into the local image folder under their

@@ -88,7 +88,7 @@ namespace Output.Wallets
                 var total = job.Imagelist.Count;
                 foreach (var jobImage in job.Imagelist)
                 {
-                    if (jobImage.ImageFormat == Enums.FileFormat.Image)
+                    if (jobImage.ImageFormat == OMInterfaces.Enums.FileFormat.Image)
                     {
                         OnStatus(job, $"Processing images {++cnt}/{total}", SuccessStatus.CutLine);
 
@@ -136,7 +136,7 @@ namespace Output.Wallets
         /// </summary>
         private bool GetJobImageFile(JobImage jobImage, string destFileName, WalletParams walletParams)
         {
-            IWallet wallet = new Wallet(new ProfileSettings());
+            IWallet wallet = new ColorConvert.Wallet(new ProfileSettings());
             jobImage.ImageFilename = wallet.GetWalletFile(jobImage.ImageFilename, destFileName, walletParams);
             if (string.IsNullOrEmpty(jobImage.ImageFilename))
             {
