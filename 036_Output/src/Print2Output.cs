@@ -128,7 +128,7 @@ namespace Output
         }
 
         /// <summary>
-        /// Prints one output's jobs and sets their result: Success on each job when the output
+        /// Prints one output's jobs and sets their result: Printed on each job when the output
         /// printed them (the outputs report that as Printed, Success, NoError or Processed), else
         /// the output's status on the jobs it did not report on.
         /// </summary>
@@ -151,7 +151,7 @@ namespace Output
                 case SuccessStatus.Success:
                 case SuccessStatus.NoError:
                 case SuccessStatus.Processed:
-                    _printerStatusManage.SetJobStatuses(printItem.JobList, "Printed", SuccessStatus.Success, printItem.MinilabName);
+                    _printerStatusManage.SetJobStatuses(printItem.JobList, "Printed", SuccessStatus.Printed, printItem.MinilabName);
                     return SuccessStatus.Printed;
                 default:
                     var notReported = printItem.JobList.Where(j => j.JobStatusProperty.PrintedSuccess == SuccessStatus.active).ToList();

@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
-using ColorAdjustment.XmlData;
 using BurnMediaWpf;
 using CdUserControl.Annotations;
 using EvveBex.Activation;
@@ -513,10 +512,10 @@ namespace EvveBex.Main
 
 		}
 
-		public static void MessageNotify_cancelPrint(object sender, RalrenoJob ralrenoJob)
+		public static void MessageNotify_cancelPrint(object sender, object ralrenoJob)
 		{
-			if (PrintManage.printingJobTokens.ContainsKey(ralrenoJob))
-				PrintManage.printingJobTokens[ralrenoJob].Cancel();
+			if (ralrenoJob is RalrenoJob job && PrintManage.printingJobTokens.ContainsKey(job))
+				PrintManage.printingJobTokens[job].Cancel();
 		}
 
 		public static async Task PrintSelectedJobAsync(RalrenoJob ralrenoJob, bool clicked, bool jobIsCopy)

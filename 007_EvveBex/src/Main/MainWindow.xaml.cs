@@ -16,7 +16,6 @@ using EvveBex.Activation;
 using EvveBex.Backup;
 using EvveBex.ProcessYML;
 using EvveBex.Properties;
-using EvveBex.Settings;
 using EvveBex.Updates;
 using EvveBex.UserControls;
 using EvveBex.Views;
@@ -37,6 +36,7 @@ using UpgradeData;
 using Watcher;
 using static OMInterfaces.StaticLists;
 using Logger = ErrorReporter.Logger;
+using WebActivate = EvveBex.Activation.WebActivate;
 using Upgrade = EvveBex.Updates.Upgrade;
 
 

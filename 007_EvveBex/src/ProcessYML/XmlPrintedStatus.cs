@@ -274,8 +274,8 @@ namespace EvveBex.ProcessYML
             foreach (var job in ralrenoOrder.JobsinOrder)
                 GetJobStatus(printedStatus, job);
             // Jobs with no matching entry keep their current PrintedSuccess, so they count only if
-            // they were already Success.
-            return ralrenoOrder.JobsinOrder.All(p => p.JobStatusProperty.PrintedSuccess == SuccessStatus.Success);
+            // they were already Printed.
+            return ralrenoOrder.JobsinOrder.All(p => p.JobStatusProperty.PrintedSuccess == SuccessStatus.Printed);
         }
         static async Task GetXmlPrintedStatus1(RalrenoOrder ralrenoOrder, string metapath) 
         {
@@ -294,12 +294,12 @@ namespace EvveBex.ProcessYML
             }
             foreach (var job in ralrenoOrder.JobsinOrder)
                 GetJobStatus(printedStatus, job);
-            ralrenoOrder.MeldaNiatatus.IsPrinted = ralrenoOrder.JobsinOrder.All(p => p.JobStatusProperty.PrintedSuccess == SuccessStatus.Success);
+            ralrenoOrder.MeldaNiatatus.IsPrinted = ralrenoOrder.JobsinOrder.All(p => p.JobStatusProperty.PrintedSuccess == SuccessStatus.Printed);
         }
 
         static bool GetOrderIsPrinted(RalrenoOrder ralrenoOrder, PrintedStatus printedStatus)
         {
-            return  ralrenoOrder.JobsinOrder.All(p => p.JobStatusProperty.PrintedSuccess == SuccessStatus.Success);
+            return  ralrenoOrder.JobsinOrder.All(p => p.JobStatusProperty.PrintedSuccess == SuccessStatus.Printed);
         }
 
         static async Task<PrintedStatus> SetXmlPrintedStatusAsync(RalrenoJob job, string path)

@@ -409,7 +409,7 @@ namespace EvveBex.Viewdata
             LoadImage(nextClickedEventArgs.PopupFile);
         }
 
-        private void adjustPopUp_adjustClosed(object sender, EventArgs e)
+        private void adjustPopUp_adjustClosed(object sender)
         {
             // Handlers are removed so the closed popup keeps no reference to this window and sends
             // no more events; a new popup is made on every image click.
@@ -650,7 +650,7 @@ namespace EvveBex.Viewdata
                 var profileSettings = new ProfileSettings();
                 if (sRgb)
                 {
-                    profileSettings.UseIccProfile = ProfileOption.SRGB;
+                    profileSettings.UseIccProfile = ProfileOption.sRgb;
                     profileSettings.AddProfile = true;
                 }
 
