@@ -116,6 +116,8 @@ namespace Tests
 			IPdfData pdf = new PdfData();
 			Assert.True(pdf.SetOption("pdf", PdfOption.PDFbarcode | PdfOption.PDFaddRef));
 			Assert.Equal(PdfOption.PDFbarcode | PdfOption.PDFaddRef, (await pdf.PdfAllSettings("pdf")).Options);
+			Assert.True(pdf.SetOption("pdf", PdfOption.PDFbarText | PdfOption.forceqty | PdfOption.collate));
+			Assert.Equal(PdfOption.PDFbarText | PdfOption.forceqty | PdfOption.collate, (await pdf.PdfAllSettings("pdf")).Options);
 			Assert.True(pdf.SetOption("pdf", PdfOption.PDFbarText));
 			Assert.Equal(PdfOption.PDFbarText, (await pdf.PdfAllSettings("pdf")).Options);
 			Assert.True(_minilabs.HasOption("pdf", MinilabOption.VerifyPrinted));

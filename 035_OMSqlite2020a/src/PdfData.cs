@@ -33,6 +33,8 @@ namespace OMSqlite2020a
                         info.Options |= PdfOption.PDFshowNumPages;
                     if (MinilabData.HasOption(x.Minilab, MinilabOption.PdfAddRef))
                          info.Options |= PdfOption.PDFaddRef;
+                    // The quantity, invert, page and collate bits are the same in both enums.
+                    info.Options |= (PdfOption)((x.Minilab.Options ?? 0) & (int)(MinilabOption.forceqty | MinilabOption.invert | MinilabOption.dakispage | MinilabOption.collate));
                     return info;
                 }
                 // Null, not an empty settings object, tells callers the minilab has no Pdf row.
@@ -94,8 +96,8 @@ namespace OMSqlite2020a
         }
 
         /// <summary>
-        /// The four PDF bits are cleared first so options missing from the new value do not stay
-        /// set from before; other minilab options are left alone.
+        /// The PDF bits are cleared first so options missing from the new value do not stay set
+        /// from before; other minilab options are left alone.
         /// </summary>
         bool IPdfData.SetOption(string minilabname, PdfOption value)
         {
@@ -108,6 +110,7 @@ namespace OMSqlite2020a
                     MinilabData.RemoveOption(x, MinilabOption.PdfBarcodeText);
                     MinilabData.RemoveOption(x, MinilabOption.PdfShowNumPages);
                     MinilabData.RemoveOption(x, MinilabOption.PdfAddRef);
+                    MinilabData.RemoveOption(x, MinilabOption.forceqty | MinilabOption.invert | MinilabOption.dakispage | MinilabOption.collate);
                     // Applies the PdfOption value through the Minilab option helper, so it must
                     // use the same bits as the matching MinilabOption values.
                     MinilabData.SetOption(x, (MinilabOption)(int)value);

@@ -156,9 +156,8 @@ namespace OMSqlite2020a
                                 press.Unit = (string)value;
                                 break;
                             case "Collate":
-                                // Always stores 8 whatever value is passed, so this call can turn
-                                // Collate on but never off.
-                                press.Minilab.Options = 8;
+                                // Stores 8 for on and 0 for off, the values the readers test.
+                                press.Minilab.Options = (bool)value ? 8 : 0;
                                 break;
                             case "HotFolderName":
                                 // The value must be a Guid-and-string pair, otherwise the unboxing
