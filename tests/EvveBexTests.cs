@@ -80,16 +80,19 @@ namespace Tests
 			var adobe = settings.AdobeCMM;
 			var language = settings.YMLLanguage;
 			var days = settings.ShowDays;
+			var writer = settings.CdWriter;
 			try
 			{
 				settings.AdobeCMM = true;
 				settings.YMLLanguage = "de";
 				settings.ShowDays = 12;
+				settings.CdWriter = "E:";
 				Assert.True(await SettingsUpdate.BackupSettings());
 
 				settings.AdobeCMM = false;
 				settings.YMLLanguage = "";
 				settings.ShowDays = 3;
+				settings.CdWriter = "";
 				ISettingsDataBackup backup = new SettingsDataBackup();
 				var stored = backup.GetAllSettings(false);
 				Assert.Equal("True", stored["AdobeCMM"]);
@@ -98,12 +101,14 @@ namespace Tests
 				Assert.True(settings.AdobeCMM);
 				Assert.Equal("de", settings.YMLLanguage);
 				Assert.Equal(12, settings.ShowDays);
+				Assert.Equal("E:", settings.CdWriter);
 			}
 			finally
 			{
 				settings.AdobeCMM = adobe;
 				settings.YMLLanguage = language;
 				settings.ShowDays = days;
+				settings.CdWriter = writer;
 				settings.Save();
 			}
 		}
