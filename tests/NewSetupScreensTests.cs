@@ -26,43 +26,9 @@ namespace Tests
 	/// shows, and 035 reads it back from a fresh OM2020a.db named by the process-wide DataDirectory.
 	/// </summary>
 	[Collection("Setup screens database")]
-	public class NewSetupScreensTests : IDisposable
+	public class NewSetupScreensTests : TempDatabase
 	{
-		private readonly string _dir;
 		private readonly IMinilab _minilabs = new MinilabData();
-
-		public NewSetupScreensTests()
-		{
-			_dir = Path.Combine(Path.GetTempPath(), "setup_" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(_dir);
-			AppDomain.CurrentDomain.SetData("DataDirectory", _dir);
-			new BuildOm2020a(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BuildOM2020a.sql"),
-				Path.Combine(_dir, "OM2020a.db")).BuildDb();
-		}
-
-		public void Dispose()
-		{
-			try { Directory.Delete(_dir, true); } catch (IOException) { }
-		}
-
-		private static Guid Id(string name)
-		{
-			using (var ent = new OM2020Entities())
-				return ent.Minilabs.Single(p => p.Name == name).MinilabId;
-		}
-
-		/// <summary>
-		/// Selects the output as the settings tree does and waits until the view data has loaded.
-		/// </summary>
-		private static async Task Select(INotifyPropertyChanged viewData, string type, string name)
-		{
-			var loaded = new TaskCompletionSource<bool>();
-			PropertyChangedEventHandler handler = (s, e) => { if (e.PropertyName == null) loaded.TrySetResult(true); };
-			viewData.PropertyChanged += handler;
-			OutputNameShare.OnNameSetting(new OutputEventArgs { MinilabType = type, Name = name, MinilabId = Id(name) });
-			Assert.Same(loaded.Task, await Task.WhenAny(loaded.Task, Task.Delay(20000)));
-			viewData.PropertyChanged -= handler;
-		}
 
 		private static async Task<Guid> AddBackprint(string name)
 		{

@@ -19,31 +19,9 @@ namespace Tests
 	/// shipped BuildOM2020a.sql. The tests share the process-wide DataDirectory, so they stay in
 	/// this one class and run one after another.
 	/// </summary>
-	public class OMSqlite2020aTests : IDisposable
+	public class OMSqlite2020aTests : TempDatabase
 	{
-		private readonly string _dir;
-		private readonly string _db;
 		private readonly IMinilab _minilabs = new MinilabData();
-
-		public OMSqlite2020aTests()
-		{
-			_dir = Path.Combine(Path.GetTempPath(), "om2020a_" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(_dir);
-			AppDomain.CurrentDomain.SetData("DataDirectory", _dir);
-			_db = Path.Combine(_dir, "OM2020a.db");
-			new BuildOm2020a(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BuildOM2020a.sql"), _db).BuildDb();
-		}
-
-		public void Dispose()
-		{
-			try { Directory.Delete(_dir, true); } catch (IOException) { }
-		}
-
-		private static Guid Id(string name)
-		{
-			using (var ent = new OM2020Entities())
-				return ent.Minilabs.Single(p => p.Name == name).MinilabId;
-		}
 
 		private static int DetailRows(OM2020Entities e)
 		{

@@ -29,30 +29,9 @@ namespace Tests
 	/// so these run with the other setup screen tests, one at a time.
 	/// </summary>
 	[Collection("Setup screens database")]
-	public class SettingsTests : IDisposable
+	public class SettingsTests : TempDatabase
 	{
-		private readonly string _dir;
 		private readonly IMinilab _minilabs = new MinilabData();
-
-		public SettingsTests()
-		{
-			_dir = Path.Combine(Path.GetTempPath(), "settings_" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(_dir);
-			AppDomain.CurrentDomain.SetData("DataDirectory", _dir);
-			new BuildOm2020a(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BuildOM2020a.sql"),
-				Path.Combine(_dir, "OM2020a.db")).BuildDb();
-		}
-
-		public void Dispose()
-		{
-			try { Directory.Delete(_dir, true); } catch (IOException) { }
-		}
-
-		private static Guid Id(string name)
-		{
-			using (var ent = new OM2020Entities())
-				return ent.Minilabs.Single(p => p.Name == name).MinilabId;
-		}
 
 		[Fact]
 		public void MainSettingsAreKeptInAppSettingsAndReadBack()
