@@ -15,6 +15,17 @@ namespace OMSqlite2020a
     /// </summary>
     public class BackPrints : IBackprintsSetData
     {
+        /// <summary>
+        /// The stored backprints for a setup screen's list, after a first entry with no id that
+        /// stands for no backprint.
+        /// </summary>
+        public static async Task<List<BackprintList>> GetBackprintListAsync()
+        {
+            var list = new List<BackprintList> { new BackprintList { Id = null, Name = "None" } };
+            list.AddRange((await ((IBackprintsSetData)new BackPrints()).GetBackprints())
+                .Select(p => new BackprintList { Id = p.Id, Name = p.Name }));
+            return list;
+        }
 
         /// <summary>
         /// Acts as an upsert: an existing id is overwritten field by field, an unknown id creates a

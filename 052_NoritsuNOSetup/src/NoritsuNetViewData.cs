@@ -56,7 +56,7 @@ namespace NoritsuNOSetup
                 var settings = await _noritsuNet.NoritsuNetAllSettings(minilabId);
                 if (settings != null)
                 {
-                    _backprints = await GetBackprints();
+                    _backprints = await BackPrints.GetBackprintListAsync();
                     MinilabId = minilabId;
                     MinilabName = settings.Name;
                     // Straight into the fields, so loading writes nothing back.
@@ -77,17 +77,6 @@ namespace NoritsuNOSetup
 
             // A null property name refreshes every binding.
             Notify(null);
-        }
-
-        /// <summary>
-        /// The stored backprints, after a first entry with no id that stands for no backprint.
-        /// </summary>
-        private static async Task<List<BackprintList>> GetBackprints()
-        {
-            var list = new List<BackprintList> { new BackprintList { Id = null, Name = "None" } };
-            list.AddRange((await ((IBackprintsSetData)new BackPrints()).GetBackprints())
-                .Select(p => new BackprintList { Id = p.Id, Name = p.Name }));
-            return list;
         }
 
         private Guid MinilabId { get; set; }

@@ -52,7 +52,7 @@ namespace FrontLineSetup
                 if (_frontlineData.FrontlineAllSettings(minilabName, out var backprintId, out var remove, out var device,
                         out var maxImageSize))
                 {
-                    _backprints = await GetBackprints();
+                    _backprints = await BackPrints.GetBackprintListAsync();
                     MinilabId = minilabId;
                     MinilabName = minilabName;
                     _selectedBackprint = backprintId;
@@ -68,17 +68,6 @@ namespace FrontLineSetup
 
             // A null property name refreshes every binding.
             Notify(null);
-        }
-
-        /// <summary>
-        /// The stored backprints, after a first entry with no id that stands for no backprint.
-        /// </summary>
-        private static async Task<List<BackprintList>> GetBackprints()
-        {
-            var list = new List<BackprintList> { new BackprintList { Id = null, Name = "None" } };
-            list.AddRange((await ((IBackprintsSetData)new BackPrints()).GetBackprints())
-                .Select(p => new BackprintList { Id = p.Id, Name = p.Name }));
-            return list;
         }
 
         private Guid MinilabId { get; set; }

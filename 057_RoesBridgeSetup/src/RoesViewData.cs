@@ -49,7 +49,7 @@ namespace RoesBridgeSetup
                 var settings = await _roesOrbData.RoesOrbAllSettingsAsync(minilabName);
                 if (settings != null)
                 {
-                    _backprints = await GetBackprints();
+                    _backprints = await BackPrints.GetBackprintListAsync();
                     MinilabId = minilabId;
                     MinilabName = minilabName;
                     // Kept as loaded, so loading writes nothing back.
@@ -63,17 +63,6 @@ namespace RoesBridgeSetup
 
             // A null property name refreshes every binding.
             Notify(null);
-        }
-
-        /// <summary>
-        /// The stored backprints, after a first entry with no id that stands for no backprint.
-        /// </summary>
-        private static async Task<List<BackprintList>> GetBackprints()
-        {
-            var list = new List<BackprintList> { new BackprintList { Id = null, Name = "None" } };
-            list.AddRange((await ((IBackprintsSetData)new BackPrints()).GetBackprints())
-                .Select(p => new BackprintList { Id = p.Id, Name = p.Name }));
-            return list;
         }
 
         private Guid MinilabId { get; set; }
