@@ -1,8 +1,12 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Windows;
 using MainSettings;
 using MainSettings.BusinessNames;
 using MainSettings.MinilabType;
+using Notify;
+using OMInterfaces.BackPrint;
+using OMSqlite2020a;
 using OutputData;
 using Settings = EvveBex.Properties.Settings;
 
@@ -21,6 +25,21 @@ namespace EvveBex.Views
 		{
 			Settings.Default.FillAppSettings();
 			InitializeComponent();
+		}
+
+		/// <summary>
+		/// The output setup pages choose their backprint from the list the outputs page hands them.
+		/// </summary>
+		private async void DSettings_OnLoaded(object sender, RoutedEventArgs e)
+		{
+			try
+			{
+				ucOutputs.BackPrintsList = new ObservableCollection<BackprintList>(await BackPrints.GetBackprintListAsync());
+			}
+			catch (Exception ex)
+			{
+				MessageLog.MessageLogInstance.AddMessage(ex, "Database error");
+			}
 		}
 
 		/// <summary>
