@@ -169,6 +169,7 @@ namespace EvveBex.Main
 		public ICommand PrintedCommand { get; private set; }
 		public ICommand ReviewCommand { get; private set; }
 		public ICommand CdCommand { get; set; }				//	need to be public, otherwise will not work
+		public ObservableCollection<RalrenoOrder> Orders => OrderCollection.Orders;
 
 		private bool CanPrint()
 		{
