@@ -58,6 +58,8 @@ namespace Tests
 				var (status, _) = await dpofPrint.VerifyQssReceivedAsync(outFolder, "p0000001", 600, CancellationToken.None);
 				Assert.Equal(DpofPrint.QssStatus.NoResponse, status);
 				Assert.Equal(DpofPrint.QssStatus.Invalid, (await dpofPrint.VerifyQssReceivedAsync(outFolder, "p0000009", 600, CancellationToken.None)).Item1);
+				// A cancelled wait reaches the printer's TaskCanceledException handler (Cancelled).
+				await Assert.ThrowsAsync<TaskCanceledException>(() => dpofPrint.VerifyQssReceivedAsync(outFolder, "p0000001", 600, new CancellationToken(true)));
 
 				var taken = Task.Run(async () => { await Task.Delay(300); File.Delete(mrk); });
 				var (received, folder) = await dpofPrint.VerifyQssReceivedAsync(outFolder, "p0000001", 10000, CancellationToken.None);

@@ -99,6 +99,7 @@ namespace Output
                 Channel = channel,
                 AdjustValues = jobImage.AdjustValues,
                 ImageFilename = jobImage.ImageFilename,
+                Filenameshort = jobImage.Filenameshort,
                 IsIndex = isIndex,
                 PhotoDate = jobImage.PhotoDate,
                 FrameNum = counter,

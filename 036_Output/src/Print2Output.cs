@@ -128,9 +128,19 @@ namespace Output
         }
 
         /// <summary>
+        /// Statuses an output reports on a single job that failed; such a job stays failed.
+        /// </summary>
+        private static readonly SuccessStatus[] FailedStatuses =
+        {
+            SuccessStatus.NotPrinted, SuccessStatus.Error, SuccessStatus.Cancelled, SuccessStatus.Failed, SuccessStatus.PrintError,
+            SuccessStatus.NoResponce, SuccessStatus.MinilabError, SuccessStatus.FailedToPrint, SuccessStatus.FailedToProcess
+        };
+
+        /// <summary>
         /// Prints one output's jobs and sets their result: Printed on each job when the output
-        /// printed them (the outputs report that as Printed, Success, NoError or Processed), else
-        /// the output's status on the jobs it did not report on.
+        /// printed them (the outputs report that as Printed, Success, NoError or Processed),
+        /// except on a job the output reported as failed; else the output's status on the jobs it
+        /// did not report on.
         /// </summary>
         private async Task<SuccessStatus> PrintItemAsync(PrintItem printItem, BackprintInputs backprintInputs, bool clicked, int depth)
         {
@@ -151,8 +161,9 @@ namespace Output
                 case SuccessStatus.Success:
                 case SuccessStatus.NoError:
                 case SuccessStatus.Processed:
-                    _printerStatusManage.SetJobStatuses(printItem.JobList, "Printed", SuccessStatus.Printed, printItem.MinilabName);
-                    return SuccessStatus.Printed;
+                    var failed = printItem.JobList.Where(j => FailedStatuses.Contains(j.JobStatusProperty.PrintedSuccess)).ToList();
+                    _printerStatusManage.SetJobStatuses(printItem.JobList.Except(failed).ToList(), "Printed", SuccessStatus.Printed, printItem.MinilabName);
+                    return failed.Any() ? failed[0].JobStatusProperty.PrintedSuccess : SuccessStatus.Printed;
                 default:
                     var notReported = printItem.JobList.Where(j => j.JobStatusProperty.PrintedSuccess == SuccessStatus.active).ToList();
                     _printerStatusManage.SetJobStatuses(notReported, "Not printed", status, printItem.MinilabName);

@@ -111,7 +111,8 @@ namespace Output.Dpof
 		/// <summary>
 		/// Waits until the order controller has taken the order, which it shows by removing the
 		/// description file. Ok gives the order folder (what is left of it can go); NoResponse
-		/// when the wait runs out; Invalid when the order folder is not there.
+		/// when the wait runs out; Invalid when the order folder is not there. A cancelled wait
+		/// throws TaskCanceledException, so the printer reports it as Cancelled.
 		/// </summary>
 		public async Task<(QssStatus, string)> VerifyQssReceivedAsync(string outFolder, string dirName, int waitMs, CancellationToken token)
 		{
@@ -121,19 +122,12 @@ namespace Output.Dpof
 
 			var descriptionFile = Path.Combine(orderFolder, "MISC", DescriptionFile);
 			var waited = 0;
-			try
+			while (File.Exists(descriptionFile))
 			{
-				while (File.Exists(descriptionFile))
-				{
-					if (waited >= waitMs)
-						return (QssStatus.NoResponse, null);
-					await Task.Delay(500, token);
-					waited += 500;
-				}
-			}
-			catch (OperationCanceledException)
-			{
-				return (QssStatus.Error, "Cancelled");
+				if (waited >= waitMs)
+					return (QssStatus.NoResponse, null);
+				await Task.Delay(500, token);
+				waited += 500;
 			}
 			return (QssStatus.Ok, orderFolder);
 		}

@@ -88,14 +88,13 @@ namespace Output.Epson
 
             IImageProcessor imageProcessor = new ImageProcessor(new ProfileSettings(), maxFileSize);
 
-            bool logo = false;
-            // The "logo" flag passed to DpofOutput comes from the BorderlessPrint option.
-            if (defsettings.Options.HasValue && defsettings.Options.Value.HasFlag(MinilabOption.BorderlessPrint))
+            bool verifyPrinted = false;
+            // DpofOutput waits for the lab to take the order when the VerifyPrinted option is set.
+            if (defsettings.Options.HasValue && defsettings.Options.Value.HasFlag(MinilabOption.VerifyPrinted))
             {
-                logo = true;
+                verifyPrinted = true;
             }
             const bool relativePath = false;
-            const bool printOnMiniLab = true;
             EventHandler<PrintingSuccess> statusHandler = (sender, success) =>
             {
                 // Unary plus leaves the value unchanged; this is the captured zero-based index of
@@ -113,7 +112,8 @@ namespace Output.Epson
             DpofOutput dpofOutput = null;
             try
             {
-                dpofOutput = new DpofOutput(outputPath, imageProcessor, false, printOnMiniLab, logo,
+                // The output folder was already cleared above, so DpofOutput does not clear it again.
+                dpofOutput = new DpofOutput(outputPath, imageProcessor, false, false, verifyPrinted,
                     false, null, false);
                 // The handler is detached in finally so a reused DpofOutput never raises status
                 // for a finished order.

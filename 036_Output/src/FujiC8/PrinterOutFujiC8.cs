@@ -40,6 +40,8 @@ namespace Output.FujiC8
             // All jobs are merged into a single print order under the order number, with the
             // configured page fill.
             PrintOrder printOrder = ConvertRalreno2PrintOrder.GetPrintOrder(jobs, backprintInputs.Ordernumber, (PageFill)pagefill, "", "", "");
+            // The stored DSC check is written as condition.txt's DSC_Chk.
+            printOrder.AutoCorrect = deleteAfter;
             if (maxImageSize is not null)
             {
                 // When there is no maximum size setting, 0 is passed to the image processor.

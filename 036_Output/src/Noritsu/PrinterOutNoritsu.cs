@@ -81,7 +81,8 @@ namespace Output.Noritsu
 					DpofOutput dpofOutput = null;
 					try
 					{
-						dpofOutput = new DpofOutput(outFolder, imageProcessor, minilabSettings.ExtendedOrder, minilabSettings.ClearOutput,
+						// The output folder is cleared once, before the order's first job.
+						dpofOutput = new DpofOutput(outFolder, imageProcessor, minilabSettings.ExtendedOrder, counter == 0 ? minilabSettings.ClearOutput : false,
 							minilabSettings.VerifyPrinted, minilabSettings.TriggerTxt, minilabSettings.Autoprint, true);
 
 						// The handler is added for each order and removed in finally, so a

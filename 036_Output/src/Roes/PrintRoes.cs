@@ -123,8 +123,6 @@ namespace Output.Roes
             var itemlist = new List<Item>();
             int itemlistId = 0;
 
-            var jobNodeList = new List<Node>();
-
             foreach (var j in jobs)
             {
                 foreach (var jobImage in j.Imagelist)
@@ -156,7 +154,7 @@ namespace Output.Roes
                                 jobImage.Filenameshort,
                                 new Size(roesImageToCopy.PixelWidth, roesImageToCopy.PixelHeight)));
 
-                        jobNodeList.Add(AddImageNode(imageId, imageId, NodeCrop.Uncropped, new Size(j.WidthIn, j.HeightIn)));
+                        var jobNodeList = new List<Node> { AddImageNode(imageId, imageId, NodeCrop.Uncropped, new Size(j.WidthIn, j.HeightIn)) };
 
                         // Unit price and line total are formatted with two decimals. A quantity of
                         // 3 at 0.5 gives "0.50" and "1.50".
