@@ -81,18 +81,21 @@ namespace Tests
 			var language = settings.YMLLanguage;
 			var days = settings.ShowDays;
 			var writer = settings.CdWriter;
+			var imgBurn = settings.CdImgBurnPath;
 			try
 			{
 				settings.AdobeCMM = true;
 				settings.YMLLanguage = "de";
 				settings.ShowDays = 12;
 				settings.CdWriter = "E:";
+				settings.CdImgBurnPath = "/imgburn/ImgBurn.exe";
 				Assert.True(await SettingsUpdate.BackupSettings());
 
 				settings.AdobeCMM = false;
 				settings.YMLLanguage = "";
 				settings.ShowDays = 3;
 				settings.CdWriter = "";
+				settings.CdImgBurnPath = "";
 				ISettingsDataBackup backup = new SettingsDataBackup();
 				var stored = backup.GetAllSettings(false);
 				Assert.Equal("True", stored["AdobeCMM"]);
@@ -102,6 +105,7 @@ namespace Tests
 				Assert.Equal("de", settings.YMLLanguage);
 				Assert.Equal(12, settings.ShowDays);
 				Assert.Equal("E:", settings.CdWriter);
+				Assert.Equal("/imgburn/ImgBurn.exe", settings.CdImgBurnPath);
 			}
 			finally
 			{
@@ -109,6 +113,7 @@ namespace Tests
 				settings.YMLLanguage = language;
 				settings.ShowDays = days;
 				settings.CdWriter = writer;
+				settings.CdImgBurnPath = imgBurn;
 				settings.Save();
 			}
 		}

@@ -178,6 +178,13 @@ namespace Tests
 			Assert.Equal(backprint, backprintId);
 			Assert.Equal(true, remove);
 			Assert.Equal(12.5m, maxImageSize);
+
+			// After a rename on the outputs page the screen takes the new name and saves under it.
+			Assert.True(_minilabs.RenameMinilab("front", "Front 2"));
+			await Select(view, "L", "Front 2");
+			view.RemoveOrder = false;
+			Assert.True(((IFrontlineData)new FrontlineData()).FrontlineAllSettings("Front 2", out _, out remove, out _, out _));
+			Assert.Equal(false, remove);
 		}
 
 		[Fact]

@@ -245,6 +245,15 @@ namespace Tests
 				Assert.Equal(pageId, ent.PdfPageLookups.Single(l => l.Pdf.Minilab.Name == "pdf").Page_id);
 				Assert.Equal("Glossy", ent.FujiJobSurfaces.Single().PrintingOrderOption.Text);
 			}
+
+			// A damaged backup is refused before the live tables are emptied.
+			var bytes = File.ReadAllBytes(backup);
+			for (var i = 4096; i < bytes.Length; i++)
+				bytes[i] = 0x5A;
+			File.WriteAllBytes(backup, bytes);
+			Assert.ThrowsAny<Exception>(() => new Sql2SqlCopy().ConvertDb(backup, _db, false));
+			using (var ent = new OM2020Entities())
+				Assert.Equal(2, ent.Minilabs.Count());
 		}
 	}
 }

@@ -128,6 +128,12 @@ namespace Tests
 			var index = await LoadIndexChoice("noritsu");
 			index.SelectedIndexEnum = OrderIndexEnum.FirstAndLast;
 			Assert.Equal(OrderIndexEnum.FirstAndLast, (await LoadIndexChoice("noritsu")).SelectedIndexEnum);
+
+			// The logo page stores each new logo under the name "logo"; the index print uses its file.
+			IIndexPrint logos = new IndexPrintData();
+			await logos.AddLogo("logo", "/logos/old.png", new byte[] { 1 });
+			await logos.AddLogo("logo", "/logos/new.png", new byte[] { 2 });
+			Assert.Equal("/logos/new.png", (await logos.GetLogos()).Single().FileName);
 		}
 
 		private static async Task<IndexPrintOutputViewData> LoadIndexChoice(string minilabName)

@@ -369,6 +369,7 @@ namespace Tests
 			var view = new Pdfs();
 			await Select(view, "A", "pdf");
 			view.UseFolders = true;
+			view.IgnoreQty = true;
 			Assert.True((await ((IPdfData)new PdfData()).PdfAllSettings("pdf")).Usefolders);
 
 			Assert.True(view.SavePage(210m, 297m, 3m, "mm"));

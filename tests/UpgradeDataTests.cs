@@ -149,8 +149,18 @@ namespace Tests
 				bytes[i] = 0x5A;
 			File.WriteAllBytes(source, bytes);
 			Assert.False(DbInfo.IntegrityCheck(source).StartsWith("ok"));
+			using (var ent = Read2020a())
+			{
+				ent.Minilabs.Add(new OMSqlite2020a.Minilab { MinilabId = _first, Name = "Noritsu", MinilabType = "N" });
+				ent.SaveChanges();
+			}
 			var ex = Assert.Throws<Exception>(() => new Sql2017a2Sql2020aCopy().ConvertDb(source, _om2020a, false, "/picpro"));
 			Assert.StartsWith("Invalid datafile encountered:", ex.Message);
+			ex = Assert.Throws<Exception>(() => new Sql2016a2Sql2020aCopy().ConvertDb(source, _om2020a, false, "/jobs/images", "/picpro"));
+			Assert.StartsWith("Invalid datafile encountered:", ex.Message);
+			// Both refuse the file before they empty the live database.
+			using (var ent = Read2020a())
+				Assert.Equal("Noritsu", ent.Minilabs.Single().Name);
 
 			Assert.Equal("Missing database", DbInfo.IntegrityCheck(Path.Combine(_dir, "none.db")));
 		}

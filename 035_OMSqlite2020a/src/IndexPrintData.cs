@@ -110,8 +110,8 @@ namespace OMSqlite2020a
         }
 
         /// <summary>
-        /// Logos are matched by name: an existing name keeps its id and file name and only gets the
-        /// new image.
+        /// Logos are matched by name: an existing name keeps its id and gets the new file name and
+        /// image.
         /// </summary>
         async Task<Guid?> IIndexPrint.AddLogo(string name, string fileName, byte[] bytes)
         {
@@ -128,8 +128,9 @@ namespace OMSqlite2020a
                     logo.Image = bytes;
                     ent.Logos.Add(logo);
                 }
-                // Needed for the existing-logo path; for a new logo it repeats the assignment
+                // Needed for the existing-logo path; for a new logo it repeats the assignments
                 // above.
+                logo.FileName = fileName;
                 logo.Image = bytes;
                 try
                 {

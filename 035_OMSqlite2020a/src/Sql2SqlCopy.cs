@@ -123,18 +123,6 @@ namespace OMSqlite2020a
                     throw new Exception("Cannot save the backup file", e);
                 }
             }
-            else
-            {
-                PercentProgress("Clearing tables", 0);
-                try
-                {
-                    EmptyTables();
-                }
-                catch (Exception e)
-                {
-                    throw new Exception("Cannot clear table", e);
-                }
-            }
             #endregion
 
             #region Verify tables
@@ -179,6 +167,20 @@ namespace OMSqlite2020a
             _totalCount = dbCount.Total();
 
             #endregion
+
+            // The live tables are cleared only once the backup has passed the checks above.
+            if (!buildNew)
+            {
+                PercentProgress("Clearing tables", 0);
+                try
+                {
+                    EmptyTables();
+                }
+                catch (Exception e)
+                {
+                    throw new Exception("Cannot clear table", e);
+                }
+            }
 
             var oldBackprintsIDs = new List<Guid?>();
             try

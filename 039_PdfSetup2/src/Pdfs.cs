@@ -336,7 +336,10 @@ namespace PdfSetup2
                 // Unlike the other setters, this one writes only the folder flag and leaves the
                 // option flags alone.
                 if (pdfData.SetUseFolders(MinilabName, value))
+                {
                     _useFolders = value;
+                    _pdfSettings.Usefolders = value;
+                }
 
                 Notify("UseFolders");
             }

@@ -95,20 +95,6 @@ namespace UpgradeData
                     throw new Exception("Cannot save the backup file", err);
                 }
             }
-            else
-            {
-                OnProgress(0, "Clearing tables");
-                try
-                {
-                    // When buildNew is false the existing destination is reused, so its tables are
-                    // emptied first to stop copied rows from clashing with keys already present.
-                    EmptyTables();
-                }
-                catch (Exception err)
-                {
-                    throw new Exception("Cannot clear table", err);
-                }
-            }
 
             // Check tables
             OnProgress(2, "Verifying tables");
@@ -129,6 +115,22 @@ namespace UpgradeData
                 sb.AppendLine(destination);
                 sb.AppendLine(dest);
                 throw new Exception(sb.ToString());
+            }
+
+            if (!buildNew)
+            {
+                OnProgress(0, "Clearing tables");
+                try
+                {
+                    // When buildNew is false the existing destination is reused, so its tables are
+                    // emptied, once both files have passed the check above, to stop copied rows
+                    // from clashing with keys already present.
+                    EmptyTables();
+                }
+                catch (Exception err)
+                {
+                    throw new Exception("Cannot clear table", err);
+                }
             }
 
             OnProgress(5, "Options");

@@ -38,8 +38,9 @@ namespace NoritsuNOSetup
 
         private async void OutputNameShare_nameSetting(object sender, OutputEventArgs val)
         {
-            // Other types are ignored, and the output already shown is not loaded again.
-            if (val.MinilabType == "N" && val.MinilabId != MinilabId)
+            // Other types are ignored, and the output already shown is not loaded again
+            // unless it was renamed.
+            if (val.MinilabType == "N" && (val.MinilabId != MinilabId || val.Name != MinilabName))
             {
                 await SetMinilabSettings(val.MinilabId);
             }

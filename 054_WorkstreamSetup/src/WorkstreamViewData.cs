@@ -30,8 +30,9 @@ namespace WorkstreamSetup
 
         private void OutputNameShare_nameSetting(object sender, OutputEventArgs val)
         {
-            // Other types are ignored, and the output already shown is not loaded again.
-            if (val.MinilabType == "C" && val.MinilabId != MinilabId)
+            // Other types are ignored, and the output already shown is not loaded again
+            // unless it was renamed.
+            if (val.MinilabType == "C" && (val.MinilabId != MinilabId || val.Name != MinilabName))
             {
                 SetMinilabSettings(val.MinilabId, val.Name);
             }

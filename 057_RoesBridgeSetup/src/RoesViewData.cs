@@ -31,8 +31,9 @@ namespace RoesBridgeSetup
 
         private async void OutputNameShare_nameSetting(object sender, OutputEventArgs val)
         {
-            // Other types are ignored, and the output already shown is not loaded again.
-            if (val.MinilabType == "O" && val.MinilabId != MinilabId)
+            // Other types are ignored, and the output already shown is not loaded again
+            // unless it was renamed.
+            if (val.MinilabType == "O" && (val.MinilabId != MinilabId || val.Name != MinilabName))
             {
                 await SetMinilabSettings(val.MinilabId, val.Name);
             }

@@ -28,8 +28,9 @@ namespace D700ConnectorSetup
 
         private void OutputNameShare_nameSetting(object sender, OutputEventArgs val)
         {
-            // Other types are ignored, and the output already shown is not loaded again.
-            if (val.MinilabType == "7" && val.MinilabId != MinilabId)
+            // Other types are ignored, and the output already shown is not loaded again
+            // unless it was renamed.
+            if (val.MinilabType == "7" && (val.MinilabId != MinilabId || val.Name != MinilabName))
             {
                 SetMinilabSettings(val.MinilabId, val.Name);
             }

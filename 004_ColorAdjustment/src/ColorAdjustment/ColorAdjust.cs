@@ -11,9 +11,10 @@ namespace ColorAdjustment
     /// Red, Green, Blue and Density are density changes in hundredths, the C, M, Y and D of
     /// AdjustValuesEventArgs.ToString: a positive value adds density, so +Red darkens the red
     /// channel (more cyan), +Green adds magenta, +Blue adds yellow and +Density darkens all three.
-    /// Contrast scales the densities about mid grey by one percent per unit. Increment is only the
-    /// step the values move by (3, 6 or 9), so it does not enter the arithmetic. Rotation is not
-    /// applied: the callers turn their bitmaps themselves.
+    /// Contrast scales the densities about mid grey by e^(contrast/100): about one percent per unit
+    /// near zero, and above zero for every value down to -128, so dark stays darker than light.
+    /// Increment is only the step the values move by (3, 6 or 9), so it does not enter the
+    /// arithmetic. Rotation is not applied: the callers turn their bitmaps themselves.
     /// </summary>
     public static class ColorAdjust
     {
@@ -111,7 +112,7 @@ namespace ColorAdjustment
         /// </summary>
         private static byte[] Table(int density, int contrast)
         {
-            double power = 1 + contrast * ContrastUnit;
+            double power = Math.Exp(contrast * ContrastUnit);
             double factor = Math.Pow(10, -density * DensityUnit);
             var table = new byte[256];
             for (int level = 0; level < 256; level++)

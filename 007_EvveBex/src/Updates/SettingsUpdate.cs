@@ -85,10 +85,9 @@ namespace EvveBex.Updates
             if (settingsDictionary.ContainsKey("CdFolder"))
                 Properties.Settings.Default.CdFolder = settingsDictionary["CdFolder"];
 
-            // The key CdImgBurnFolder fills the CdImgBurnPath property. It must match the key
-            // written by SettingsDictionary.
-            if (settingsDictionary.ContainsKey("CdImgBurnFolder"))
-                Properties.Settings.Default.CdImgBurnPath = settingsDictionary["CdImgBurnFolder"];
+            // The key must match the key written by SettingsDictionary, the setting's own name.
+            if (settingsDictionary.ContainsKey("CdImgBurnPath"))
+                Properties.Settings.Default.CdImgBurnPath = settingsDictionary["CdImgBurnPath"];
 
             if (settingsDictionary.ContainsKey("CdUseImgBurn"))
                 Properties.Settings.Default.CdUseImgBurn = GetBool(settingsDictionary["CdUseImgBurn"]);
@@ -260,7 +259,7 @@ namespace EvveBex.Updates
                 {"IsExpanded", Properties.Settings.Default.IsExpanded.ToString()},
                 {"DefaultOutput", Properties.Settings.Default.DefaultOutput},
                 {"CdFolder", Properties.Settings.Default.CdFolder},
-                {"CdImgBurnFolder", Properties.Settings.Default.CdImgBurnPath},
+                {"CdImgBurnPath", Properties.Settings.Default.CdImgBurnPath},
                 {"CdUseImgBurn", Properties.Settings.Default.CdUseImgBurn.ToString()},
                 {"UseCategories", Properties.Settings.Default.UseCategories.ToString()},
                 {"CdEject", Properties.Settings.Default.CdEject.ToString()},

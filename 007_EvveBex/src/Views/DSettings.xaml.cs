@@ -115,6 +115,7 @@ namespace EvveBex.Views
 		private void UCBusinessNames_input_changed(object sender, UCBusinessNames.FormatHandlerArgs e)
 		{
 			InputsChanged = true;
+			AppSettings.BusinessChanged = true;
 		}
 
 		private void buttonBackup_Click(object sender, RoutedEventArgs e)
