@@ -63,9 +63,8 @@ namespace Output.Epson
             if (defsettings == null) return SuccessStatus.Error;
 
 
-            // ClearOutput empties the whole output folder before each order, not just once per
-            // list.
-            if (defsettings.ClearOutput.HasValue && defsettings.ClearOutput.Value)
+            // ClearOutput empties the whole output folder once, before the list's first order.
+            if (jobIndex == 0 && defsettings.ClearOutput.HasValue && defsettings.ClearOutput.Value)
             {
                
                 FileHelper.ClearFolders(outputPath);

@@ -57,12 +57,11 @@ namespace Output.WinPrinter
 
 
             IWinPrinterPagesData winPrinterPagesData = new WinPrinterPagesData();
-            bool success = false;
-            // Only the last job's result is returned, so an earlier failure is hidden if the last
-            // job prints.
+            bool success = jobs.Any();
+            // Every job is printed; the list fails when any of its jobs failed.
             foreach (var job in jobs)
             {
-                success = await ProcessRalrenoJob(job, jobs, minilabName, minilabId,winPrinterPagesData);
+                success &= await ProcessRalrenoJob(job, jobs, minilabName, minilabId,winPrinterPagesData);
             }
 
             return success ? SuccessStatus.Success : SuccessStatus.PrintError;
