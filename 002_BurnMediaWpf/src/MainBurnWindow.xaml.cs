@@ -168,8 +168,8 @@ namespace BurnMediaWpf
             }
             _viewData.EjectMedia = _eject;
 
-            // The Burn object is only created after enumeration, so Burn, which uses it, relies on
-            // loading having finished first.
+            // The Burn object is only created after enumeration, so the Burn button does nothing
+            // until loading has finished.
             burn = new Burn();
             burn.BurnProgress += Burn_BurnProgress;
             burn.BurnFinished += Burn_BurnFinished;
@@ -372,7 +372,7 @@ namespace BurnMediaWpf
 
         private void ButtonBurn_OnClick(object sender, RoutedEventArgs e)
         {
-            if (_viewData.SelectedDevice == null)
+            if (_viewData.SelectedDevice == null || burn == null)
                 return;
 
             // While a burn is running, this button asks whether to cancel rather than starting
