@@ -326,9 +326,10 @@ namespace CdUserControl
                     }
                     catch(Exception ex)
                     {
-                        // An exception here leaves input disabled and the worker events
-                        // subscribed, because Finished is not called.
+                        // An exception here ends the run so input is enabled again and the worker
+                        // events are unsubscribed.
                         System.Windows.MessageBox.Show(ex.Message);                        
+                        Finished(false, "ERROR " + ex.Message);
                     }           
 
             }
