@@ -100,13 +100,13 @@ namespace ColorAdjustment
         }
 
         /// <summary>
-        /// When count reaches zero after repeated IOExceptions, this returns an empty list, not
-        /// null, so a file that stays locked looks like a file with no corrections.
+        /// When count reaches zero after repeated IOExceptions, this returns null, not an empty
+        /// list, so a file that stays locked is reported as a read failure.
         /// </summary>
         private static List<AdjustData> ReadAdjusts(string filename, int count)
         {
             if (count == 0)
-                return new List<AdjustData>();
+                return null;
 
             try
             {
