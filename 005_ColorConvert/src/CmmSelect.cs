@@ -126,7 +126,7 @@ namespace ColorConvert
             }
             else
             {
-                if(SelectAdobe())
+                if(SelectAdobe(false))
                 {
                     isFlag = true;
                 }
