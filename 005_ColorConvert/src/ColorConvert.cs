@@ -348,7 +348,7 @@ namespace ColorConvert
 
             int w;
             int h;
-            if (maxSize.IsLandscape() && bms.IsLandscape())
+            if (maxSize.IsLandscape() == bms.IsLandscape())
             {
                 w = System.Convert.ToInt32(bms.PixelWidth * (maxSize.Width / prodRectIn.Width));
                 h = System.Convert.ToInt32(bms.PixelHeight * (maxSize.Height / prodRectIn.Height));
@@ -734,15 +734,15 @@ namespace ColorConvert
             if (count < 0)
                 return null;
 
-            var option = BitmapCacheOption.Default;
+            var option = BitmapCacheOption.OnLoad;
             try
             {
                 using (var stream = System.IO.File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     try
                     {
-                        // Default caching decodes lazily, so the stream must stay open while
-                        // frames are read. It is closed in the finally block.
+                        // OnLoad caching decodes the whole image at load time, so the stream
+                        // can be closed in the finally block.
                         var decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.PreservePixelFormat | BitmapCreateOptions.IgnoreColorProfile, option);
                         return decoder.Frames.FirstOrDefault();
                     }
