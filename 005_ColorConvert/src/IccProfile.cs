@@ -120,7 +120,7 @@ namespace ColorConvert
 
         {
             // A frame without colour contexts gives a default header with null strings and Size 0.
-            if (myBitmapFrame.ColorContexts.Count > 0)
+            if (myBitmapFrame.ColorContexts != null && myBitmapFrame.ColorContexts.Count > 0)
             {
                 // Only the first colour context is read.
                 return GetHeaderParams(GetProfile(myBitmapFrame));
