@@ -666,12 +666,17 @@ namespace ColorConvert
                 var fileName = Path.Combine(folder, $"{Guid.NewGuid()}.jpg");
                 SaveIndexPrint(page.ImageRects, page.PageHeightIn, labName, orderNumber ?? "", printCount,
                     $"{++pageNumber}/{pageCount}", fileName);
-                // The height is reported in millimetres; the minimum height applied inside
-                // SaveIndexPrint is not reflected in it.
-                savedPages.Add((fileName, page.PageHeightIn * 25.4));
+                // The height is reported in millimetres, including the minimum height applied
+                // inside SaveIndexPrint.
+                savedPages.Add((fileName, Math.Max(page.PageHeightIn, GetMinPageHtIn()) * 25.4));
             }
 
             return savedPages;
+        }
+
+        private double GetMinPageHtIn()
+        {
+            return _printerType == PrinterType.D700 ? 3.5 : 2;
         }
 
         private List<List<ImagePrintSize>> SplitPages(List<ImagePrintSize> images, Size _imageSizeIn, int columns)
