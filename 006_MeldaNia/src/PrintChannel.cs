@@ -119,6 +119,7 @@ public sealed class PrintChannel : INotifyPropertyChanged
         MinilabType = channel.MinilabType;
         Channel = channel.Channel;
         Option = channel.Option;
+        _indexEnum = channel._indexEnum;
         IndexPrintName = channel.IndexPrintName;
     }
 
