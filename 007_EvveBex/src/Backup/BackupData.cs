@@ -43,13 +43,17 @@ namespace EvveBex.Backup
 					if (DialogResult.OK != folderBrowserDialog.ShowDialog()) return;
 
 					Properties.Settings.Default.BackupFolder = folderBrowserDialog.SelectedPath;
-					// Only the interactive path turns the name into a full path; in silent mode
-					// filename stays a bare name and is looked up under the Personal folder.
+					// The interactive path combines the name with the selected folder; in silent mode
+					// the configured backup folder is used below.
 					filename = Path.Combine(Properties.Settings.Default.BackupFolder, filename);
 				}
 			}
+			else if (!string.IsNullOrEmpty(folder))
+			{
+				filename = Path.Combine(folder, filename);
+			}
 			// Path.Combine returns the second argument unchanged when it is rooted, so a full path
-			// from the dialog is checked as is and a bare name is checked under Personal.
+			// is checked as is and a bare name is checked under Personal.
 			if (GetBackupFile(filename) == null
 				|| MessageBoxResult.Yes == MessageBox.Show("The backup file exists, overwrite?" + System.Environment.NewLine + "Backup file: " + filename, "Backup", MessageBoxButton.YesNo,
 				MessageBoxImage.Question))
