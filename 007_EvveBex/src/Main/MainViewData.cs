@@ -498,6 +498,8 @@ namespace EvveBex.Main
 			{
 				if (((int)order.MeldaNiatatus.OrderStatus & (int)OrderChannelStatus.Printing) != (int)OrderChannelStatus.Printing)
 				{
+					order.RemoveStatusFlag(OrderChannelStatus.GrayedOut);
+					order.AddStatusFlag(OrderChannelStatus.Printing);
 					try
 					{
 						await PrintManage.PrintSelectedOrderAsync(order, _printerStatusManage, clicked)
@@ -508,6 +510,7 @@ namespace EvveBex.Main
 					{
 						_printerStatusManage.SetJobStatuses(order.JobsinOrder, "Printing error", ex);
 					}
+					SetOrderPrinted(order);
 				}
 			}
 
@@ -1190,7 +1193,7 @@ namespace EvveBex.Main
 						OrderCollection.AddOrder(order);
 						await ProcessOrder.CheckOrderAsync(order);
 					}
-				}).ConfigureAwait(false);
+				}).Unwrap().ConfigureAwait(false);
 			}
 			catch (Exception)
 			{
