@@ -1258,7 +1258,7 @@ namespace EvveBex.Main
 		}
 
 		/// <summary>
-		/// With reset false, the folders are reloaded only when ShowDays or the watch path differs
+		/// With reset false, the folders are reloaded whether or not ShowDays or the watch path differs
 		/// from the poller's current values. The order collection is cleared in both cases.
 		/// </summary>
 		private async Task<bool> StartWatchAsync1(bool reset)
@@ -1273,6 +1273,10 @@ namespace EvveBex.Main
 			         _downloadPollerInstance.WatchPath != Settings.Default.RalrenoFolder)
 			{
 				await ResetWatchAsync(Settings.Default.RalrenoFolder,Settings.Default.ShowDays);
+			}
+			else
+			{
+				await ResetWatchAsync(Settings.Default.RalrenoFolder, Settings.Default.ShowDays);
 			}
 			return true;
 		}
