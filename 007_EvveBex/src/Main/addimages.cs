@@ -61,11 +61,8 @@ namespace EvveBex.Main
         {
             // The running load is cancelled before the panel is cleared, so its thumbnails stop
             // being added to the new job's view.
-            if (TokenSources != null)
-            {
-                TokenSources.Cancel();
-                TokenSources = null;
-            }
+            var tokenSource = new CancellationTokenSource();
+            Interlocked.Exchange(ref TokenSources, tokenSource)?.Cancel();
 
             // Clear thumbnails in separate task
             await Task.Run(() => MainViewData.ClearThumbNails()).ConfigureAwait(false);
@@ -85,17 +82,19 @@ namespace EvveBex.Main
                 return;
             }
 
+            if (tokenSource.IsCancellationRequested)
+            {
+                return;
+            }
+
             // Set only for a job that passes the checks above, so menu clicks act on the job whose
             // thumbnails are shown.
             _currentRalrenoJob = ralrenoJob;
 
-            // Create a new token source
-            TokenSources = new CancellationTokenSource();
-
             try
             {
                 // Process images in parallel with proper task management
-                await GetThumbnailImages(ralrenoJob, TokenSources.Token).ConfigureAwait(false);
+                await GetThumbnailImages(ralrenoJob, tokenSource.Token).ConfigureAwait(false);
             }
             catch (AggregateException)
             {
