@@ -53,8 +53,16 @@ namespace EvveBex.Printing
             }
             catch (Exception e)
             {
-                // Errors are caught here, so SetOrderStatusAsync does not run. Job tokens and the
-                // Printing flags then stay set for this order.
+                // Errors are caught here, so SetOrderStatusAsync may not run. Job tokens and the
+                // Printing flags are cleared here for this order.
+                foreach (var job in ralrenoOrder.JobsinOrder)
+                {
+                    CancellationTokenSource _;
+                    printingJobTokens.TryRemove(job, out _);
+                    job.RemoveStatusFlag(OrderChannelStatus.Printing);
+                }
+
+                ralrenoOrder.RemoveStatusFlag(OrderChannelStatus.Printing);
                 printerStatusManage.SetJobStatuses(ralrenoOrder.JobsinOrder, "Printing error", e);
             }
             finally
