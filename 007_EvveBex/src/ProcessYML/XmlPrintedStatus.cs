@@ -246,9 +246,9 @@ namespace EvveBex.ProcessYML
 
         static async Task<PrintedStatus> SetXmlPrintedStatusAsync(RalrenoOrder ralrenoOrder, string path)
         {
-            // A missing or unreadable file starts a new status, and the entries it held are lost
-            // on the next write.
-            PrintedStatus printedStatus = await XmlPrint.LoadPrintOrderAsync(path);
+            // A missing file, or one still unreadable after retries, starts a new status, and the
+            // entries it held are lost on the next write.
+            PrintedStatus printedStatus = await LoadPrintOrderRetryAsync(path);
             if (printedStatus == null)
                 printedStatus = new PrintedStatus();
             foreach (var ralrenoJob in ralrenoOrder.JobsinOrder)
@@ -302,9 +302,20 @@ namespace EvveBex.ProcessYML
             return  ralrenoOrder.JobsinOrder.All(p => p.JobStatusProperty.PrintedSuccess == SuccessStatus.Printed);
         }
 
-        static async Task<PrintedStatus> SetXmlPrintedStatusAsync(RalrenoJob job, string path)
+        private static async Task<PrintedStatus> LoadPrintOrderRetryAsync(string path, int count = 6)
         {
             PrintedStatus printedStatus = await XmlPrint.LoadPrintOrderAsync(path);
+            while (printedStatus == null && count-- > 0 && File.Exists(path))
+            {
+                await Task.Delay(500);
+                printedStatus = await XmlPrint.LoadPrintOrderAsync(path);
+            }
+            return printedStatus;
+        }
+
+        static async Task<PrintedStatus> SetXmlPrintedStatusAsync(RalrenoJob job, string path)
+        {
+            PrintedStatus printedStatus = await LoadPrintOrderRetryAsync(path);
             if (printedStatus == null)
                 printedStatus = new PrintedStatus();
             AddJobStatus(printedStatus, job);
