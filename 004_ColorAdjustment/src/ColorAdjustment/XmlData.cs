@@ -69,12 +69,12 @@ namespace ColorAdjustment
 
         /// <summary>
         /// Rewrites the whole file with only entries whose IsSet is true, so an entry reset to all
-        /// zeros is dropped on the next save. Nothing is written for a null or empty list, which
-        /// leaves any existing file unchanged.
+        /// zeros is dropped on the next save. Nothing is written for a null list, which leaves any
+        /// existing file unchanged; an empty list leaves the file with no corrections.
         /// </summary>
         public static void SaveAdjusts(string orderPath, List<AdjustData> adjustValues)
         {
-            if (adjustValues == null || adjustValues.Count == 0)
+            if (adjustValues == null)
                 return;
 
             List<AdjustData> AdjustValues = new List<AdjustData>();

@@ -758,8 +758,10 @@ namespace EvveBex.Viewdata
             // Cancel first so any image load still running stops before the adjustments are saved
             // and the token source is disposed.
             cancellationTokenSource.Cancel();
-            // Adjustments not yet applied are saved with the order so they load again next time.
-            if (ViewImageData.Adjusts.Count > 0)
+            // Adjustments not yet applied are saved with the order so they load again next time;
+            // an empty list is also saved over an existing file so applied ones do not reload.
+            if (ViewImageData.Adjusts.Count > 0 ||
+                File.Exists(Path.Combine(ViewImageData.OrderPath, "metadata", "OMAttributes.xml")))
             {
                 try
                 {
