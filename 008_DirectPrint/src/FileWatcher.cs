@@ -194,12 +194,11 @@ namespace DirectPrint
 
         #region IDisposable implementation
         /// <summary>
-        /// Clears the shared registry for every folder, not just this one, while other watchers
-        /// stay alive undisposed.
+        /// Removes only this watcher from the shared registry; other watchers stay registered.
         /// </summary>
         public void Dispose()
         {
-            FileWatchers.Clear();
+            FileWatchers.Remove(this);
             _fileSystemWatcher.Dispose();
         }
         #endregion IDisposable implementation
