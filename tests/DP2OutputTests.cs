@@ -41,7 +41,7 @@ namespace Tests
 					"CreateOrderItemAndJob(~<OrderID>~,~~,~~,~4x6~,~2~,Image,~" + one + "~);",
 					"AddImage(~<OrderID>~,~002~,~averylongpicturenameofmorethan~,~" + two + "~);",
 					"CreateOrderItemAndJob(~<OrderID>~,~~,~~,~5x7~,~1~,Image,~" + two + "~);",
-					"MaintainOrderItems(~OrderID~, ~1~)",
+					"MaintainOrderItems(~<OrderID>~, ~1~);",
 					"RunJobsForOrder( ~<OrderID>~,~1~);"
 				}, Lines(Path.Combine(folder, "1001.txt")));
 			}
@@ -62,7 +62,7 @@ namespace Tests
 
 				var lines = Lines(Path.Combine(folder, "1001.txt"));
 				Assert.Equal("AddOrder( ~<OrderID>~,~~);", lines[2]);
-				Assert.Equal("MaintainOrderItems(~OrderID~, ~1~)", lines[lines.Length - 1]);
+				Assert.Equal("MaintainOrderItems(~<OrderID>~, ~1~);", lines[lines.Length - 1]);
 			}
 			finally
 			{

@@ -165,7 +165,7 @@ namespace DP2Output
                     printJob.Channel, printJob.Quantity, printJob.DestFilename));
             }
 
-            result.Add("MaintainOrderItems(~OrderID~, ~1~)");
+            result.Add("MaintainOrderItems(~<OrderID>~, ~1~);");
             // Printing starts at once only when autoPrint was requested; otherwise the order is
             // just created.
             if (autoPrint) result.Add("RunJobsForOrder( ~<OrderID>~,~1~);");
