@@ -309,12 +309,12 @@ namespace DWConnection
 
         [DllImport("ConnectionKit.dll",
             CallingConvention = CallingConvention.Cdecl,
-            CharSet=CharSet.Unicode,
+            CharSet=CharSet.Ansi,
             EntryPoint = "?SetBatchAtty@@YAHQAUHBATCH__@@HPBD@Z")]
         extern static General SetBatchAtty_(
             [In] IntPtr hBatch,
             [In] int nAttyID,
-            [In, MarshalAs(UnmanagedType.LPWStr)] string AttyValue);
+            [In, MarshalAs(UnmanagedType.LPStr)] string AttyValue);
 
 
         [DllImport("ConnectionKit.dll",
@@ -345,12 +345,12 @@ namespace DWConnection
 
         [DllImport("ConnectionKit.dll",
             CallingConvention = CallingConvention.Cdecl,
-            CharSet = CharSet.Unicode,
+            CharSet = CharSet.Ansi,
             EntryPoint = "?SetOrderAtty@@YAHQAUHBATCH__@@HPBD@Z")]
         extern static General SetOrderAtty_(
             [In] IntPtr hJob,
             int nAttyID,
-            [In, MarshalAs(UnmanagedType.LPWStr)] string AttyValue);
+            [In, MarshalAs(UnmanagedType.LPStr)] string AttyValue);
 
 
         [DllImport("ConnectionKit.dll",
@@ -372,7 +372,7 @@ namespace DWConnection
 
         [DllImport("ConnectionKit.dll",
             CallingConvention = CallingConvention.Cdecl,
-            EntryPoint = "?SetOrderAtty@@YAHQAUHBATCH__@@HPBD@Z")]
+            EntryPoint = "?SetOrderAtty@@YAHQAUHBATCH__@@HH@Z")]
         extern static General SetOrderAtty_(
             IntPtr hBatch,
             int nAttyID,
@@ -409,12 +409,12 @@ namespace DWConnection
 
         [DllImport("ConnectionKit.dll",
             CallingConvention = CallingConvention.Cdecl,
-            CharSet = CharSet.Unicode,
+            CharSet = CharSet.Ansi,
             EntryPoint = "?SetImageAtty@@YAHQAUHIMAGE__@@HPBD@Z")]
         extern static General SetImageAtty_(
             IntPtr hImage,
             int nAttyID,
-            [MarshalAs(UnmanagedType.LPWStr)] string AttyValue);
+            [MarshalAs(UnmanagedType.LPStr)] string AttyValue);
 
         [DllImport("ConnectionKit.dll",
             CallingConvention = CallingConvention.Cdecl,
