@@ -185,7 +185,6 @@ namespace EpsonDpofSetup
 					if (_minilab.RemoveOption(MinilabName, MinilabOption.DPOF_VERIFY_PRINTED))
 						_verifyPrinted = false;
 				}
-				_verifyPrinted = value;
 
 				Notify("VerifyPrinted");
 			}
