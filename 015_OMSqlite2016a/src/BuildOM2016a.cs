@@ -192,7 +192,7 @@ namespace OMSqlite2016a
         }
 
         /// <summary>
-        /// True when the integrity_check output contains "ok" anywhere; any exception gives false.
+        /// True when the integrity_check output is the single row "ok"; any exception gives false.
         /// </summary>
         public static bool IntegrityCheckConn(string connectionString)
         {
@@ -215,9 +215,8 @@ namespace OMSqlite2016a
                         }
                     }
 
-                    // This is a substring test, so an error message that contains "ok" also
-                    // passes.
-                    if (builder.ToString().Contains("ok"))
+                    // A healthy database gives exactly one row that reads "ok".
+                    if (builder.ToString().Trim() == "ok")
                     {
                         return true;
                     }
@@ -266,10 +265,14 @@ namespace OMSqlite2016a
         /// </summary>
         static void AddTables(string filename, string cmdStr)
         {
-            SQLiteConnection mysql_conn = new SQLiteConnection("data source=" + filename);
-            mysql_conn.Open();
-            SQLiteCommand mycmd = new SQLiteCommand(cmdStr, mysql_conn);
-            mycmd.ExecuteNonQuery();
+            using (SQLiteConnection mysql_conn = new SQLiteConnection("data source=" + filename))
+            {
+                mysql_conn.Open();
+                using (SQLiteCommand mycmd = new SQLiteCommand(cmdStr, mysql_conn))
+                {
+                    mycmd.ExecuteNonQuery();
+                }
+            }
         }
 
         /// <summary>
