@@ -36,6 +36,17 @@ namespace FujiC8Settings
         }
         void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                if (serverResult != null)
+                {
+                    var failed = new ServerSettingsArgs();
+                    failed.IsOk = false;
+                    failed.msg = e.Error.Message;
+                    serverResult(this, failed);
+                }
+                return;
+            }
             // A null result means the run was cancelled, and the caller gets no notification.
             if (e.Result == null)
             {
