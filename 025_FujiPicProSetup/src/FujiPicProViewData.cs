@@ -256,7 +256,7 @@ namespace FujiPicProSetup
             {
                 // The in-memory copy changes only after the store accepts the value for MinilabId.
                 // A rejected write leaves the old value and raises no notification.
-                if (FujiPicProSettings.Version != value)
+                if (FujiPicProSettings is object && FujiPicProSettings.Version != value)
                 {
                     if (fujiPicProData.SetVersion(MinilabId, value))
                     {
@@ -282,7 +282,7 @@ namespace FujiPicProSetup
             get => FujiPicProSettings?.Orderfolder;
             set
             {
-                if (FujiPicProSettings.Orderfolder != value)
+                if (FujiPicProSettings is object && FujiPicProSettings.Orderfolder != value)
                 {
                     if (fujiPicProData.SetOrderFolder(MinilabId, value))
                     {
@@ -304,7 +304,7 @@ namespace FujiPicProSetup
             get => FujiPicProSettings?.FormatLocation;
             set
             {
-                if (FujiPicProSettings.FormatLocation != value)
+                if (FujiPicProSettings is object && FujiPicProSettings.FormatLocation != value)
                 {
                     if (fujiPicProData.SetFormatLocation(MinilabId, value))
                     {
@@ -322,7 +322,7 @@ namespace FujiPicProSetup
             get => FujiPicProSettings?.Imagefolder;
             set
             {
-                if (FujiPicProSettings.Imagefolder != value)
+                if (FujiPicProSettings is object && FujiPicProSettings.Imagefolder != value)
                 {
                     if (fujiPicProData.SetImageFolder(MinilabId, value))
                     {
@@ -340,7 +340,7 @@ namespace FujiPicProSetup
             get => FujiPicProSettings?.Mergefolder;
             set
             {
-                if (FujiPicProSettings.Mergefolder != value)
+                if (FujiPicProSettings is object && FujiPicProSettings.Mergefolder != value)
                 {
                     if (fujiPicProData.SetMergeFolder(MinilabId, value))
                     {
@@ -358,7 +358,7 @@ namespace FujiPicProSetup
             get => FujiPicProSettings?.TempFolder;
             set
             {
-                if (FujiPicProSettings.TempFolder == value)
+                if (FujiPicProSettings is null || FujiPicProSettings.TempFolder == value)
                 {
                     return;
                 }
@@ -377,7 +377,7 @@ namespace FujiPicProSetup
             get => FujiPicProSettings?.Backprintid;
             set
             {
-                if (FujiPicProSettings.Backprintid != value)
+                if (FujiPicProSettings is object && FujiPicProSettings.Backprintid != value)
                 {
                     if (fujiPicProData.SetBackprint(MinilabId, value))
                     {
@@ -400,7 +400,7 @@ namespace FujiPicProSetup
             get => FujiPicProSettings is object ? FujiPicProSettings.Release : false;
             set
             {
-                if (FujiPicProSettings.Release != value)
+                if (FujiPicProSettings is object && FujiPicProSettings.Release != value)
                 {
                     if (fujiPicProData.SetRelease(MinilabId, value))
                     {
