@@ -285,7 +285,7 @@ namespace ImageAdjust
 			// Modifiers must equal Control exactly, so Ctrl+Shift+C does not copy.
 			if (e.Key == System.Windows.Input.Key.C && System.Windows.Input.Keyboard.Modifiers == System.Windows.Input.ModifierKeys.Control)
 			{
-				CopiedEventArgs = _adjustEventArgs;
+				CopiedEventArgs = _adjustEventArgs?.Copy();
 				viewData.IsPastData = Visibility.Visible;
 				return;
 			}
@@ -295,10 +295,11 @@ namespace ImageAdjust
 
 				if (CopiedEventArgs == null)
 					return;
-				UcColorAdjust.AdjustValues = CopiedEventArgs;
+				var pasted = CopiedEventArgs.Copy();
+				UcColorAdjust.AdjustValues = pasted;
 				// Goes through the same handler as a change made in the control, so the host is
 				// notified of pasted values.
-				ucColorAdjust_adjust(this, CopiedEventArgs);
+				ucColorAdjust_adjust(this, pasted);
 				return;
 			}
 
@@ -425,8 +426,9 @@ namespace ImageAdjust
 		{
 			if (CopiedEventArgs == null)
 				return;
-			UcColorAdjust.AdjustValues = CopiedEventArgs;
-			ucColorAdjust_adjust(this, CopiedEventArgs);
+			var pasted = CopiedEventArgs.Copy();
+			UcColorAdjust.AdjustValues = pasted;
+			ucColorAdjust_adjust(this, pasted);
 		}
 
 		private void TextBlock_MouseDown(object sender, MouseButtonEventArgs e)
