@@ -213,11 +213,18 @@ namespace ImageOrder
 			{
 				if (this._quantityString != value)
 				{
-					// int.TryParse writes _quantity even when parsing fails, so unparseable text
-					// resets the count to zero while the previous text stays in place.
-					if (int.TryParse(value, out this._quantity))
+					// Unparseable text is rejected, so the count and the previous text stay in place.
+					int parsed;
+					if (int.TryParse(value, out parsed))
 					{
 						this._quantityString = value;
+						if (this._quantity != parsed)
+						{
+							this._quantity = parsed;
+							this.Notify("Quantity");
+						}
+
+						this.IsPrint = this._quantity != 0;
 					}
 
 					this.Notify("QuantityString");
