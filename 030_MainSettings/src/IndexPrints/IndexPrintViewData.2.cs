@@ -237,14 +237,18 @@ namespace MainSettings.IndexPrints
                 if (Equals(value, _selectedIndexPrintSetting)) return;
                 _selectedIndexPrintSetting = value;
                 // Only settings that already have an Id are snapshotted.
-                if (_selectedIndexPrintSetting.Id != null)
+                if (_selectedIndexPrintSetting?.Id != null)
                 {
                     _originalIndexPrintSetting = _selectedIndexPrintSetting.Copy();
+                }
+                else
+                {
+                    _originalIndexPrintSetting = null;
                 }
 
                
 
-                if (_selectedIndexPrintSetting.Id == null)
+                if (_selectedIndexPrintSetting != null && _selectedIndexPrintSetting.Id == null)
                 {
                     NewItem = true;
                 }
