@@ -167,17 +167,17 @@ namespace MainSettings.IndexPrints
             }
 
             // Selecting first makes the setter hand the tab's IndexPrintSetting to its view data.
-            // The assignments below go through that.
+            // The assignments below write to the new tab's own setting, which is that same object.
             SelectedIndexPrintTab = tab;
 
-            SelectedIndexPrintTab.ViewData.SelectedIndexPrintSetting.Name = NewName;
-            SelectedIndexPrintTab.ViewData.SelectedIndexPrintSetting.MinilabName = channelEventArgs.MlName;
-            SelectedIndexPrintTab.ViewData.SelectedIndexPrintSetting.MinilabType = channelEventArgs.MlType;
-            SelectedIndexPrintTab.ViewData.SelectedIndexPrintSetting.MinilabId = channelEventArgs.MlId;
-            SelectedIndexPrintTab.ViewData.SelectedIndexPrintSetting.Id = channelEventArgs.indexprintId;
-            SelectedIndexPrintTab.ViewData.SelectedIndexPrintSetting.Channel = channelEventArgs.Channel;
-            SelectedIndexPrintTab.ViewData.SelectedIndexPrintSetting.Width = channelEventArgs.Width;
-            SelectedIndexPrintTab.ViewData.SelectedIndexPrintSetting.Height = channelEventArgs.Height;
+            tab.IndexPrintSetting.Name = NewName;
+            tab.IndexPrintSetting.MinilabName = channelEventArgs.MlName;
+            tab.IndexPrintSetting.MinilabType = channelEventArgs.MlType;
+            tab.IndexPrintSetting.MinilabId = channelEventArgs.MlId;
+            tab.IndexPrintSetting.Id = channelEventArgs.indexprintId;
+            tab.IndexPrintSetting.Channel = channelEventArgs.Channel;
+            tab.IndexPrintSetting.Width = channelEventArgs.Width;
+            tab.IndexPrintSetting.Height = channelEventArgs.Height;
 
             NewName = string.Empty;
             NewItem = false;
