@@ -61,6 +61,7 @@ namespace MainSettings.IndexPrints
 
             IIndexPrint indexPrintData = new IndexPrintData();
             indexPrintData.DeleteLogo(SelectedLogo.Name);
+            Logos.Remove(SelectedLogo);
             SelectedLogo = null;
         }
 
@@ -77,7 +78,6 @@ namespace MainSettings.IndexPrints
             };
             if (openFileDialog.ShowDialog() == true)
             {
-                var name = Path.GetFileName(openFileDialog.FileName);
                 IIndexPrint indexPrintData = new IndexPrintData();
                 byte[] logoBytes;
                 try
@@ -93,17 +93,13 @@ namespace MainSettings.IndexPrints
                     return;
                 }
 
-                // The store entry is added under the fixed name "logo" with the full path. The
-                // selection built below shows only the file name.
+                // The store keeps one entry under the fixed name "logo", which a new file replaces,
+                // so the list is read again from the store and that entry selected.
                 var newId = await indexPrintData.AddLogo(@"logo", openFileDialog.FileName, logoBytes);
                 if (newId != null)
                 {
-                    SelectedLogo = new LogoSetting
-                    {
-                        FileName = openFileDialog.FileName,
-                        Name = name,
-                        Id = newId.Value
-                    };
+                    await GetLogosDisplay();
+                    SelectedLogo = Logos.FirstOrDefault(p => p.Id == newId.Value);
                 }
             }
         }
