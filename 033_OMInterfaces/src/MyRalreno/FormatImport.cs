@@ -36,7 +36,7 @@ namespace OMInterfaces.MyRalreno
 
 					string[] line = item.Split(',');
 					// Lines with fewer than three fields are skipped.
-					if (line.Length > 2)
+					if (line.Length > 2 && fpos >= 0)
 						{
 						resultlist.Add(line[fpos]);
 						}
