@@ -11,7 +11,7 @@ namespace OMInterfaces
     /// Equality compares the base fields plus the output text, names, folder, type, minilab id and
     /// index print fields. IccProfileUri, AdobeRGBUri and both job id sets are not compared.
     /// </summary>
-    public class OutputSetting : OutputSettingBase
+    public class OutputSetting : OutputSettingBase, IEquatable<OutputSetting>
     {
         public string FinalOutputText;
 
@@ -45,6 +45,11 @@ namespace OMInterfaces
                    string.Equals(PrintType, other.PrintType) && string.Equals(MinilabType, other.MinilabType) &&
                    MinilabId.Equals(other.MinilabId) &&
                    IPOption.Equals(other.IPOption) && string.Equals(IndexPrintName, other.IndexPrintName);
+        }
+
+        bool IEquatable<OutputSetting>.Equals(OutputSetting other)
+        {
+            return Equals(other);
         }
 
         public override bool Equals(object obj)
