@@ -111,10 +111,11 @@ namespace OMSettings
         public OutputNameSettings()
         {
             InitializeComponent();
+            outputViewData = Resources["outputViewData"] as OutputViewData;
         }
         /// <summary>
-        /// outputViewData is only assigned here. Setters that use it before Loaded will dereference
-        /// null, except IsFolder, which checks for null.
+        /// outputViewData is first assigned in the constructor, once the resources exist, and again
+        /// here. Setters that use it before then would dereference null, except IsFolder.
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
@@ -221,7 +222,9 @@ namespace OMSettings
         private void buttonLocateFolder_Click(object sender, RoutedEventArgs e)
         {
             // An output counts as new only when a name has been typed and the box is still
-            // editable. An empty name in add mode falls through as not new.
+            // editable. An empty name in add mode is ignored until a name is typed.
+            if (String.IsNullOrEmpty(outputViewData.Name) && !outputViewData.IsReadOnly)
+                return;
             bool isNewOutput = false;
             if (!String.IsNullOrEmpty(outputViewData.Name) && !outputViewData.IsReadOnly)
             {
@@ -271,8 +274,8 @@ namespace OMSettings
             }
             else
             {
-                // Outputs without a folder are saved straight away with a null folder. No name or
-                // duplicate check is done on this path.
+                // Outputs without a folder are saved straight away with a null folder. An empty
+                // name has already been turned away above.
                 _minilabDb.AddMinilab(outputViewData.Name, MinilabType, null);
                 RefreshMinilabs(outputViewData.Name);
             }
@@ -281,8 +284,8 @@ namespace OMSettings
             outputViewData.IsReadOnly = true;
         }
         /// <summary>
-        /// This is the typed-path route for an existing output. Unlike the browse route, it does
-        /// not raise changeFolder, and it does not check for an empty path.
+        /// This is the typed-path route for an existing output. Like the browse route, it raises
+        /// changeFolder, and it does not check for an empty path.
         /// </summary>
         void EditFolder(string folder)
         {
@@ -293,6 +296,9 @@ namespace OMSettings
             }
             outputViewData.Folder = folder;
             _minilabDb.SetFolder(Minilabname, folder);
+            //inform the output providers that we have a new folder
+            if (changeFolder != null)
+                changeFolder(Minilabname, MinilabType, folder);
         }
         private void buttonRename_Click(object sender, RoutedEventArgs e)
         {
