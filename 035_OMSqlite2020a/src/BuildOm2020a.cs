@@ -80,9 +80,9 @@ namespace OMSqlite2020a
         /// </summary>
         public void BuildDb(string filename)
         {
-            // Succeeds only when the file already exists. CreateFile then recreates it as an empty
-            // file.
-            if (!File.Exists(filename))
+            // The schema script must exist. CreateFile then creates the file empty and the script
+            // is run against it.
+            if (!File.Exists(_sqlFileName))
             {
                 throw new Exception("Missing sql data file");
             }
@@ -90,6 +90,7 @@ namespace OMSqlite2020a
             {
                 throw new Exception("Cannot build backup file");
             }
+            AddTables(filename, File.ReadAllText(_sqlFileName));
         }
         /// <summary>
         ///  Builds the main database
@@ -251,8 +252,8 @@ namespace OMSqlite2020a
 
         }
         /// <summary>
-        /// Takes a full connection string, not a file name. Returns true when any result text
-        /// contains "ok", and false on any exception.
+        /// Takes a full connection string, not a file name. Returns true when the result is the
+        /// single row "ok", and false on any exception.
         /// </summary>
         public static bool IntegrityCheckConn(string connectionString)
         {
@@ -275,7 +276,7 @@ namespace OMSqlite2020a
 
                         }
                     }
-                    if (retVal.ToString().Contains("ok"))
+                    if (retVal.ToString().Trim() == "ok")
                     { return true; }
                 }
                 catch (Exception ex)
@@ -383,9 +384,9 @@ namespace OMSqlite2020a
         /// <returns></returns>
         private static string GetDatasource(string filename)
         {
-            // Example: "\server\share\om.db" becomes "data source=\\server\share\om.db".
-            // "C:\om.db" is only prefixed.
-            return filename.StartsWith(@"\") ? @"data source=\" + filename : @"data source=" + filename;
+            // Example: "\\server\share\om.db" becomes "data source=\\\\server\share\om.db".
+            // "C:\om.db" and "\om.db" are only prefixed.
+            return filename.StartsWith(@"\\") && !filename.StartsWith(@"\\\\") ? @"data source=\\" + filename : @"data source=" + filename;
         }
 
         /// <summary>
@@ -436,10 +437,14 @@ namespace OMSqlite2020a
         private static void AddTables(string filename, string cmdStr)
         {
             // Runs the full script text as one command on a freshly opened connection.
-            SQLiteConnection sqlite = new SQLiteConnection(GetDatasource(filename));
-            sqlite.Open();
-            SQLiteCommand cmd = new SQLiteCommand(cmdStr, sqlite);
-            cmd.ExecuteNonQuery();
+            using (SQLiteConnection sqlite = new SQLiteConnection(GetDatasource(filename)))
+            {
+                sqlite.Open();
+                using (SQLiteCommand cmd = new SQLiteCommand(cmdStr, sqlite))
+                {
+                    cmd.ExecuteNonQuery();
+                }
+            }
 
 
         }
