@@ -22,7 +22,7 @@ namespace OMSqlite2020a
                 try
                 {
                     return
-                        await ent.Channels.Where(p => p.Minilab.MinilabId == minilabId).Select(p => new ChData()
+                        await ent.Channels.Where(p => p.Minilab.MinilabId == minilabId).OrderBy(p => p.Sequence).Select(p => new ChData()
                         {
                             Channel = p.Channel1,
                             Description = p.Description,
