@@ -150,28 +150,39 @@ namespace OMSqlite2020a
                 using (OM2020Entities ent = new OM2020Entities())
                 {
                     Guid minilabId = (from p in ent.Minilabs where p.Name == name select p.MinilabId).FirstOrDefault();
-                    foreach (var ch in
-                        from p in ent.Channels where p.MinilabId == minilabId select p)
+                    using (var tx = ent.Database.BeginTransaction())
                     {
-                        ent.Channels.Remove(ch);
+                        foreach (var ch in
+                            from p in ent.Channels where p.MinilabId == minilabId select p)
+                        {
+                            ent.Channels.Remove(ch);
+                        }
+                        // The old channels are deleted and saved before the new ones are added, in one
+                        // transaction that is committed only when the second save succeeds.
+                        if (!MinilabData.SaveEntitities(ent))
+                        {
+                            return 0;
+                        }
+                        int seq = 0;
+                        foreach (KeyValuePair<string, string> ch in channel)
+                        {
+                            // New channels are numbered from 1 in dictionary order.
+                            seq = seq + 1;
+                            Channel c = new Channel();
+                            c.Id = Guid.NewGuid();
+                            c.Description = ch.Value;
+                            c.Channel1 = ch.Key;
+                            c.Sequence = seq;
+                            c.MinilabId = minilabId;
+                            ent.Channels.Add(c);
+                        }
+                        int count = MinilabData.SaveEntititiesCount(ent);
+                        if (count > 0)
+                        {
+                            tx.Commit();
+                        }
+                        return count;
                     }
-                    // The old channels are deleted and saved before the new ones are added; if the
-                    // second save fails, the machine is left with no channels.
-                    MinilabData.SaveEntitities(ent);
-                    int seq = 0;
-                    foreach (KeyValuePair<string, string> ch in channel)
-                    {
-                        // New channels are numbered from 1 in dictionary order.
-                        seq = seq + 1;
-                        Channel c = new Channel();
-                        c.Id = Guid.NewGuid();
-                        c.Description = ch.Value;
-                        c.Channel1 = ch.Key;
-                        c.Sequence = seq;
-                        c.MinilabId = minilabId;
-                        ent.Channels.Add(c);
-                    }
-                    return MinilabData.SaveEntititiesCount(ent);
                 }
             }
         }
