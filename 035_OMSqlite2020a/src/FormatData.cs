@@ -128,6 +128,7 @@ namespace OMSqlite2020a
                     // The matched-id list is cleared only after a successful save; a failed save
                     // returns -1 and skips the channel cleanup.
                     StaticLists.FormatIDs.Clear();
+                    StaticLists.FormatValueGroups.Clear();
                 }
                 catch (Exception)
                 {
