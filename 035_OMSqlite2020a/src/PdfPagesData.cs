@@ -14,12 +14,16 @@ namespace OMSqlite2020a
         Task<List<ChData>> IPdfPagesData.GetChannels(string minilabname)
         {
             if (string.IsNullOrEmpty(minilabname)) return null;
+            return GetChannelsAsync(minilabname);
+        }
+
+        private static async Task<List<ChData>> GetChannelsAsync(string minilabname)
+        {
             using (OM2020Entities context = new OM2020Entities())
             {
-                // Returns the query's task while the context is being disposed, so the query may
-                // run after disposal. Callers get null, not an empty list, when the minilab name
-                // is null or empty.
-                return context.PdfPages.Where(n => n.PdfPageLookups.Any(c => c.Pdf.Minilab.Name == minilabname)).Select(r => new ChData() { Channel = r.Channel, Description = r.Channel }).ToListAsync();
+                // The query is awaited before the context is disposed. Callers get null, not an
+                // empty list, when the minilab name is null or empty.
+                return await context.PdfPages.Where(n => n.PdfPageLookups.Any(c => c.Pdf.Minilab.Name == minilabname)).Select(r => new ChData() { Channel = r.Channel, Description = r.Channel }).ToListAsync();
             }
         }
 
