@@ -259,9 +259,8 @@ namespace OMSqlite2020a
         {
             using (OM2020Entities ent = new OM2020Entities())
             {
-                // Id is a non-nullable Guid, so when no page matches this returns Guid.Empty
-                // rather than null.
-                return ent.WalletPages.Where(p => p.Wallet.Minilab.Name == walletName && p.Name == walletPageName).Select(p => p.Id).FirstOrDefault();
+                // Id is projected as a nullable Guid, so when no page matches this returns null.
+                return ent.WalletPages.Where(p => p.Wallet.Minilab.Name == walletName && p.Name == walletPageName).Select(p => (Guid?)p.Id).FirstOrDefault();
             }
         }
 

@@ -155,7 +155,7 @@ namespace WalletsSetup
             var page = SelectedPage;
             if (page == null || string.IsNullOrWhiteSpace(page.PageName)) return false;
             var id = _walletData.IsWalletPageDefined(MinilabName, page.PageName);
-            if (id != null && id != Guid.Empty && id != page.Id) return false;
+            if (id != null && id != page.Id) return false;
             var (success, _) = await _walletData.SetWalletPageAsync(MinilabId, page);
             if (!success) return false;
             // Putting the page back in its place redraws its name in the list.
