@@ -98,6 +98,7 @@ namespace Tests
 		public async Task WorkstreamFolderTiffAndNamedFoldersAreSaved()
 		{
 			Assert.True(_minilabs.AddMinilab("ws", "C", "/out"));
+			Assert.True(_minilabs.SetOption("ws", MinilabOption.VerifyPrinted));
 			var view = new WorkstreamViewData();
 			await Select(view, "C", "ws");
 			Assert.Equal("/out", view.Folder);
@@ -120,6 +121,10 @@ namespace Tests
 			Assert.Equal("/zbe", stored.Folder);
 			Assert.True(stored.WriteTiff);
 			Assert.Equal(new[] { "b:/zbe/b" }, stored.folderDatas.Select(p => p.ShortName + ":" + p.Path));
+			// Turning TIFF on and off keeps the output's other option bits.
+			view.WriteTiff = false;
+			Assert.False(((IWorkStreamData)new WorkStreamData()).WorkstreamAllSettings("ws").WriteTiff);
+			Assert.True(_minilabs.HasOption("ws", MinilabOption.VerifyPrinted));
 		}
 
 		[Fact]

@@ -21,13 +21,12 @@ namespace OMSqlite2020a
                 var minilab = ent.Minilabs.FirstOrDefault(p => p.Name == minilabName);
                 if (tiff)
                 {
-                    // Setting TIFF overwrites every other option bit with this single value;
-                    // clearing it sets all options to zero.
-                    minilab.Options = 0x0400;
+                    // Setting or clearing TIFF changes only the TIFF bit and keeps the other option bits.
+                    minilab.Options = (minilab.Options ?? 0) | 0x0400;
                 }
                 else
                 {
-                    minilab.Options = 0;
+                    minilab.Options = minilab.Options & ~0x0400;
                 }
                 return MinilabData.SaveEntitities(ent);
             }
@@ -38,8 +37,8 @@ namespace OMSqlite2020a
             using (var ent = new OM2020Entities())
             {
                 var options = ent.Minilabs.FirstOrDefault(p => p.Name == minilabName).Options;
-                // Exact equality, so TIFF reads as false when any other option bit is also set.
-                return 0x0400 == options;
+                // Tests only the TIFF bit, so other option bits do not affect the result.
+                return 0x0400 == (options & 0x0400);
             }
         }
 
@@ -113,7 +112,7 @@ namespace OMSqlite2020a
                 // Options may be null; unset means no TIFF.
                 if (minilab.Options != null)
                 {
-                    // HasFlag tests the bit, unlike GetTiff, which needs the exact value.
+                    // HasFlag tests the bit, as GetTiff does.
                     wss.WriteTiff = ((MinilabOption)minilab.Options).HasFlag(MinilabOption.EnableTIFF);
                 }
                 else
