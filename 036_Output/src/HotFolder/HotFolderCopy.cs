@@ -298,6 +298,7 @@ namespace Output.HotFolder
                         catch (FileNotFoundException e)
                         {
                             OnStatusEvent(e.Message ?? "", e);
+                            return SuccessStatus.Completed;
                         }
                         catch (Exception ex)
                         {
