@@ -98,8 +98,10 @@ namespace Output.Imageflow
                         Printorder2Xml.WriteXmlDocument(printOrder, imageOrderFile);
 
                         // If the rename fails, RenameDirectory returns null and the job stays in
-                        // its ".i" folder, yet the job is still reported as printed.
+                        // its ".i" folder, and the job is reported as an error.
                         secFolder = RenameDirectory(jobFolder, secFolder);
+                        if (secFolder == null)
+                            throw new System.IO.IOException("Could not rename job folder");
                         OnStatusEvent(SuccessStatus.Processed, "Printed");
                     }
                     catch (Exception)
