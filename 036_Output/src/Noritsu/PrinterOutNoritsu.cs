@@ -89,7 +89,11 @@ namespace Output.Noritsu
 						// DpofOutput never keeps a reference to this closure.
 						dpofOutput.PrintStatusEvent += DpofOutputStatusEvent;
 
-						result = await dpofOutput.PrintJobAsync(printOrder, backprintInputs, minilabSettings.Backprintid, indexBool, dpof, token);
+						var orderResult = await dpofOutput.PrintJobAsync(printOrder, backprintInputs, minilabSettings.Backprintid, indexBool, dpof, token);
+						if (result != SuccessStatus.Error)
+						{
+							result = orderResult;
+						}
 					}
 					catch (TaskCanceledException)
 					{
@@ -100,8 +104,7 @@ namespace Output.Noritsu
 					{
 						OnStatusEvent(ErrorMessages.GetMessage("Noritsu error", "N-10187"), xx, counter);
 						// Other exceptions mark the result as Error but the loop goes on to the
-						// next order; result is overwritten by each order, so the last order
-						// decides the returned status.
+						// next order; once result is Error, later orders do not overwrite it.
 						result = SuccessStatus.Error;
 					}
 					finally
