@@ -63,6 +63,7 @@ namespace Output.Pdf
             }
 
             int pages = 0;
+            bool allPrinted = true;
             int jobind = 0;
             foreach (var ralrenoJob in jobs)
             {
@@ -145,6 +146,7 @@ namespace Output.Pdf
                     }
                     else
                     {
+                        allPrinted = false;
                         OnStatusEvent(SuccessStatus.Failed, "Failed Copy to folder");
                     }
 
@@ -165,8 +167,8 @@ namespace Output.Pdf
                 }
             }
 
-            // Only the page count of the last job decides the overall result.
-            if (pages > 0)
+            // Every job must have produced pages for the overall result to be Printed.
+            if (pages > 0 && allPrinted)
                 return SuccessStatus.Printed;
             return SuccessStatus.Failed;
         }
@@ -271,9 +273,9 @@ namespace Output.Pdf
             var pagemeasure = PrintLength.GetMeasure(pagesizeString);
             // Without a ':' there is no margin, and Margin stays 0.
             string[] strings = pagesizeString.Split(FormatDivider);
-            // Only a lowercase 'x' marks explicit dimensions. Anything else is treated as a named
-            // size such as "A4".
-            if (strings[0].Contains("x"))
+            // A lowercase 'x' marks explicit dimensions unless the text is a known size name.
+            // Anything else is treated as a named size such as "A4".
+            if (strings[0].Contains("x") && ParseSize(strings[0]) == PageSize.Undefined)
             {
                 var size = GetSize(strings[0]);
                 if (size != "")
