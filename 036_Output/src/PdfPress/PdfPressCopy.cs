@@ -245,10 +245,15 @@ namespace Output.PdfPress
 
 					try
 					{
-						// The result of PrintPdfPressOrder is discarded, so an empty pdfName or a
-						// zero page count isn't reported as an error here; only exceptions are.
-						PrintPdfPressOrder(pdfManage, pdfOrder, wid, len, printSize,
+						// An empty pdfName or a zero page count is reported as an error, as are
+						// exceptions.
+						var pdfResult = PrintPdfPressOrder(pdfManage, pdfOrder, wid, len, printSize,
 							backPrintText, backprintInputs, pdfName, pdfSettings);
+						if (pdfResult.Item1 == 0)
+						{
+							OnStatusEvent(SuccessStatus.Error, string.IsNullOrEmpty(pdfResult.Item2) ? "No pages written" : pdfResult.Item2);
+							return SuccessStatus.Error;
+						}
 					}
 					catch (Exception ex)
 					{
