@@ -144,18 +144,23 @@ namespace Output.SLDConnector
 			}
 			_jobStatus.Progress = JobProgress.NotStarted;
 			OnSldEvent("Waiting for response...", orderNumber, SuccessStatus.Waiting, "", 0);
-			// If the token cancels here, the exception is thrown before the try block, so Release
-			// is not called for a lock never taken.
-			await OrderLock.WaitAsync(token);
+			// If the token cancels here, the order was never written, so it ends as cancelled
+			// without a cancel command, and Release is not called for a lock never taken.
+			try
+			{
+				await OrderLock.WaitAsync(token);
+			}
+			catch (OperationCanceledException)
+			{
+				DeleteTempFolder(tempFolder);
+				return SuccessStatus.Cancelled;
+			}
 			try
 			{
 				DirectPrint.XmlFile.Save(order, commandJobXmlFile);
 				await FileExists(commandJobXmlFile);
 				// The poller is static, so the first order starts it and later orders reuse it.
-				if (_printerPoller == null)
-				{
-					StartTimer(_folder);
-				}
+				StartTimer(_folder);
 				result = await WaitForStart();
 			}
 			catch (TaskCanceledException)
@@ -341,8 +346,9 @@ namespace Output.SLDConnector
 		private void StartStatusTimer(string folder)
 		{
 			_printerPoller = DirectPrint.FileWatcher.GetFileWatcher(folder);
-			if (_printerPoller.IsSet) { return; }
+			_printerPoller.fileEvent -= PrinterPoller_fileEventStatus;
 			_printerPoller.fileEvent += PrinterPoller_fileEventStatus;
+			if (_printerPoller.IsSet) { return; }
 			_printerPoller.StartWatch();
 		}
 
@@ -350,8 +356,9 @@ namespace Output.SLDConnector
 		{
 			_printerPoller = DirectPrint.FileWatcher.GetFileWatcher(folder);
 			_printerPoller.Folder = folder;
-			if (_printerPoller.IsSet) { return; }
+			_printerPoller.fileEvent -= PrinterPoller_fileEvent;
 			_printerPoller.fileEvent += PrinterPoller_fileEvent;
+			if (_printerPoller.IsSet) { return; }
 			_printerPoller.StartWatch();
 		}
 
@@ -359,11 +366,13 @@ namespace Output.SLDConnector
 		{
 			if (_printerPoller == null) { return; }
 			_printerPoller.fileEvent -= PrinterPoller_fileEventStatus;
+			// Releases the polling loop in GetPrinterStatusesAsync.
+			StatusRead = true;
+			// Registered orders still need the shared watcher.
+			if (JobStatuses.Any()) { return; }
 			_printerPoller.StopWatch();
 			_printerPoller.Dispose();
 			_printerPoller = null;
-			// Releases the polling loop in GetPrinterStatusesAsync.
-			StatusRead = true;
 		}
 
 		private void StopTimer()
