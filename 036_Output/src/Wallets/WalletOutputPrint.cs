@@ -49,6 +49,7 @@ namespace Output.Wallets
         public bool ProcessImages(PrintItem printOutputse, string outFolder)
         {
             var jobs = new List<RalrenoJob>();
+            var usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (var j in printOutputse.JobList)
             {
                 var job = new RalrenoJob(j);
@@ -92,12 +93,21 @@ namespace Output.Wallets
                     {
                         OnStatus(job, $"Processing images {++cnt}/{total}", SuccessStatus.CutLine);
 
-                        // Output files are named after the short file name, so two images with the
-                        // same short name in one run write to the same path.
+                        // Output files are named after the short file name; a short name repeated
+                        // in one run gets a numbered suffix so each image has its own path.
                         var outputName = Path.Combine(outFolder, jobImage.Filenameshort);
+                        var suffix = 1;
+                        while (!usedNames.Add(outputName))
+                        {
+                            outputName = Path.Combine(outFolder, $"{Path.GetFileNameWithoutExtension(jobImage.Filenameshort)}_{suffix++}{Path.GetExtension(jobImage.Filenameshort)}");
+                        }
                         try
                         {
-                            GetJobImageFile(jobImage, outputName, walletParams);
+                            if (!GetJobImageFile(jobImage, outputName, walletParams))
+                            {
+                                OnStatus(job, "Wallet image could not be created", SuccessStatus.NonFatalError);
+                                return false;
+                            }
                         }
                         catch (ColorConvertException ex)
                         {
