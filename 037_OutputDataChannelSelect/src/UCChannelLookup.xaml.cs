@@ -60,6 +60,7 @@ namespace OutputData.ChannelSelect
       // Reads only the first selected row. The update panel is shown only when exactly one row is
       // selected. The row's Channel is set locally before the store is updated, so the grid shows
       // the new value right away.
+      if (this.dataGridMinilabLookup.SelectedItems.Count == 0) return;
       var format =  this.dataGridMinilabLookup.SelectedItems[0] as OMInterfaces.FormatDisplay;
       string newGmcFormat = this.textBoxChannel.Text;
       if (format != null)
