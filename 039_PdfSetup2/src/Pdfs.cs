@@ -88,10 +88,11 @@ namespace PdfSetup2
 
             // When the store returns null, every field and MinilabName keep their previous values,
             // but the bindings still refresh below.
-            _pdfSettings = await pdfData.PdfAllSettings(minilabName);
+            var settings = await pdfData.PdfAllSettings(minilabName);
 
-            if (_pdfSettings != null)
+            if (settings != null)
             {
+                _pdfSettings = settings;
                 MinilabName = minilabName;
                 _ignoreQty = GetForceQty(_pdfSettings.Options);
                 _invert = GetInvert(_pdfSettings.Options);
