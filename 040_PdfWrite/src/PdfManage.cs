@@ -148,9 +148,9 @@ namespace PdfWrite
                             page.CropBox = mediaBox;
                         page.TrimBox = mediaBox;
                         page.BleedBox = cropBox;
-                        // When bleed is included, the image is placed in the inner box only.
-                        // Otherwise it fills the bleed area too.
-                        FS_RECTF imageBox = _bleedIncluded ? mediaBox : cropBox;
+                        // The image is placed in the bleed-inclusive box in both cases, so it
+                        // fills the bleed area too.
+                        FS_RECTF imageBox = cropBox;
                         AddImage2Page(page, imageBox, file, imageSizeIn);
                         // Slug text is drawn only when the slug is wider than 5 pt. A narrower
                         // slug cannot hold readable text.
@@ -211,12 +211,11 @@ namespace PdfWrite
             FS_RECTF rectangle1 = rectangle;
 
 
-            // The image area is the page minus the slug on both sides. _slugIn is only set by
-            // PrintPressDocument, so this uses the value from the last press call, or 0.
-            SizeF imageSizeIn = new SizeF((float)(docSizeIn.Width - _slugIn * 2), (float)(docSizeIn.Height - _slugIn * 2));
-            // The image is inset by the slug in points from the left and bottom. The right and top
+            // The image area is the page minus the slug on both sides, taken from _slugPoints.
+            SizeF imageSizeIn = new SizeF((float)(docSizeIn.Width - _slugPoints / 72 * 2), (float)(docSizeIn.Height - _slugPoints / 72 * 2));
+            // The image is inset by the slug in points on every side. The right and top
             // edges are measured from the reduced image size, not from the page size.
-            FS_RECTF rectangle2 = new FS_RECTF((float)_slugPoints, -(float)_slugPoints + imageSizeIn.Height * 72, -(float)_slugPoints + imageSizeIn.Width * 72, (float)_slugPoints);
+            FS_RECTF rectangle2 = new FS_RECTF((float)_slugPoints, (float)_slugPoints + imageSizeIn.Height * 72, (float)_slugPoints + imageSizeIn.Width * 72, (float)_slugPoints);
 
             using (PdfDocument doc = PdfDocument.CreateNew())
             {
@@ -457,7 +456,10 @@ namespace PdfWrite
                             RenderFlags.None);
                         var n = ++i;
 
-                        bmp.Save($"e:\\temp\\testBitmap{n}.jpg", ImageFormat.Jpeg);
+#if DEBUG
+                        if (Directory.Exists("e:\\temp"))
+                            bmp.Save($"e:\\temp\\testBitmap{n}.jpg", ImageFormat.Jpeg);
+#endif
                     }
 
                     PdfResult pdfResult = new PdfResult();
