@@ -21,12 +21,12 @@ namespace UpgradeData
         public static string GetSource(string sqlFile)
         {
 
-            // A path starting with one backslash gets a second one prepended, so "\server\share"
-            // becomes "\\server\share"; paths starting with eight backslashes are left as they
-            // are.
-            if (!sqlFile.StartsWith(@"\\\\\\\\") && sqlFile.StartsWith(@"\"))
+            // A network path starting with two backslashes gets two more prepended, so
+            // "\\server\share" becomes "\\\\server\share"; paths starting with four backslashes
+            // are left as they are.
+            if (!sqlFile.StartsWith(@"\\\\") && sqlFile.StartsWith(@"\\"))
             {
-                sqlFile = @"\" + sqlFile;
+                sqlFile = @"\\" + sqlFile;
             }
             // Guids are stored as text instead of binary, and foreign key enforcement is switched
             // on for this connection.
