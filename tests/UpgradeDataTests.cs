@@ -74,6 +74,7 @@ namespace Tests
 				old.Minilabs.Add(printer);
 				var job = Guid.NewGuid();
 				old.Minilabs.Add(new OMSqlite2016a.Minilab { MinilabId = job, Name = "Jobs", MinilabType = "J", FujiJob = new OMSqlite2016a.FujiJob { MinilabId = job, Printer = "F1" } });
+				old.PrintingOrderOptions.Add(new OMSqlite2016a.PrintingOrderOption { PrintOrdOptID = Guid.NewGuid(), id = "9", text = "Matte" });
 				old.SaveChanges();
 			}
 
@@ -92,6 +93,7 @@ namespace Tests
 				Assert.Equal(("A4 glossy", "HP", 3), (page.Name, page.Printer_name, page.SchemaNumber));
 				Assert.Null(ent.Minilabs.Single(p => p.MinilabId == _printer).Backprint_id);
 				Assert.Equal("/jobs/images", ent.FujiJobs.Single().ImageFolder);
+				Assert.Equal("Matte", ent.PrintingOrderOptions.Single().Text);
 			}
 		}
 

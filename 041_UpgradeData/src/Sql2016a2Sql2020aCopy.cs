@@ -134,6 +134,14 @@ namespace UpgradeData
             }
 
             OnProgress(5, "Options");
+            try
+            {
+                SavePrintingOrderOptions(5, 5);
+            }
+            catch (Exception)
+            {
+                OnProgress(5, "Error while saving printing order options", true);
+            }
             var backPrintsIds = new List<Guid?>();
             try
             {
@@ -177,6 +185,11 @@ namespace UpgradeData
                 // PdfPress and wallet outputs are added after the main minilab pass because they
                 // look up minilabs already written to the destination.
                 outputGuids.AddRange(SavePdfPress());
+                using (var om2020Entities = GetOm2020OutEntities)
+                {
+                    if (!UpdatePdfPressHotFolderId(om2020Entities))
+                        OnProgress(50, "Error encountered while saving PdfPress settings", true);
+                }
             }
             catch (Exception)
             {
