@@ -117,6 +117,7 @@ namespace Tests
 				winPrinter.WinPrinterPages.Add(new OMSqlite2017a.WinPrinterPage { id = Guid.NewGuid(), MinilabId = win, name = "Letter", printer_name = "Epson" });
 				old.Minilabs.Add(new OMSqlite2017a.Minilab { MinilabId = win, Name = "Windows", MinilabType = "W", WinPrinter = winPrinter });
 				old.PdfPages.Add(new OMSqlite2017a.PdfPage { id = Guid.NewGuid(), channel = "A4", margin = 1m, marginLeft = 2.5m, marginTop = 4m });
+				old.PrintingOrderOptions.Add(new OMSqlite2017a.PrintingOrderOption { PrintOrdOptID = Guid.NewGuid(), id = "9", text = "Matte" });
 				old.SaveChanges();
 			}
 
@@ -134,6 +135,7 @@ namespace Tests
 				Assert.Equal(("Letter", "Epson"), (page.Name, page.Printer_name));
 				var pdfPage = ent.PdfPages.Single();
 				Assert.Equal(((double?)2.5, (double?)null, (double?)4.0), (pdfPage.MarginLeft, pdfPage.MarginRight, pdfPage.MarginTop));
+				Assert.Equal("Matte", ent.PrintingOrderOptions.Single().Text);
 			}
 		}
 

@@ -122,6 +122,7 @@ namespace UpgradeData
             try
             {
                 EmptyTables("PrintingOrderOptions");
+                SavePrintingOrderOptions(5, 5);
             }
             catch (Exception e)
             {
