@@ -197,12 +197,14 @@ namespace Watcher
             }
             catch (OperationCanceledException )
             {
-                // Other exceptions are swallowed, so a failed poll leaves the timer stopped until
-                // watching is started again.
+                // Other exceptions are reported as Error, and a failed poll leaves the timer
+                // stopped until watching is started again.
                 OnWatchEvent(WatchEventStatus.Cancelled);
             }
             catch (Exception)
             {
+                IsWatching = false;
+                OnWatchEvent(WatchEventStatus.Error);
             }
             finally
             {
