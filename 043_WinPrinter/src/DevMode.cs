@@ -53,16 +53,18 @@ namespace WinPrinter
 			//create our devmode
 			byte[] myDevMode = videoTicketConverter.ConvertPrintTicketToDevMode(selectedPrintQueuePrintTicket, BaseDevModeType.UserDefault);
 
-			// The array is pinned so the garbage collector cannot move it while the driver reads
-			// and writes through the raw pointer.
-			GCHandle pDevMode = GCHandle.Alloc(myDevMode, GCHandleType.Pinned);
-			IntPtr ptrDevMode = pDevMode.AddrOfPinnedObject();
-
 			// With fMode 0 and null buffers, this call only asks the driver for the DEVMODE size.
 			int retVal1 = DocumentProperties(
 				IntPtr.Zero, IntPtr.Zero,
 				selectedPrintQueue.FullName,
 				IntPtr.Zero, IntPtr.Zero, 0);
+			if (retVal1 > myDevMode.Length)
+				Array.Resize(ref myDevMode, retVal1);
+
+			// The array is pinned so the garbage collector cannot move it while the driver reads
+			// and writes through the raw pointer.
+			GCHandle pDevMode = GCHandle.Alloc(myDevMode, GCHandleType.Pinned);
+			IntPtr ptrDevMode = pDevMode.AddrOfPinnedObject();
 			// The same pinned array is passed as both input and output, so the driver edits
 			// myDevMode in place. The conversion below depends on that to pick up the user's
 			// choices. 14 is 2|4|8, the same bits as DM_COPY, DM_PROMPT and DM_MODIFY in fModes.
