@@ -31,8 +31,7 @@ namespace WinPrinterOutput
         }
 
         /// <summary>
-        /// Static, so the reuse cache outlives one paginator; a later job whose first page matches
-        /// the last page of an earlier job reuses that earlier visual.
+        /// Static, but cleared by each new paginator, so a job only reuses visuals it rendered itself.
         /// </summary>
         static LastImage _lastImage;
         public delegate void ObriVogress(object sender, PrintEventArgs printEventArgs);
@@ -59,6 +58,7 @@ namespace WinPrinterOutput
             _printJobsList = printJobs;
             _pageCount = _printJobsList.Count;
             _lastImage.FileName = null;
+            _lastImage.LastVisual = null;
             // Converts the imageable area from 96-per-inch units to printer dots, e.g. 768 wide at
             // 300 dpi gives 2400.
             _pageSizePx = new Size((pageRect96.Width * dpi) / 96, (pageRect96.Height * dpi) / 96);
@@ -104,7 +104,7 @@ namespace WinPrinterOutput
                 // A page with the same file and invert flag as the previous page reuses its
                 // visual, so repeated copies next to each other are rendered once and do not
                 // advance the page counter.
-                if (_lastImage.FileName == printJob.ImageFilename && _lastImage.invert == printJob.Invert)
+                if (_lastImage.LastVisual != null && _lastImage.FileName == printJob.ImageFilename && _lastImage.invert == printJob.Invert)
                 {
                     drawingVisual = _lastImage.LastVisual;
                 }
