@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using MeldaNia;
 using OMInterfaces.Enums;
@@ -49,7 +51,7 @@ namespace Tests
 - :filename: IMG_1.jpg
   :prints:
   - :print_format_id: 7
-    :print_width: 6
+    :print_width: 6.5
     :print_height: 4
     :quantity: '2'
     :fulfillment_store_id: '12'
@@ -127,7 +129,17 @@ namespace Tests
 				var photos = GetValues.SubValuesList(yml, ":photos").Select(p => new Photo((Dictionary<object, object>)p)).ToList();
 				var prints = photos.SelectMany(p => p.Prints).ToList();
 				Assert.Equal(new[] { 2, 1 }, prints.Select(p => p.Quantity));
-				Assert.Equal((6.0, 4.0), (prints[0].PrintWidth, prints[0].PrintHeight));
+				// A decimal point reads the same where the culture's decimal separator is a comma.
+				var culture = Thread.CurrentThread.CurrentCulture;
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+				try
+				{
+					Assert.Equal((6.5, 4.0), (prints[0].PrintWidth, prints[0].PrintHeight));
+				}
+				finally
+				{
+					Thread.CurrentThread.CurrentCulture = culture;
+				}
 				var stores = GetValues.SubValuesList(yml, ":all_stores").Select(s => new Store((Dictionary<object, object>)s)).ToList();
 				Assert.Equal(("Harbour", false), Parse.GetFulfiller(":store", "12", prints[1].FullfillmentStoreId, stores));
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace YamlParse
@@ -29,9 +30,9 @@ namespace YamlParse
         {
             var value = GetValueString(deserialize, item);
             if (value == null) return 0;
-            // Parsing follows the current culture's decimal separator, so "2.5" can read as 25 or
-            // fail to 0 depending on the machine.
-            if (!double.TryParse(value, out var result)) return 0;
+            // Parsing uses the invariant culture's decimal separator, so "2.5" reads the same on
+            // every machine.
+            if (!double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var result)) return 0;
             return result;
         }
         public static bool GetBoolValue(Dictionary<object, object> deserialize, string item)
