@@ -70,7 +70,7 @@ namespace YamlParse
                 .EnumerateFiles(orderFolder, "order.yml", SearchOption.TopDirectoryOnly)
                 .FirstOrDefault();
 
-            // Starts at 5, the only value GetRoesAsync accepts for a first attempt.
+            // Starts at 5, allowing up to five read attempts.
             return orderYml != null 
                 ? await GetRoesAsync(orderYml, orderFolder, 5) 
                 : null;
@@ -150,12 +150,12 @@ namespace YamlParse
         }
 
         /// <summary>
-        /// A read failure recurses with count-1. Because any count below 5 returns null at once,
-        /// this gives one retry after the first attempt, not five.
+        /// A read failure recurses with count-1, so up to count attempts are made before null is
+        /// returned.
         /// </summary>
         private static async Task<RoesOrder> GetRoesAsync(string orderYml, string orderFolder, int count = 5)
         {
-            if (count < 5)
+            if (count <= 0)
                 return null;
             var result = new RoesOrder();
             Dictionary<object, object> deserialize;
@@ -259,11 +259,10 @@ namespace YamlParse
                 {
                     //setup photo gift jobs
                     var jobImages = new GetJobImages(orderPath, false);
-                    // Each pass replaces jobList, so only the jobs from the last photo gift order
-                    // are kept.
+                    // Jobs from every photo gift order are collected.
                     foreach (var pg in photoGiftOrders)
                     {
-                        jobList = jobImages.GetPhotoGiftJobs(pg, isNormalFullfillment, currentStoreId, stores, pdf);
+                        jobList.AddRange(jobImages.GetPhotoGiftJobs(pg, isNormalFullfillment, currentStoreId, stores, pdf));
                     }
 
                     // Marks gift orders so their files are shipped directly instead of printed.
@@ -556,13 +555,10 @@ namespace YamlParse
                 }
                 
                 
-                var qty = 0;
-
                 var photosInThisGroup = new List<JobImage>();
                 foreach (var print in printGroup.ToList())
                 {
                     var jobImage = GetJobImage(print.Photo, print.Quantity);
-                    qty += ((OMPrintInterfaces.Order.Print) jobImage).Quantity;
                     photosInThisGroup.Add(jobImage);
                     var printFormat = printFormats.FirstOrDefault(p => p.Id == print.PrintFormatId);
                     if (printFormat != null)
@@ -599,14 +595,14 @@ namespace YamlParse
                     }
                 }
 
-                // Every size in a group gets the same photo list and total quantity. For example,
-                // 3 prints at two sizes give two jobs, each with qty 3 and all 3 images.
-                var sizes = printGroup.GroupBy(p => (p.PrintWidth, p.PrintHeight));
+                // Each size in a group gets only its own photos and quantity.
+                var sizes = printGroup.Select((p, i) => (print: p, image: photosInThisGroup[i]))
+                    .GroupBy(p => (p.print.PrintWidth, p.print.PrintHeight));
                 foreach (var printSize in sizes)
                 {
                     var ralrenoJob = new RalrenoJob(jobStatus, storeName,
-                        printGroup.Key.FullfillmentStoreId, printGroup.Key.Text, photosInThisGroup,
-                        qty, 0,
+                        printGroup.Key.FullfillmentStoreId, printGroup.Key.Text, printSize.Select(p => p.image).ToList(),
+                        printSize.Sum(p => ((OMPrintInterfaces.Order.Print) p.image).Quantity), 0,
                         false, specs, printSize.Key.PrintWidth, printSize.Key.PrintHeight);
                     jobList.Add(ralrenoJob);
                 }
