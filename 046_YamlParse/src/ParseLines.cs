@@ -55,7 +55,7 @@ namespace YamlParse
 
                 if (!dic.Any())
                     continue;
-                var parent = dic.Last().Value;
+                var parent = dic[dic.Keys.Max()];
                 if (dic.ContainsKey(lineItem.indent))
                 {
                     dic[lineItem.indent] = lineItem;
@@ -80,7 +80,7 @@ namespace YamlParse
                         dic.Remove(key);
                     }
 
-                    var newParent = dic.Last(p => p.Key < lineItem.indent).Value;
+                    var newParent = dic[dic.Keys.Where(p => p < lineItem.indent).Max()];
                     newParent.children.Add(lineItem);
                     lineItem.Parent = newParent;
                     continue;
