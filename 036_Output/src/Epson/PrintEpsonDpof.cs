@@ -37,8 +37,8 @@ namespace Output.Epson
 
         public async Task<SuccessStatus> PrintJobList(List<PrintOrder> printOrders, string outFolder, BackPrint2.BackprintInputs backprintInputs, CancellationToken token)
         {
-            // Overwritten by every order, so the caller gets only the last order's status; an
-            // empty list returns Printed.
+            // Once an order ends in Error, later orders do not overwrite it; an empty list returns
+            // Printed.
             SuccessStatus success = SuccessStatus.Printed;
            
             int counter = 0;
@@ -49,7 +49,11 @@ namespace Output.Epson
                 // this job.
                 var jobIndex = counter;
                 counter++;
-                success = await PrintEpson(printOrder, jobIndex, _minilabId, backprintInputs, outFolder, token);
+                var orderResult = await PrintEpson(printOrder, jobIndex, _minilabId, backprintInputs, outFolder, token);
+                if (success != SuccessStatus.Error)
+                {
+                    success = orderResult;
+                }
 
             }
 
