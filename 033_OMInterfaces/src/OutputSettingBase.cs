@@ -6,7 +6,7 @@ using OMInterfaces.IndexPrint;
 
 namespace OMInterfaces
 {
-#if GEN_A_COPY // older data-class form of OutputSetting (OutputSetting.2.cs), left out of the build
+#if GEN_A_COPY // older data-class form of OutputSetting (OutputSetting.cs), left out of the build
     /// <summary>
     /// Equality compares the base fields plus the output text, names, folder, type, minilab id and
     /// index print fields. IccProfileUri, AdobeRGBUri and both job id sets are not compared.
