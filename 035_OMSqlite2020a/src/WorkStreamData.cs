@@ -22,11 +22,11 @@ namespace OMSqlite2020a
                 if (tiff)
                 {
                     // Setting or clearing TIFF changes only the TIFF bit and keeps the other option bits.
-                    minilab.Options = (minilab.Options ?? 0) | 0x0400;
+                    minilab.Options = (minilab.Options ?? 0) | (int)MinilabOption.EnableTIFF;
                 }
                 else
                 {
-                    minilab.Options = minilab.Options & ~0x0400;
+                    minilab.Options = minilab.Options & ~(int)MinilabOption.EnableTIFF;
                 }
                 return MinilabData.SaveEntitities(ent);
             }
@@ -38,7 +38,7 @@ namespace OMSqlite2020a
             {
                 var options = ent.Minilabs.FirstOrDefault(p => p.Name == minilabName).Options;
                 // Tests only the TIFF bit, so other option bits do not affect the result.
-                return 0x0400 == (options & 0x0400);
+                return (int)MinilabOption.EnableTIFF == (options & (int)MinilabOption.EnableTIFF);
             }
         }
 
