@@ -39,8 +39,8 @@ namespace DP2Output
         public async Task<Tuple<bool, string>> CopyFilesAsync(PrintOrder printOrder)
         {
             if (string.IsNullOrEmpty(_imageFolder)) return new Tuple<bool, string>(false, "Image folder is not set");
-            var errorMessage = await FileHelper.DirectoryCreateAsync(_imageFolder);
-            if (string.IsNullOrWhiteSpace(errorMessage)) return new Tuple<bool, string>(false, errorMessage);
+            var createdFolder = await FileHelper.DirectoryCreateAsync(_imageFolder);
+            if (string.IsNullOrWhiteSpace(createdFolder)) return new Tuple<bool, string>(false, createdFolder);
             var printJobs = printOrder.PrintJobs;
             for (int i = 0, count = printJobs.Count; i < count; i++)
             {
