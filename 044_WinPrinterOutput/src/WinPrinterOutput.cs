@@ -21,7 +21,7 @@ namespace WinPrinterOutput
 {
     internal class ImagePaginator : DocumentPaginator, IDisposable
     {
-        readonly IWinObriVocessor _imageProcessor;
+        readonly IWinProcessor _imageProcessor;
 
         private struct LastImage
         {
@@ -34,9 +34,9 @@ namespace WinPrinterOutput
         /// Static, but cleared by each new paginator, so a job only reuses visuals it rendered itself.
         /// </summary>
         static LastImage _lastImage;
-        public delegate void ObriVogress(object sender, PrintEventArgs printEventArgs);
+        public delegate void Progress(object sender, PrintEventArgs printEventArgs);
 
-        public event ObriVogress obriVogress;
+        public event Progress progress;
         readonly List<PrintJob> _printJobsList;
         readonly int _pageCount;
         private readonly bool _debug;
@@ -51,7 +51,7 @@ namespace WinPrinterOutput
         private bool _pageCounterEnabled;
         private DocumentPage lastPage;
 
-        public ImagePaginator(IWinObriVocessor imageProcessor, List<PrintJob> printJobs, double widthIn, double heightIn, int dpi, Rect pageRect96, bool pageCounterEnabled, bool debug)
+        public ImagePaginator(IWinProcessor imageProcessor, List<PrintJob> printJobs, double widthIn, double heightIn, int dpi, Rect pageRect96, bool pageCounterEnabled, bool debug)
         {
             _dpi = dpi;
             _imageProcessor = imageProcessor;
@@ -84,7 +84,7 @@ namespace WinPrinterOutput
             // page and skips this check.
             if (!String.IsNullOrWhiteSpace(printJob.ImageFilename) && !File.Exists(printJob.ImageFilename))
             {
-                obriVogress?.Invoke(this, new PrintEventArgs
+                progress?.Invoke(this, new PrintEventArgs
                 {
                     Message = "Image file missing",
                     TotalPages = PageCount,
@@ -139,7 +139,7 @@ namespace WinPrinterOutput
                 // error text so the sheet is not silently skipped.
                 if (drawingVisual == null)
                 {
-                    obriVogress?.Invoke(this, new PrintEventArgs
+                    progress?.Invoke(this, new PrintEventArgs
                     {
                         Message = $"Cannot retrieve Image {msg}",
                         TotalPages = PageCount,
@@ -151,7 +151,7 @@ namespace WinPrinterOutput
                 }
                 else
                 {
-                    obriVogress?.Invoke(this, new PrintEventArgs
+                    progress?.Invoke(this, new PrintEventArgs
                     {
                         TotalPages = PageCount,
                         Page = pageNumber + 1,
@@ -242,11 +242,11 @@ namespace WinPrinterOutput
     {
         private int _totalPages;
         public event EventHandler<PrintEventArgs> progress;
-        private readonly IWinObriVocessor _imageProcessor;
+        private readonly IWinProcessor _imageProcessor;
         private bool _pageCounter;
         bool isError;
 
-        public WinPrint(IWinObriVocessor imageProcessor, bool pageCounter)
+        public WinPrint(IWinProcessor imageProcessor, bool pageCounter)
         {
             _imageProcessor = imageProcessor;
             _pageCounter = pageCounter;
@@ -363,10 +363,10 @@ namespace WinPrinterOutput
             try
             {
                 paginator = new ImagePaginator(_imageProcessor, printJobs, widthIn, heightIn, pageResolutionDpi, pageRect, _pageCounter, debug);
-                paginator.obriVogress += dp_obriVogress;
+                paginator.progress += dp_progress;
                 printDialog.PrintDocument(paginator, pageName);
                 // Only detached on success; on failure the paginator is disposed anyway.
-                paginator.obriVogress -= dp_obriVogress;
+                paginator.progress -= dp_progress;
             }
             catch (Exception ex)
             {
@@ -425,7 +425,7 @@ namespace WinPrinterOutput
             return true;
         }
 
-        private void dp_obriVogress(object sender, PrintEventArgs printEventArgs)
+        private void dp_progress(object sender, PrintEventArgs printEventArgs)
         {
             OnProgress(printEventArgs, _totalPages);
         }

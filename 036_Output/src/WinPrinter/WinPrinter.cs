@@ -133,13 +133,13 @@ namespace Output.WinPrinter
                     (OrderIndexEnum)(_indexPrintOption.GetValueOrDefault()), _labName, "", default(PrinterType), false);
             }
 
-            var winObriVocess = new WinObriVocess(_profilesettings, _options.HasFlag(WinPrinterMode.Crop))
+            var winProcess = new WinProcess(_profilesettings, _options.HasFlag(WinPrinterMode.Crop))
             {
                 CropMarks = _options.HasFlag(WinPrinterMode.CropMarks),
                 CentreImage = _options.HasFlag(WinPrinterMode.AutoCentre)
             };
 
-            var winPrint = new WinPrint(winObriVocess, reverse);
+            var winPrint = new WinPrint(winProcess, reverse);
            
             winPrint.progress += WinPrint_progress;
 
@@ -210,16 +210,16 @@ namespace Output.WinPrinter
         private bool PrintJob(RalrenoJob job, string printerName, WinPrint winPrint, byte[] devmode, int schema, double widthIn,
             double heightIn, bool collate, bool invert, List<PrintJob> printJobs)
         {
-            (bool success, string message) winObriVocess;
+            (bool success, string message) winProcess;
 
             try
             {
                 // The final argument is always false here.
-                winObriVocess = winPrint.Print(job.Name, printerName, devmode, schema, widthIn, heightIn,printJobs, collate, invert, false);
+                winProcess = winPrint.Print(job.Name, printerName, devmode, schema, widthIn, heightIn,printJobs, collate, invert, false);
 
-                if (winObriVocess.success)
+                if (winProcess.success)
                 {
-                    OnStatusEvent(SuccessStatus.Success, winObriVocess.message);
+                    OnStatusEvent(SuccessStatus.Success, winProcess.message);
                     return true;
                 }
             }
@@ -240,7 +240,7 @@ namespace Output.WinPrinter
             }
 
             // Reached only when Print returns without success and throws nothing.
-            OnStatusEvent(SuccessStatus.PrintError, winObriVocess.message);
+            OnStatusEvent(SuccessStatus.PrintError, winProcess.message);
 
             return false;
         }

@@ -16,7 +16,7 @@ namespace ColorConvert
     /// then place it on a white page either filling the page, fitted or filled into a product area
     /// centred on the page, or fitted/filled to the printable rect.
     /// </summary>
-    public class WinObriVocess : IWinObriVocessor
+    public class WinProcess : IWinProcessor
     {
         private readonly ProfileSettings _profileSettings;
         private readonly int _maxMpix;
@@ -41,7 +41,7 @@ namespace ColorConvert
         /// </summary>
         public bool CentreImage { get; set; } = true;
     
-        public WinObriVocess(ProfileSettings profileSettings,  bool fill2Page,  bool cropMarks, double maxMpix = 12, bool fill2Product = true)
+        public WinProcess(ProfileSettings profileSettings,  bool fill2Page,  bool cropMarks, double maxMpix = 12, bool fill2Product = true)
         {
             _profileSettings = profileSettings;
             _fill2Page = fill2Page;
@@ -57,7 +57,7 @@ namespace ColorConvert
         /// crop fills the product with the image, cutting what overflows; otherwise the whole image
         /// is fitted inside the product.
         /// </summary>
-        public WinObriVocess(ProfileSettings profileSettings, bool crop) : this(profileSettings, false, false, 12, crop)
+        public WinProcess(ProfileSettings profileSettings, bool crop) : this(profileSettings, false, false, 12, crop)
         {
         }
 

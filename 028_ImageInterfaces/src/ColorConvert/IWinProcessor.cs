@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Media;
 
 namespace ImageInterfaces.ColorConvert {
-	public interface IWinObriVocessor {
+	public interface IWinProcessor {
 		/// <summary>
 		/// Every size comes in two forms, one at 96 units per inch and one in device pixels.
 		/// </summary>
