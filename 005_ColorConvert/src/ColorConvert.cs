@@ -72,20 +72,30 @@ namespace ColorConvert
 
             // inputFile and output file are the same
             string? tempFile = null;
+            string? sameFile = null;
             // When input and output are the same path, the source is first copied to a temp file
-            // so the decoder is not reading the file that is being overwritten. The comparison
-            // ignores case because Windows paths are case-insensitive.
+            // so the decoder is not reading the file that is being overwritten, and the result is
+            // written beside it, then moved into the output file under its own name. The
+            // comparison ignores case because Windows paths are case-insensitive.
             if (outputFile.Equals(inputFile, StringComparison.CurrentCultureIgnoreCase))
             {
                 tempFile = System.IO.Path.GetTempFileName();
                 File.Copy(inputFile, tempFile, true);
                 inputFile = tempFile;
+                sameFile = outputFile;
+                outputFile = tempFile + ".jpg";
             }
 
             FileData result;
             try
             {
                 result = ProcessImage1(inputFile, outputFile, adjustValues);
+                if (sameFile != null)
+                {
+                    File.Copy(result.Filename, sameFile, true);
+                    File.Delete(result.Filename);
+                    result.Filename = sameFile;
+                }
             }
             catch (Exception ex)
             {

@@ -104,7 +104,7 @@ namespace ColorConvert
             }
             // A unique name is picked before writing, so an existing file at destFile is never
             // overwritten.
-            destFile = WriteImageFile.UniqueFileName(destFile, 0);
+            destFile = WriteImageFile.UniqueFileName(WriteImageFile.JpgFilename(destFile), 0);
             try
             {
                 WriteImageFile.WriteJpgFile(frame, destFile, 6);
@@ -154,7 +154,7 @@ namespace ColorConvert
             {
                 throw;
             }
-            destFile = WriteImageFile.UniqueFileName(destFile, 0);
+            destFile = WriteImageFile.UniqueFileName(WriteImageFile.JpgFilename(destFile), 0);
             try
             {
                 WriteImageFile.WriteJpgFile(frame, destFile, 6);
@@ -193,13 +193,11 @@ namespace ColorConvert
                 if (maxIsLong != paperIsLong) // scale for partial wallets (e.g. 2x2 on 5x7 up) SF-1539
                 {
                     large = true;
-                    // Casting each side to int before multiplying drops fractions; a 3.5-inch side
-                    // at 300 dpi gives 900 pixels, not 1050.
-                    maxPixel = ((int)pageSizeIn.Height * (int)scalePage.Dpi);
+                    maxPixel = (int)(pageSizeIn.Height * (int)scalePage.Dpi);
                 }
                 else
                 {
-                    maxPixel = ((int)pageSizeIn.Width * (int)scalePage.Dpi);
+                    maxPixel = (int)(pageSizeIn.Width * (int)scalePage.Dpi);
                 }
             }
             else

@@ -35,9 +35,7 @@ namespace ColorConvert
        internal static void WriteJpgFile(BitmapFrame destinationFrame, string outputFile, int retry = 6)
        {
            
-           // OpenOrCreate does not truncate, so a shorter image written over a longer file leaves
-           // old bytes at the end.
-           var fileStream = File.Open(JpgFilename(outputFile), FileMode.OpenOrCreate, FileAccess.Write);
+           var fileStream = File.Open(JpgFilename(outputFile), FileMode.Create, FileAccess.Write);
             try
             {
                 var jpegEncoder = new JpegBitmapEncoder {Frames = {destinationFrame}, QualityLevel = 80};
@@ -264,7 +262,7 @@ namespace ColorConvert
             return hrResult == unchecked((int)0x80070070) || hrResult == unchecked((int)0x80070027);
         }
 
-        private static string JpgFilename(string filePath)
+        internal static string JpgFilename(string filePath)
         {
             var extension = System.IO.Path.GetExtension(filePath);
             if (!String.IsNullOrEmpty(extension))

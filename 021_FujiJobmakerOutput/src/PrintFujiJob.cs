@@ -266,7 +266,7 @@ namespace FujiJobmakerOutput
 
                 // The processor may return before the output file is visible, so the file is
                 // polled for until it appears.
-                if (CheckFile(newFile))
+                if (CheckFile(fs.Filename))
                 {
                     return (FileData: fs, ErrorMessage: string.Empty);
                 }

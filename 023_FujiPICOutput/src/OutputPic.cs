@@ -51,7 +51,7 @@ namespace FujiPICOutput
             return (true, string.Empty);
         }
 
-        public (bool ok, string error) CopyFile(string sourceFile, string destFile, Size productSize, AdjustValuesEventArgs adjustValues)
+        public (bool ok, string error) CopyFile(string sourceFile, ref string destFile, Size productSize, AdjustValuesEventArgs adjustValues)
         {
             var fileInfo = new FileInfo(sourceFile);
             if(!fileInfo.Exists)
@@ -63,8 +63,7 @@ namespace FujiPICOutput
                 if (fileData == null || string.IsNullOrWhiteSpace(fileData.Filename))
                     return (false,"Copy image file error");
 
-                // The processor may choose a different output name, but this reassignment is
-                // local, so the caller never sees it.
+                // The processor may choose a different output name; the caller gets the one written.
                 destFile = fileData.Filename;
             }
             catch (ColorConvertException e)

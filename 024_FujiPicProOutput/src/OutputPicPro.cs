@@ -238,12 +238,13 @@ namespace FujiPicProOutput
                 {
                     try
                     {
-                        if (_imageProcessor.ProcessImage(images[index].ImageFilename, filename, images[index].AdjustValues) == null)
+                        var fileData = _imageProcessor.ProcessImage(images[index].ImageFilename, filename, images[index].AdjustValues);
+                        if (fileData == null)
                         {
                             OnPicProProgressError(ErrorMessages.GetMessage("Failed to copy file", "O-10272"));
                             return false;
                         }
-                        tempImages.Add(filename);
+                        tempImages.Add(fileData.Filename);
                     }
                     catch (ColorConvertException exception)
                     {

@@ -132,7 +132,7 @@ namespace Output.Epson
             catch (Exception e)
             {
                 // General failures fall through to return Error after the handler is detached.
-                OnStatusEvent(ErrorMessages.GetMessage("Epson error", "E-10187"), e);
+                OnStatusEvent(ErrorMessages.GetMessage("Epson error", "E-10187"), e, jobIndex);
             }
             finally
             {
@@ -192,12 +192,12 @@ namespace Output.Epson
 
 
         /// <summary>
-        /// This overload always reports Error and does not set JobItem.
+        /// This overload always reports Error.
         /// </summary>
         private void OnStatusEvent(string msg, Exception ex, int? jobItem = null)
         {
             PrintingSuccess ps = new PrintingSuccess
-                {Message = msg, Status = SuccessStatus.Error, ExceptionError = ex};
+                {Message = msg, Status = SuccessStatus.Error, ExceptionError = ex, JobItem = jobItem};
             PrintStatusEvent?.Invoke(this, ps);
             
         }

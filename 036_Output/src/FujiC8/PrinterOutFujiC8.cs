@@ -61,8 +61,11 @@ namespace Output.FujiC8
                 Print2Output.SetBackprints(printOrder.PrintJobs, backgroundId.Value, jobs.First().Name, backprintInputs);
             }
 
-            // The result of the copy is not checked; only OutputOrder decides success.
-            outputC8.CopyFiles(orderFolder!, printOrder.PrintJobs);
+            if (!outputC8.CopyFiles(orderFolder!, printOrder.PrintJobs))
+            {
+                OnStatusEvent(SuccessStatus.Failed, "The image files were not copied to " + _minilabname);
+                return SuccessStatus.Failed;
+            }
             var ok = outputC8.OutputOrder(printOrder, backprintInputs.Ordernumber, false, false, orderFolder);
             if (ok.Item1)
             {

@@ -105,7 +105,7 @@ namespace Output.FujiPIC
                          {
                              OnStatusEvent(SuccessStatus.Completed,
                                            ErrorMessages.GetMessage(ok.error, "P-10094"),
-                                           GetIndex.GetSafeIndex(printOrder.PrintJobs, image));
+                                           GetIndex.GetSafeIndex(jobs, job));
                              return SuccessStatus.Completed;
                          }
                     }
@@ -187,7 +187,7 @@ namespace Output.FujiPIC
 
             var destFile = RegexFileConverter.MakeUnique(Path.Combine(subfolder, fileInfo.Name), 40);
            
-            var okcopy = pic.CopyFile(img.ImageFilename, destFile,
+            var okcopy = pic.CopyFile(img.ImageFilename, ref destFile,
                                       productSize, img.AdjustValues);
             if (!okcopy.ok) return (false, okcopy.error);
 

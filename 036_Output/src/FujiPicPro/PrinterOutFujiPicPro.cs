@@ -127,10 +127,10 @@ namespace Output.FujiPicPro
                     return SuccessStatus.Failed;
                 }
 
-                if (_release)
+                if (_release && !_outputPicPro.ReleaseOrder(token))
                 {
-                    // The result of the release is not checked; the job is still counted as sent.
-                    _outputPicPro.ReleaseOrder(token);
+                    OnPrintStatusEvent(SuccessStatus.Failed, "The order was not released");
+                    return SuccessStatus.Failed;
                 }
 
                 job.JobStatusProperty.UrlString = outFolder;

@@ -227,7 +227,7 @@ namespace Output.HotFolder
                         // shortened enough, ends up here. It is reported as "Invalid file".
                         if (string.IsNullOrEmpty(folder))
                         {
-                            OnStatusEvent(SuccessStatus.Completed, $"Invalid file");
+                            OnStatusEvent(SuccessStatus.Completed, $"Invalid file", jobItem);
                             return SuccessStatus.Completed;
                         }
 
@@ -240,7 +240,7 @@ namespace Output.HotFolder
                             catch (Exception ex)
                             {
                                 OnStatusEvent($"Error creating directory {ex.Message}",
-                                              ex);
+                                              ex, jobItem);
                                 return SuccessStatus.Completed;
                             }
                         }
@@ -268,7 +268,7 @@ namespace Output.HotFolder
                                 var ok= _imageProcessor.ProcessImage(image.ImageFilename, filename, image.AdjustValues, size , _hotFolderOptions.Crop,_hotFolderOptions.Dpi);
                                 if (ok == null)
                                 {
-                                    OnStatusEvent(SuccessStatus.Completed, $"Cannot copy file {_minilabname}");
+                                    OnStatusEvent(SuccessStatus.Completed, $"Cannot copy file {_minilabname}", jobItem);
                                     return SuccessStatus.Completed;
                                 }
                                 // destfolder keeps the directory of the last processed file. It is
@@ -279,10 +279,10 @@ namespace Output.HotFolder
                                   // other mode one file counts as one image.
                                   if (_hotFolderOptions.Quantity == HotFolderOptions.FolderFileQty.Dupe)
                                   {
-                                      var ok1 = DuplicateFile(filename, image.Quantity);
+                                      var ok1 = DuplicateFile(ok.Filename, image.Quantity);
                                       if (!ok1)
                                       {
-                                          OnStatusEvent(SuccessStatus.Completed, $"Cannot copy file {_minilabname}");
+                                          OnStatusEvent(SuccessStatus.Completed, $"Cannot copy file {_minilabname}", jobItem);
                                           return SuccessStatus.Completed;
                                       }
 
@@ -297,13 +297,13 @@ namespace Output.HotFolder
                         }
                         catch (FileNotFoundException e)
                         {
-                            OnStatusEvent(e.Message ?? "", e);
+                            OnStatusEvent(e.Message ?? "", e, jobItem);
                             return SuccessStatus.Completed;
                         }
                         catch (Exception ex)
                         {
                             OnStatusEvent($"Cannot copy files {ex.Message}",
-                                          ex);
+                                          ex, jobItem);
                             return SuccessStatus.Completed;
                         }
                     } //next listimages
@@ -326,7 +326,7 @@ namespace Output.HotFolder
             }
             catch (Exception ex)
             {
-                OnStatusEvent($"Error {_minilabname}", ex);
+                OnStatusEvent($"Error {_minilabname}", ex, jobItem);
                 return SuccessStatus.Completed;
             }
             return SuccessStatus.Success;
@@ -614,7 +614,7 @@ namespace Output.HotFolder
         }
 
         /// <summary>
-        /// Always reports Completed. jobItem is accepted but not passed on.
+        /// Always reports Completed.
         /// </summary>
         private void OnStatusEvent(string msg, Exception ex, int? jobItem = null)
         {
@@ -622,7 +622,8 @@ namespace Output.HotFolder
             {
                 Message = msg,
                 Status  = SuccessStatus.Completed,
-                ExceptionError = ex
+                ExceptionError = ex,
+                JobItem = jobItem
             };
             PrintStatusEvent?.Invoke(this, args);
         }

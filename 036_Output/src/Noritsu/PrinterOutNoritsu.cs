@@ -143,16 +143,14 @@ namespace Output.Noritsu
 			}
 		}
 
-		/// <summary>
-		/// jobItem is accepted but never set on the event.
-		/// </summary>
 		private void OnStatusEvent(string msg, Exception ex, int? jobItem = null)
 		{
 			var _event = new PrintingSuccess
 			{
 				Message = msg,
 				Status = SuccessStatus.Error,
-				ExceptionError = ex
+				ExceptionError = ex,
+				JobItem = jobItem
 			};
 			PrintStatusEvent?.Invoke(this, _event);
 		}

@@ -149,7 +149,7 @@ namespace Output.PdfPress
 				var jobStatus = PrintRalrenoJob(job, pdfSettings.Collate);
 				if (jobStatus != SuccessStatus.NoError)
 				{
-					OnStatusEvent(jobStatus, "Error");
+					OnStatusEvent(jobStatus, "Error", jobIndex);
 					// The progress handler stays attached to pdfManage on this early return, since
 					// it's only removed after the loop completes.
 					return jobStatus;
@@ -237,7 +237,7 @@ namespace Output.PdfPress
 					// UpdatePdfPrintJob signals success with Busy, not NoError.
 					if (printStatus.Item1 != SuccessStatus.Busy)
 					{
-						OnStatusEvent(SuccessStatus.Error, printStatus.Item2 + " to folder");
+						OnStatusEvent(SuccessStatus.Error, printStatus.Item2 + " to folder", jobIndex);
 						return SuccessStatus.Error;
 					}
 
@@ -251,13 +251,13 @@ namespace Output.PdfPress
 							backPrintText, backprintInputs, pdfName, pdfSettings);
 						if (pdfResult.Item1 == 0)
 						{
-							OnStatusEvent(SuccessStatus.Error, string.IsNullOrEmpty(pdfResult.Item2) ? "No pages written" : pdfResult.Item2);
+							OnStatusEvent(SuccessStatus.Error, string.IsNullOrEmpty(pdfResult.Item2) ? "No pages written" : pdfResult.Item2, jobIndex);
 							return SuccessStatus.Error;
 						}
 					}
 					catch (Exception ex)
 					{
-						OnStatusEvent("Pdf Error", ex);
+						OnStatusEvent("Pdf Error", ex, jobIndex);
 						return SuccessStatus.Error;
 					}
 				}
@@ -383,8 +383,7 @@ namespace Output.PdfPress
 		}
 
 		/// <summary>
-		/// jobItem is accepted but not set on the event, so exception reports have no JobItem or
-		/// Folder.
+		/// Exception reports carry no Folder.
 		/// </summary>
 		private void OnStatusEvent(string msg, Exception ex, int? jobItem = null)
 		{
@@ -392,7 +391,8 @@ namespace Output.PdfPress
 			{
 				Message = msg,
 				Status = SuccessStatus.Error,
-				ExceptionError = ex
+				ExceptionError = ex,
+				JobItem = jobItem
 			};
 			PrintStatusEvent?.Invoke(this, _event);
 		}

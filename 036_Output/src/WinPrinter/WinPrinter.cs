@@ -77,7 +77,7 @@ namespace Output.WinPrinter
             {
                 var msg = minilabName + " Printer page setting not found";
 
-                OnStatusEvent(SuccessStatus.PrintError, msg);
+                OnStatusEvent(SuccessStatus.PrintError, msg, jobs.GetSafeIndex(job));
                 return false;
             }
 
@@ -149,7 +149,7 @@ namespace Output.WinPrinter
             }
 
             return PrintJob(job, _printerName, winPrint, devmode, schema, printOrder.WidthIn, printOrder.HeightIn, collate,
-                _options.HasFlag(WinPrinterMode.Invert), printOrder.PrintJobs);
+                _options.HasFlag(WinPrinterMode.Invert), printOrder.PrintJobs, jobs.GetSafeIndex(job));
         }
 
         private bool ProcessSplit(PrintOrder printOrder, RalrenoJob job, List<RalrenoJob> jobs,WinPrint winPrint,byte[] devmode,int schema)
@@ -162,7 +162,7 @@ namespace Output.WinPrinter
             var oddPrintJobs = printOrder.PrintJobs.Where((item, index) => index % 2 == 0).ToList();
             
             var printStatus = PrintJob(job, _printerName, winPrint, devmode, schema, printOrder.WidthIn, printOrder.HeightIn, false,
-                _options.HasFlag(WinPrinterMode.Invert), oddPrintJobs);
+                _options.HasFlag(WinPrinterMode.Invert), oddPrintJobs, jobs.GetSafeIndex(job));
 
             if (!printStatus)
             {
@@ -181,7 +181,7 @@ namespace Output.WinPrinter
                     MessageBoxImage.Asterisk, MessageBoxResult.OK) == MessageBoxResult.OK)
             {
                 return PrintJob(job, _printerName, winPrint, devmode, schema, printOrder.WidthIn, printOrder.HeightIn, false,
-                    _options.HasFlag(WinPrinterMode.Invert), evenSet);
+                    _options.HasFlag(WinPrinterMode.Invert), evenSet, jobs.GetSafeIndex(job));
             }
             else
             {
@@ -208,7 +208,7 @@ namespace Output.WinPrinter
 
 
         private bool PrintJob(RalrenoJob job, string printerName, WinPrint winPrint, byte[] devmode, int schema, double widthIn,
-            double heightIn, bool collate, bool invert, List<PrintJob> printJobs)
+            double heightIn, bool collate, bool invert, List<PrintJob> printJobs, int? jobItem)
         {
             (bool success, string message) winProcess;
 
@@ -219,35 +219,35 @@ namespace Output.WinPrinter
 
                 if (winProcess.success)
                 {
-                    OnStatusEvent(SuccessStatus.Success, winProcess.message);
+                    OnStatusEvent(SuccessStatus.Success, winProcess.message, jobItem);
                     return true;
                 }
             }
             catch (WinPrintException ex)
             {
-                OnStatusEvent(ex.Message,ex);
+                OnStatusEvent(ex.Message,ex, jobItem);
                 return false;
             }
             catch (OutOfMemoryException ex)
             {
-                OnStatusEvent("Out of memory", ex);
+                OnStatusEvent("Out of memory", ex, jobItem);
                 return false;
             }
             catch (Exception ex)
             {
-                OnStatusEvent("Error", ex);
+                OnStatusEvent("Error", ex, jobItem);
                 return false;
             }
 
             // Reached only when Print returns without success and throws nothing.
-            OnStatusEvent(SuccessStatus.PrintError, winProcess.message);
+            OnStatusEvent(SuccessStatus.PrintError, winProcess.message, jobItem);
 
             return false;
         }
 
         private void OnStatusEvent(string msg, Exception ex, int? jobItem = null)
         {
-            var printingSuccess = new PrintingSuccess { Message = msg, Status = SuccessStatus.PrintError, ExceptionError = ex };
+            var printingSuccess = new PrintingSuccess { Message = msg, Status = SuccessStatus.PrintError, ExceptionError = ex, JobItem = jobItem };
 
             PrintStatusEvent?.Invoke(this, printingSuccess);
         }
