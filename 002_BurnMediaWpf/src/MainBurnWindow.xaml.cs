@@ -289,9 +289,8 @@ namespace BurnMediaWpf
                     {
                         _viewData.MediaTypeText = "Media not supported!";
                         _viewData.MaxMediaSize = 0;
+                        _viewData.UpdateCapacity();
                         _viewData.DetectEnabled = true;
-                        // This early return keeps the old capacity from being recalculated, so
-                        // UpdateCapacity is not called on this path.
                         return;
                     }
                     // re-assign the recorder from the return object

@@ -247,6 +247,7 @@ namespace ImageOrder
 					// This goes through QuantityString so the text binding updates too; re-parsing
 					// the formatted number yields the same value.
 					this.QuantityString = string.Format("{0}", this._quantity);
+					this.Notify("Quantity");
 				}
 
 				// This runs even when the value is unchanged, so any quantity write resyncs

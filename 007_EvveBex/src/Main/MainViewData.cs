@@ -531,13 +531,13 @@ namespace EvveBex.Main
 		}
 
 		/// <summary>
-		/// Jobs that ended in Error are left out of the IsPrinted test, but any Error keeps the
-		/// Printing flag. For jobs [Printed, Error], IsPrinted becomes true, Printing stays set and
-		/// the result is false.
+		/// Jobs still active are left out of the IsPrinted test, and any Error keeps the Printing
+		/// flag. For jobs [Printed, Error], IsPrinted becomes false, Printing stays set and the
+		/// result is false.
 		/// </summary>
 		private static bool SetOrderPrinted(RalrenoOrder order)
 		{
-			var jobs = order.JobsinOrder.Where(p => p.JobStatusProperty.PrintedSuccess != SuccessStatus.Error);
+			var jobs = order.JobsinOrder.Where(p => p.JobStatusProperty.PrintedSuccess != SuccessStatus.active);
 			order.MeldaNiatatus.IsPrinted = jobs.All(p => p.JobStatusProperty.PrintedSuccess == SuccessStatus.Printed);
 			if (order.JobsinOrder.All(p => p.JobStatusProperty.PrintedSuccess != SuccessStatus.Error))
 			{
@@ -938,14 +938,10 @@ namespace EvveBex.Main
 					window.ShowDialog();
 					var localAdjusts = window.ViewImageData.Adjusts;
 
-					// The adjustments made in the dialog are copied to every job in the order, and
-					// only when at least one exists.
-					if (localAdjusts != null && localAdjusts.Count > 0)
+					// The adjustments made in the dialog are copied to every job in the order.
+					foreach (var job in ralrenoOrder.JobsinOrder)
 					{
-						foreach (var job in ralrenoOrder.JobsinOrder)
-						{
-							window.ViewImageData.UpdateAdjustValues(job, localAdjusts);
-						}
+						window.ViewImageData.UpdateAdjustValues(job, localAdjusts);
 					}
 				}
 				catch (Exception ex)

@@ -158,6 +158,7 @@ namespace EvveBex.Main
 			_messageLog = MessageLog.MessageLogInstance;
 			SetMessage();
 			await LoadWindowAsync();
+			SetSort(Settings.Default.SortOrdersName, Settings.Default.SortOrdersAscending);
 			await Updater.AppUpdater.CheckUpdatesAsync(true);
 			await StartWatchAsync(true);
 		}

@@ -656,7 +656,8 @@ namespace EvveBex.Viewdata
 
                 IImageProcessor imageProcessor = new ImageProcessor(profileSettings, 0);
 
-                foreach (var userControlimage in ViewImageData.userControlimages)
+                // A photo in two jobs has a control in each; its file is corrected once.
+                foreach (var userControlimage in ViewImageData.userControlimages.GroupBy(p => p.FileName, StringComparer.OrdinalIgnoreCase).Select(p => p.First()))
                 {
                     var adjust = ViewImageData.Adjusts.Where(p => p.filename == Path.GetFileName(userControlimage.FileName))
                         .FirstOrDefault();
