@@ -168,6 +168,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public async Task RenamedWalletPageKeepsItsFormats()
+		{
+			// The wallet's formats are stored under its page names (its channels).
+			Assert.True(_minilabs.AddMinilab("wallet", "T", "/out"));
+			var view = new WalletSetupViewData();
+			await Select(view, "T", "wallet");
+			view.NewPage();
+			view.SelectedPage.PageName = "Wallet 8";
+			Assert.True(await view.SavePageAsync());
+			var format = new List<JobOption> { new JobOption { Option = new KeyValuePair<string, string>("Format", "Wallet"), Source = "I" } };
+			await ((IMinilabChannel)new MinilabChannelData()).AddRowSourceMinilabChannelAsync(format, "wallet", "Wallet 8", null, null, null, null);
+			view.SelectedPage.PageName = "Wallet 9";
+			Assert.True(await view.SavePageAsync());
+			using (var ent = new OM2020Entities())
+				Assert.Equal("Wallet 9", ent.MinilabChannels.Single(c => c.Minilab.Name == "wallet").Channel);
+		}
+
+		[Fact]
 		public async Task FrontlineSettingsAreSaved()
 		{
 			Assert.True(_minilabs.AddMinilab("front", "L", "/out"));

@@ -68,7 +68,7 @@ namespace DP2Setup
 
 			folderBrowserDialog.Description = "Locate folder where images will be copied";
 			folderBrowserDialog.ShowNewFolderButton = true;
-			folderBrowserDialog.SelectedPath = this.Folder;
+			folderBrowserDialog.SelectedPath = _dp2ViewData.ImageFolder;
 
 			// Cancelling or closing the dialog leaves the stored folder unchanged.
 			if (folderBrowserDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)

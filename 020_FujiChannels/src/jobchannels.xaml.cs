@@ -27,7 +27,7 @@ namespace FujiChannels
             InitializeComponent();
             _minilabName = minilabname;
             Folder = folder;
-            Prompt = prompt;
+            Prompt = prompt ?? Prompt;
         }
 
         private void buttonClose_Click(object sender, RoutedEventArgs e)

@@ -465,6 +465,10 @@ namespace WinPrinterSetup
             set
             {
                 _selectedPage = value;
+                // The option setters start from this page's own flags.
+                winPrinterMode = value == null ? WinPrinterMode.None
+                    : (value.Invert ? WinPrinterMode.Invert : 0) | (value.Fill ? WinPrinterMode.Fill : 0) | (value.CropMarks ? WinPrinterMode.CropMarks : 0)
+                    | (value.Centre ? WinPrinterMode.Center : 0) | (value.Collate ? WinPrinterMode.Collate : 0) | (value.PageNumbers ? WinPrinterMode.PageNumbers : 0);
                 // A null name refreshes every binding, so the option check boxes read their values
                 // from the newly chosen page.
                 OnPropertyChanged(null);
@@ -803,15 +807,6 @@ namespace WinPrinterSetup
                         dxn.Centre = md.HasFlag(WinPrinterMode.Center);
                         dxn.Collate = md.HasFlag(WinPrinterMode.Collate);
                         dxn.PageNumbers = md.HasFlag(WinPrinterMode.PageNumbers);
-                        // This is one field shared by every page and overwritten on each pass, so
-                        // after the loop it holds the flags of the last page listed (or None if
-                        // that page has no mode). The option setters below start from this value,
-                        // not from the selected page's own flags.
-                        winPrinterMode = (WinPrinterMode)item.Mode.Value;
-                    }
-                    else
-                    {
-                        winPrinterMode = WinPrinterMode.None;
                     }
                     PageNames.Add(dxn);
                    

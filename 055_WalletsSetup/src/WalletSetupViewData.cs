@@ -156,8 +156,12 @@ namespace WalletsSetup
             if (page == null || string.IsNullOrWhiteSpace(page.PageName)) return false;
             var id = _walletData.IsWalletPageDefined(MinilabName, page.PageName);
             if (id != null && id != page.Id) return false;
-            var (success, _) = await _walletData.SetWalletPageAsync(MinilabId, page);
+            var oldName = (await _walletData.GetWalletPageAsync(page.Id))?.PageName;
+            var (success, isNameChanged) = await _walletData.SetWalletPageAsync(MinilabId, page);
             if (!success) return false;
+            // The output's formats stored under the page name (its channels) follow a rename.
+            if (isNameChanged)
+                await ((IMinilabChannel)new MinilabChannelData()).UpdateRowSourceMinilabChannel(MinilabId, oldName, page.PageName);
             // Putting the page back in its place redraws its name in the list.
             Pages[Pages.IndexOf(page)] = page;
             _selectedPage = null;

@@ -177,8 +177,10 @@ namespace MainSettings.IndexPrints
 
             IsChanged = false;
             // The saved row is reloaded through the property setter. This takes a new snapshot for
-            // Reset, clears NewItem and refreshes Delete.
+            // Reset, clears NewItem and refreshes Delete; its edits are tracked as the first ones were.
             SelectedIndexPrintSetting = await indexPrintData.GetIndexPrint(my.Value);
+            if (SelectedIndexPrintSetting != null)
+                SelectedIndexPrintSetting.PropertyChanged += IndexPrintSetting_PropertyChanged;
             ((DelegateCommand)DeleteCommand).RaiseCanExecuteChanged();
             return true;
         }

@@ -98,7 +98,7 @@ namespace MainSettings.MinilabType
                 {
                     addMinilab.Append(s);
                     addMinilab.AppendLine(" PdfPress is dependent on Hot Folder which must be enabled");
-                    _minilabSetupViewData.PdfPressChecked = true;
+                    _minilabSetupViewData.HotFolderChecked = true;
                 }
             }
             else
