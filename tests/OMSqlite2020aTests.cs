@@ -206,6 +206,29 @@ namespace Tests
 		}
 
 		[Fact]
+		public async Task IndexPrintLayoutsFollowTheirOutputAndARestoredLogoKeepsItsFile()
+		{
+			IIndexPrint indexPrints = new IndexPrintData();
+			Assert.True(_minilabs.AddMinilab("net", "N", "/out"));
+			Assert.True(_minilabs.AddMinilab("epson", "S", "/out"));
+			await indexPrints.AddIndexPrint(Guid.NewGuid(), Id("net"), "N", "index", "P4", 6, 4, false, null);
+			await indexPrints.AddIndexPrint(Guid.NewGuid(), Id("epson"), "S", "index", "P4", 6, 4, false, null);
+			Assert.Equal(2, (await indexPrints.GetIndexPrintSettingsAsync()).Count);
+			// A deleted output's layout leaves the list, and a renamed output shows its new name.
+			Assert.True(_minilabs.DeleteMinilab("epson"));
+			Assert.True(_minilabs.RenameMinilab("net", "noritsu"));
+			Assert.Equal(new[] { "noritsu" }, (await indexPrints.GetIndexPrintSettingsAsync()).Select(p => p.MinilabName));
+
+			await indexPrints.AddLogo("logo", "shop.png", new byte[] { 1 });
+			var backup = Path.Combine(_dir, "logo.om7backup");
+			Assert.Equal((true, ""), new Sql2SqlCopy().ConvertDb(_db, backup, true));
+			await indexPrints.AddLogo("logo", "new.png", new byte[] { 2 });
+			Assert.Equal((true, ""), new Sql2SqlCopy().ConvertDb(backup, _db, false));
+			using (var ent = new OM2020Entities())
+				Assert.Equal(("shop.png", (byte)1), (ent.Logos.Single().FileName, ent.Logos.Single().Image[0]));
+		}
+
+		[Fact]
 		public async Task SettingsAreBackedUpAndRestoredThroughSql2SqlCopy()
 		{
 			Assert.True(_minilabs.AddMinilab("pdf", "A", "/out"));

@@ -17,9 +17,9 @@ namespace OMSqlite2020a
     {
         /// <summary>
         /// Static, so the cached list is shared by every instance and survives until an add or
-        /// delete clears it.
+        /// delete, or a delete or rename of an output (MinilabData), clears it.
         /// </summary>
-        private static IList<IndexPrintSetting> indexPrintSettings;
+        internal static IList<IndexPrintSetting> indexPrintSettings;
 
         async Task<IList<IndexPrintSetting>> IIndexPrint.GetIndexPrintSettingsAsync()
         {

@@ -401,6 +401,7 @@ namespace OMSqlite2020a
                     if (minilab == null) return false;
                     if (ent.Minilabs.Where(p => p.Name == newName).Any()) return false;
                     minilab.Name = newName;
+                    IndexPrintData.indexPrintSettings = null;
                     return SaveEntitities(ent);
                 }
             }
@@ -429,6 +430,7 @@ namespace OMSqlite2020a
                         if (SaveEntitities(ent))
                         {
                             StaticLists.FormatValueGroups.Clear();
+                            IndexPrintData.indexPrintSettings = null;
                         }
                     }
                 }
@@ -462,6 +464,7 @@ namespace OMSqlite2020a
                         if (SaveEntitities(ent))
                         {
                             StaticLists.FormatValueGroups.Clear();
+                            IndexPrintData.indexPrintSettings = null;
                         }
                     }
                 }

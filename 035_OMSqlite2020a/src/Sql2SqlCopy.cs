@@ -50,12 +50,11 @@ namespace OMSqlite2020a
         /// </summary>
         private static string GetSource(string sqlFile)
         {
-            // allow some rudimentary UNC path on local area network
-            if (sqlFile.StartsWith(@"\"))
+            // allow some rudimentary UNC path on local area network: as in GetDatasource,
+            // \\server\share\om.db becomes \\\\server\share\om.db in the data source.
+            if (sqlFile.StartsWith(@"\\") && !sqlFile.StartsWith(@"\\\\"))
             {
-                // A path starting with a backslash gets one more prepended, e.g.
-                // \\server\share\om.db becomes \\\server\share\om.db in the data source.
-                return @"data source=\" + sqlFile + @";BinaryGuid=False;foreign keys=true;";
+                return @"data source=\\" + sqlFile + @";BinaryGuid=False;foreign keys=true;";
             }
             return @"data source=" + sqlFile + @";BinaryGuid=False;foreign keys=true;";
         }
@@ -474,8 +473,8 @@ namespace OMSqlite2020a
                         om2020AaEntities.Logos.Add(logoNew);
                         logoNew.Id = System.Guid.NewGuid();
                         logoNew.Name = logo.Name;
-                        logoNew.FileName = logo.FileName;
                     }
+                    logoNew.FileName = logo.FileName;
                     logoNew.Image = logo.Image;
 
                     // The destination Id is returned, which may differ from the source Id when the
