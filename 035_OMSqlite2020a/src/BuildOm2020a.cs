@@ -382,7 +382,7 @@ namespace OMSqlite2020a
         /// </summary>
         /// <param name="filename"></param>
         /// <returns></returns>
-        private static string GetDatasource(string filename)
+        internal static string GetDatasource(string filename)
         {
             // Example: "\\server\share\om.db" becomes "data source=\\\\server\share\om.db".
             // "C:\om.db" and "\om.db" are only prefixed.

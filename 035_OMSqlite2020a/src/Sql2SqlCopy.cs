@@ -50,13 +50,8 @@ namespace OMSqlite2020a
         /// </summary>
         private static string GetSource(string sqlFile)
         {
-            // allow some rudimentary UNC path on local area network: as in GetDatasource,
-            // \\server\share\om.db becomes \\\\server\share\om.db in the data source.
-            if (sqlFile.StartsWith(@"\\") && !sqlFile.StartsWith(@"\\\\"))
-            {
-                return @"data source=\\" + sqlFile + @";BinaryGuid=False;foreign keys=true;";
-            }
-            return @"data source=" + sqlFile + @";BinaryGuid=False;foreign keys=true;";
+            // allow some rudimentary UNC path on local area network, by the database's own rule
+            return BuildOm2020a.GetDatasource(sqlFile) + @";BinaryGuid=False;foreign keys=true;";
         }
 
         private OM2020Entities GetOm2020aOutEntities
