@@ -36,6 +36,10 @@ namespace Tests
 				Assert.Equal(new[] { "2", "1" }, images.Select(i => (string)i.Attribute("quantity")));
 				Assert.Equal("line 1", (string)images[0].Element("backPrint1"));
 				Assert.Equal("line 2", (string)images[1].Element("backPrint2"));
+
+				// A missing output folder is a failure with its message, not an exception.
+				Assert.False(new FrontLineOutput.Output().Print(Path.Combine(folder, "missing"), settings, out msg));
+				Assert.NotEmpty(msg);
 			}
 			finally
 			{

@@ -80,15 +80,44 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ImagesConvertedByAnEarlierAttemptStillReachTheDatastore()
+		{
+			var folder = Path.Combine(Path.GetTempPath(), "picpro" + Guid.NewGuid().ToString("N"));
+			var temp = Path.Combine(folder, "temp");
+			var digin = Path.Combine(folder, "digin");
+			Directory.CreateDirectory(Path.Combine(temp, "1001"));
+			try
+			{
+				var order = Order();
+				foreach (var job in order.PrintJobs)
+				{
+					job.ImageFilename = Path.Combine(folder, job.Filenameshort);
+					File.WriteAllText(job.ImageFilename, job.Filenameshort);
+					// An attempt that failed after converting left the image in its temp order folder.
+					File.WriteAllText(Path.Combine(temp, "1001", job.Filenameshort), job.Filenameshort);
+				}
+				var picPro = new OutputPicPro(folder, null, folder, digin, temp, "2.6.24");
+
+				Assert.True(picPro.WriteOutput(order).Item1);
+				Assert.True(picPro.CopyFiles(order.PrintJobs));
+				Assert.Equal(new[] { "a.jpg", "b.jpg" }, Directory.GetFiles(Path.Combine(digin, "1001")).Select(Path.GetFileName).OrderBy(n => n));
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		[Fact]
 		public void NegNumbersAreCutTo15CharactersAndKeptApart()
 		{
 			var order = new PrintOrder();
-			foreach (var name in new[] { "ABCDEFGHIJKLMNOPQ.jpg", "ABCDEFGHIJKLMNOPZ.jpg", "ABCDEFGHIJKLMNOPY.jpg", "short.jpg" })
+			foreach (var name in new[] { "ABCDEFGHIJKLMNOPQ.jpg", "ABCDEFGHIJKLMNOPZ.jpg", "ABCDEFGHIJKLMNOPY.jpg", "short.jpg", "ABCDEFGHIJKLMNO.jpg", "short.tif" })
 				order.PrintJobs.Add(new PrintJob { Filenameshort = name });
 
 			var negs = OutputPicPro.NegNumbers(order);
 
-			Assert.Equal(new[] { "ABCDEFGHIJKLMNO", "ABCDEFGHIJKLMN0", "ABCDEFGHIJKLMN1", "short" }, negs.Values);
+			Assert.Equal(new[] { "ABCDEFGHIJKLMNO", "ABCDEFGHIJKLMN0", "ABCDEFGHIJKLMN1", "short", "ABCDEFGHIJKLMN2", "short0" }, negs.Values);
 		}
 	}
 }

@@ -245,6 +245,8 @@ namespace Tests
 				// No data class adds print options: they come with Fuji job set-ups.
 				ent.PrintingOrderOptions.Add(new PrintingOrderOption { PrintOrdOptID = optionId, Id = "7", Text = "Glossy" });
 				ent.FujiJobSurfaces.Add(new FujiJobSurface { Id = Guid.NewGuid(), MinilabId = Id("job"), Printorderoptid = optionId, Surface = "G" });
+				// A minilab channel with no formats is copied all the same.
+				ent.MinilabChannels.Add(new MinilabChannel { Id = Guid.NewGuid(), MinilabId = Id("job"), Channel = "P5" });
 				ent.SaveChanges();
 			}
 			ISettingsDataBackup settings = new SettingsDataBackup();
@@ -267,6 +269,7 @@ namespace Tests
 				Assert.Equal("P4", ent.Channels.Single().Channel1);
 				Assert.Equal(pageId, ent.PdfPageLookups.Single(l => l.Pdf.Minilab.Name == "pdf").Page_id);
 				Assert.Equal("Glossy", ent.FujiJobSurfaces.Single().PrintingOrderOption.Text);
+				Assert.Equal("P5", ent.MinilabChannels.Single().Channel);
 			}
 
 			// A damaged backup is refused before the live tables are emptied.

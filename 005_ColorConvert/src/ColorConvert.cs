@@ -614,8 +614,9 @@ namespace ColorConvert
                         bitmapSource = PlaceBitmap(bitmapSource, productSize.Value, minSize.Value);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    throw new Exception("Crop error", ex);
                 }
             }
 

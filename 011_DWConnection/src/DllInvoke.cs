@@ -143,7 +143,7 @@ namespace DWConnection
         [DllImport("ConnectionKit.dll",
             CallingConvention = CallingConvention.Cdecl,
             EntryPoint = "?RequestBatchDN@@YAHHPAPAUHBATCH__@@@Z")]
-        extern static General RequestBatchDN_();
+        extern static General RequestBatchDN_(int batchnumber, [MarshalAs(UnmanagedType.U4)] out uint phBatch);
         
         [DllImport("ConnectionKit.dll",
             CallingConvention = CallingConvention.Cdecl,
@@ -579,9 +579,9 @@ namespace DWConnection
         {
             return RequestBatchBN_(batchnumber, out handle);
         }
-        public static General RequestBatchDN()
+        public static General RequestBatchDN(int batchnumber, out uint handle)
         {
-            return RequestBatchDN_();
+            return RequestBatchDN_(batchnumber, out handle);
         }
 
 

@@ -103,8 +103,6 @@ namespace DWConnection
                 string msg;
                 if (Connect(_dbPath, _machineNumber, out msg))
                 {
-                    // batchcount starts at zero, so the buffer passed to the native call has
-                    // length zero; the result depends on what that call does with an empty buffer.
                     int[] jobs = RequestLocalBatches(ref batchcount).Where(batch => batch > 0).ToArray();
                     if (jobs.Length > 0)
                     {
@@ -445,9 +443,8 @@ namespace DWConnection
 
         private int[] RequestLocalBatches(ref IntPtr batchcount)
         {
-            int numBatches = batchcount.ToInt32();
-            var jobs = new int[numBatches];
-            DllInvoke.GetLocalBatchNumbers(jobs, out batchcount);
+            var jobs = new int[20];
+            batchcount = new IntPtr(GetLocalBatchNumbers(ref jobs));
             return jobs;
         }
 

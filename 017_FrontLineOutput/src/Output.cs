@@ -126,9 +126,9 @@ namespace FrontLineOutput
         /// </summary>
         private bool WriteXml(string filename, List<XmlSettings> xmlSettings, out string msg)
         {
-            XmlTextWriter objXmlTextWriter = new XmlTextWriter(filename, System.Text.Encoding.UTF8);
             try
             {
+                XmlTextWriter objXmlTextWriter = new XmlTextWriter(filename, System.Text.Encoding.UTF8);
                 objXmlTextWriter.Formatting = System.Xml.Formatting.Indented;
                 objXmlTextWriter.WriteStartDocument();
                 foreach (var xmlsetting in xmlSettings)

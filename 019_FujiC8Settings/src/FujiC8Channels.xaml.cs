@@ -159,6 +159,8 @@ namespace FujiC8Settings
                         channelsDict = FujiChannelData.GetChannelsFile(fujiC8ChannelData.DeviceFileLoc, fujiC8ChannelData.Device);
                         fujiC8ChannelData.Server = null; // jak wybiera ini to nie ma serwera!!!
                     }
+                    else
+                        channelsDict = FujiChannelData.GetChannelsServer(fujiC8ChannelData.Server, fujiC8ChannelData.Device);
                 }
                 // Channels are handed to the data object before the empty check, so an empty
                 // dictionary is also passed on.

@@ -147,13 +147,13 @@ namespace FujiJobmakerSettings2 {
         private async Task<bool> SetMinilabSettingsAsync()
         {
 
-            // The cached settings are replaced before the null check, so on a null result the
-            // cache is null and no change notification is raised.
-            fujiJobSettings = await fujiJobData.FujiJobAllSettings(MinilabId);
-            if (fujiJobSettings == null)
+            // On a null result the cached settings are kept and no change notification is raised.
+            var settings = await fujiJobData.FujiJobAllSettings(MinilabId);
+            if (settings == null)
             {
                 return false;
             }
+            fujiJobSettings = settings;
 
             // Cd and CdStagingFolder keep their own fields, so they are loaded here too.
             _Cd = fujiJobSettings.cd;

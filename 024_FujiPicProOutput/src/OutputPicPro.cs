@@ -232,8 +232,8 @@ namespace FujiPicProOutput
                 string filename = Path.Combine(tempOrderFolder, tempName + extension);
 
                 // Jobs that share an image map to the same target name, so the image is processed
-                // once. A file that already exists is not added to tempImages and is therefore not
-                // copied again.
+                // once. A file that already exists, from an earlier job or an earlier attempt, is
+                // still copied, once.
                 if (!File.Exists(filename))
                 {
                     try
@@ -256,6 +256,10 @@ namespace FujiPicProOutput
                         OnPicProProgressException(exception, ErrorMessages.GetMessage("Failed to write file", "O-10286"));
                         return false;
                     }
+                }
+                else if (!tempImages.Contains(filename))
+                {
+                    tempImages.Add(filename);
                 }
             }
 
@@ -395,7 +399,7 @@ namespace FujiPicProOutput
 
         /// <summary>
         /// Maps each distinct short file name to a neg number of at most 15 characters. Names of 15
-        /// characters or fewer are used unchanged, without their extension.
+        /// characters or fewer are used unchanged, without their extension, unless already taken.
         /// </summary>
         public static Dictionary<string, string> NegNumbers(PrintOrder printOrder)
         {
@@ -405,14 +409,14 @@ namespace FujiPicProOutput
                 if (!returnNegDictionary.ContainsKey(printJob.Filenameshort))
                 {
                     string tempName = Path.GetFileNameWithoutExtension(printJob.Filenameshort);
-                    // A longer name is cut to 15 characters. If that collides, 14 characters plus
-                    // a counter are used: "ABCDEFGHIJKLMNOPQ.jpg" gives "ABCDEFGHIJKLMNO", and the
-                    // next clash gives "ABCDEFGHIJKLMN0".
-                    if (tempName.Length > 15)
+                    // A longer name is cut to 15 characters. If that, or a shorter name, collides,
+                    // 14 characters at most plus a counter are used: "ABCDEFGHIJKLMNOPQ.jpg" gives
+                    // "ABCDEFGHIJKLMNO", and the next clash gives "ABCDEFGHIJKLMN0".
+                    if (tempName.Length > 15 || returnNegDictionary.ContainsValue(tempName))
                     {
                         int count = 0;
-                        string uniqueString = tempName.Substring(0, 15);
-                        tempName = tempName.Substring(0, 14);
+                        string uniqueString = tempName.Substring(0, Math.Min(15, tempName.Length));
+                        tempName = tempName.Substring(0, Math.Min(14, tempName.Length));
                         while (returnNegDictionary.ContainsValue(uniqueString))
                         {
                             // The prefix shrinks as the counter gains digits, so the result stays

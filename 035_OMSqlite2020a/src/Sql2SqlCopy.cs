@@ -1121,10 +1121,7 @@ namespace OMSqlite2020a
 
             using (var om2020AaEntitiesOld = GetSqlInEntities)
             {
-                // The early exit and the progress divisor use the Formats count, not the
-                // MinilabChannels count. A source with channels but no formats copies no minilab
-                // channels.
-                int count = om2020AaEntitiesOld.Formats.Select(p => p).Count();
+                int count = om2020AaEntitiesOld.MinilabChannels.Select(p => p).Count();
                 if (count == 0)
                 {
                     return;

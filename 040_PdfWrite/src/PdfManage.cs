@@ -151,7 +151,11 @@ namespace PdfWrite
                         // The image is placed in the bleed-inclusive box in both cases, so it
                         // fills the bleed area too.
                         FS_RECTF imageBox = cropBox;
-                        AddImage2Page(page, imageBox, file, imageSizeIn);
+                        if (!AddImage2Page(page, imageBox, file, imageSizeIn))
+                        {
+                            OnProgress(count, pdfFiles.Count, "Image error " + file.FileName, OMPrintInterfaces.SuccessStatus.Failed);
+                            return 0;
+                        }
                         // Slug text is drawn only when the slug is wider than 5 pt. A narrower
                         // slug cannot hold readable text.
                         if (_slugPoints > 5 && !imageSizeIn.IsEmpty)
@@ -237,7 +241,11 @@ namespace PdfWrite
                         page.CropBox = rectangle;
                         page.TrimBox = rectangle;
                         page.BleedBox = rectangle1;
-                        AddImage2Page(page, rectangle2, file, imageSizeIn);
+                        if (!AddImage2Page(page, rectangle2, file, imageSizeIn))
+                        {
+                            OnProgress(count, pdfFiles.Count, "Image error " + file.FileName, OMPrintInterfaces.SuccessStatus.Failed);
+                            return 0;
+                        }
                         if (profileSettings > 0)
                         {
                             AddColorSpace(page, pdfIndirectList, profileSettings);
@@ -336,7 +344,11 @@ namespace PdfWrite
 
 
                         SizeF imageSizeIn = new SizeF(mediaBox.Width / 72, mediaBox.Height / 72);
-                        AddImage2Page(page, cropBox, file, imageSizeIn);
+                        if (!AddImage2Page(page, cropBox, file, imageSizeIn))
+                        {
+                            OnProgress(count, pdfFiles.Count, "Image error " + file.FileName, OMPrintInterfaces.SuccessStatus.Failed);
+                            return 0;
+                        }
 
                         if (profileSettings > 0)
                         {

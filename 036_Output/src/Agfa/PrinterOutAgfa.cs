@@ -96,7 +96,7 @@ namespace Output.Agfa
                 // so the count sent can be lower than the job's image count.
                 foreach (var image in job.Imagelist)
                 {
-                    if (image.ImageFormat == OMInterfaces.Enums.FileFormat.Jpeg)
+                    if (image.ImageFormat == OMInterfaces.Enums.FileFormat.Jpeg && !image.Ignore)
                     {
                         var fl = new DwOutput.FileList(image.ImageFilename, image.Quantity, job.WidthIn, job.HeightIn, image.AdjustValues, image.PhotoDate);
                         fileList.Add(fl);

@@ -99,7 +99,7 @@ namespace Output.Frontline
                 {
                     // Only JPEG images are copied and listed; images in any other format are left
                     // out of the order without a message.
-                    if (printimage.ImageFormat == FileFormat.Jpg)
+                    if (printimage.ImageFormat == FileFormat.Jpg && !printimage.Ignore)
                     {
                         // Create unique file name
                         string fileName = $"{Path.GetFileNameWithoutExtension(printimage.Filenameshort)}({whileCount}){Path.GetExtension(printimage.Filenameshort)}";

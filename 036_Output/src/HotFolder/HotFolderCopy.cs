@@ -203,7 +203,7 @@ namespace Output.HotFolder
                     // imgQty counts the printing options, not images, and it is not read after
                     // this line.
                     var imgQty       = job.RalrenoOrder.PrintingOrderOptions.Count;
-                    foreach (var listimages in job.Imagelist.GroupBy(p => p.Quantity))
+                    foreach (var listimages in job.Imagelist.Where(p => !p.Ignore).GroupBy(p => p.Quantity))
                     {
                         var images = listimages.Select(p => p).ToList();
 

@@ -77,7 +77,7 @@ namespace Output.Imageflow
                     {
                         // Only JPEG images are processed and copied. Other formats keep their
                         // original filename in the order.
-                        if (printOrderJob.ImageFormat == FileFormat.Jpg)
+                        if (printOrderJob.ImageFormat == FileFormat.Jpg && !printOrderJob.Ignore)
                         {
                             String jobFile = System.IO.Path.Combine(jobFolder, printOrderJob.Filenameshort);
 

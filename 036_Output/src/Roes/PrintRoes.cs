@@ -127,7 +127,7 @@ namespace Output.Roes
             {
                 foreach (var jobImage in j.Imagelist)
                 {
-                    if (jobImage.ImageFormat == OMInterfaces.Enums.FileFormat.Image)
+                    if (jobImage.ImageFormat == OMInterfaces.Enums.FileFormat.Image && !jobImage.Ignore)
                     {
 
                         // Processed images are written into the local image folder under their

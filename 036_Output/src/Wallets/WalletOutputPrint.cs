@@ -89,7 +89,7 @@ namespace Output.Wallets
                 var total = job.Imagelist.Count;
                 foreach (var jobImage in job.Imagelist)
                 {
-                    if (jobImage.ImageFormat == OMInterfaces.Enums.FileFormat.Image)
+                    if (jobImage.ImageFormat == OMInterfaces.Enums.FileFormat.Image && !jobImage.Ignore)
                     {
                         OnStatus(job, $"Processing images {++cnt}/{total}", SuccessStatus.CutLine);
 

@@ -48,7 +48,7 @@ namespace Output.ZBE
 
                 foreach (var jobImage in ralrenoJob.Imagelist)
                 {
-                    if (jobImage.ImageFormat == FileFormat.Image)
+                    if (jobImage.ImageFormat == FileFormat.Image && !jobImage.Ignore)
                     {
                         var filename = WorkstreamFileName(ralrenoJob.RalrenoOrder.OrderNumber, jobImage.Filenameshort, jobImage.Quantity);
                         filename = Path.Combine(channel.Channel, filename);
