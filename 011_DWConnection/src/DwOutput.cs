@@ -521,8 +521,8 @@ namespace DWConnection
         }
 
         /// <summary>
-        /// Output goes to destFolder/name.jpg and the thumbnail to name_thumb.jpg, so two sources
-        /// with the same base name overwrite each other.
+        /// Output goes to destFolder/name.jpg and the thumbnail to name_thumb.jpg; a name already
+        /// taken gets the first free number, e.g. name(1).jpg and name(1)_thumb.jpg.
         /// </summary>
         private AgfaOrder.Image AddImage(string filename, string destFolder, Size size, AdjustValuesEventArgs adjustValues, string photoDate, bool crop)
         {
@@ -532,9 +532,9 @@ namespace DWConnection
             FileData fileData;
 
             string fname = Path.GetFileNameWithoutExtension(filename);
-            var tFname = Path.GetFileNameWithoutExtension(filename) + "_thumb.jpg";
+            var outName = FileHelper.GetUniqueFile(Path.Combine(destFolder, fname + ".jpg"));
+            var tFname = Path.GetFileNameWithoutExtension(outName) + "_thumb.jpg";
 
-            var outName = Path.Combine(destFolder, fname + ".jpg");
             tFname = Path.Combine(destFolder, tFname);
 
             fileData = _imageProcessor.ProcessImage(filename, outName, adjustValues, size, crop);

@@ -144,7 +144,7 @@ namespace NoritsuHFOutput
                     // A frame with no FileName and no shrink yields null data, which makes the
                     // whole copy fail on the next check.
                     if (frame.FileName != null)
-                        hffiledata = _imageProcessor.ProcessImage(frame.SourcePath, Path.Combine(folder, frame.FileName), frame.AdjustValues);
+                        hffiledata = _imageProcessor.ProcessImage(frame.SourcePath, FileHelper.GetUniqueFile(Path.Combine(folder, frame.FileName)), frame.AdjustValues);
                 }
 
                 // Stops at the first failed frame; frames already processed keep their updated

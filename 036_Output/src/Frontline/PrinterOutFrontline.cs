@@ -103,7 +103,7 @@ namespace Output.Frontline
                     {
                         // Create unique file name
                         string fileName = $"{Path.GetFileNameWithoutExtension(printimage.Filenameshort)}({whileCount}){Path.GetExtension(printimage.Filenameshort)}";
-                        string toFile = Path.Combine(folder, fileName);
+                        string toFile = FileHelper.GetUniqueFile(Path.Combine(folder, fileName));
                         FileData outputFileData;
                         //Copy file (and color match if requested)
                         try

@@ -79,7 +79,7 @@ namespace Output.Imageflow
                         // original filename in the order.
                         if (printOrderJob.ImageFormat == FileFormat.Jpg && !printOrderJob.Ignore)
                         {
-                            String jobFile = System.IO.Path.Combine(jobFolder, printOrderJob.Filenameshort);
+                            String jobFile = FileHelper.GetUniqueFile(System.IO.Path.Combine(jobFolder, printOrderJob.Filenameshort));
 
                             var filedata = _imageProcessor.ProcessImage(printOrderJob.ImageFilename, jobFile, printOrderJob.AdjustValues);
 

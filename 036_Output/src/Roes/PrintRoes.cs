@@ -131,8 +131,8 @@ namespace Output.Roes
                     {
 
                         // Processed images are written into the local image folder under their
-                        // short names.
-                        var filename = Path.Combine(roesSettings.ImageLocal, jobImage.Filenameshort);
+                        // short names, with the first free number added to a name already taken.
+                        var filename = FileHelper.GetUniqueFile(Path.Combine(roesSettings.ImageLocal, jobImage.Filenameshort));
 
                         FileData roesImageToCopy = _imageProcessor.ProcessImage(jobImage.ImageFilename, filename, jobImage.AdjustValues);
 
